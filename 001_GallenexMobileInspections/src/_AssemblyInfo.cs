@@ -1,0 +1,1 @@
+[assembly: Xamarin.Forms.Dependency(typeof(Gallenex.Mobile.Inspections.Features.DefaultDialogHandlingService))]
