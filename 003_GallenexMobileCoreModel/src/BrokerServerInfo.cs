@@ -5,7 +5,6 @@ namespace Gallenex.Mobile.Core.Model
 	using Newtonsoft.Json;
 	using SQLite;
 	using SQLiteNetExtensions.Attributes;
-	using SQLiteNetExtensions.Interfaces;
 
 	/// <summary>
 	/// Not an SQLite table and not opt-in JSON, so every public property is serialized by

@@ -166,7 +166,16 @@ namespace Gallenex.Mobile.Core.Model
 			return UniversalID.GetHashCode();
 		}
 
-		public void RaisePropertyChanged (string propertyName)
+		/// <summary>
+		/// Ends loading: the object counts as unchanged from here on.
+		/// </summary>
+		public void StopLoading ()
+		{
+			Loading = false;
+			IsChanged = false;
+		}
+
+		public void RaisePropertyChanged ([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
 		{
 			if (this.PropertyChanged != null) {
 				if (Dispatcher != null) {

@@ -6,7 +6,6 @@ namespace Gallenex.Mobile.Core.Model
 	using Gallenex.Mobile.Core.Model.Attributes;
 	using Newtonsoft.Json;
 	using SQLite;
-	using SQLiteNetExtensions.Interfaces;
 	using SQLiteNetExtensions.Attributes;
 
 	/// <summary>

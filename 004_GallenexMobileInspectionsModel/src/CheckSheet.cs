@@ -241,7 +241,7 @@ namespace Gallenex.Mobile.Inspections.Model
                 // A standard job wins over a standard task, and with neither the source is a plain
                 // check sheet. CreatedFromWorkOrderTask plays no part, so a work-order-task sheet
                 // reports CheckSheet.
-                return CreatedFromStandardJob == null ? CreatedFromStandardTask == null ? DataCollectionSetBase.SourceDataCollectionDocument.CheckSheet : DataCollectionSetBase.SourceDataCollectionDocument.StandardTaskCheckSheet : DataCollectionSetBase.SourceDataCollectionDocument.StandardJobCheckSheet;
+                return CreatedFromStandardJob == null ? CreatedFromStandardTask == null ? DataCollectionSetBase.SourceDataCollectionDocument.WorkOrderTask : DataCollectionSetBase.SourceDataCollectionDocument.StandardTask : DataCollectionSetBase.SourceDataCollectionDocument.StandardJob;
             }
         }
 

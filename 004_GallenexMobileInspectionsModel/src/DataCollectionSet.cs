@@ -3,7 +3,6 @@
 using System;
 using System.Linq;
 using System.Runtime.Serialization;
-using Gallenex.Mobile.Core.BLL;
 using Gallenex.Mobile.Core.Model;
 using Gallenex.Mobile.Core.Model.Attributes;
 using Newtonsoft.Json;
@@ -308,7 +307,7 @@ namespace Gallenex.Mobile.Inspections.Model
 				switch (SourceDocumentType)
 				{
 					case SourceDataCollectionDocument.StandardJob:
-					case SourceDataCollectionDocument.TaskOrderTask:
+					case SourceDataCollectionDocument.StandardTask:
 						return AssignedStandardTask;
 					case SourceDataCollectionDocument.WorkOrderTask:
 						return AssignedWorkOrderTask;
@@ -330,7 +329,7 @@ namespace Gallenex.Mobile.Inspections.Model
 						break;
 
 					case SourceDataCollectionDocument.StandardJob:
-					case SourceDataCollectionDocument.TaskOrderTask:
+					case SourceDataCollectionDocument.StandardTask:
 						AssignedStandardTask = (StandardTask) value;
 						break;
 

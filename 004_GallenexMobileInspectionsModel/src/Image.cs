@@ -458,7 +458,12 @@ namespace Gallenex.Mobile.Inspections.Model
         /// FileName, so an unnamed photo has a null PhotoName and nothing is sent for it.
         /// </summary>
         [DataMember(EmitDefaultValue = false)]
-        public virtual string PhotoName => Path.GetFileNameWithoutExtension(FileName);
+        public virtual string PhotoName
+        {
+            get => Path.GetFileNameWithoutExtension(FileName);
+            // Renaming keeps the folder and the extension of FileName.
+            set => FileName = Path.Combine(Path.GetDirectoryName(FileName ?? string.Empty) ?? string.Empty, value + Path.GetExtension(FileName));
+        }
 
         /// <summary>
         /// Height, Width and Size are nullable, so null means the value is unknown rather than

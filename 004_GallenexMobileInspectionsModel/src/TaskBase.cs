@@ -93,10 +93,10 @@ namespace Gallenex.Mobile.Inspections.Model
                                                                          != null
                                                                      ? CheckSheet
                                                                          .BasedOn
-                                                                         .StandardJob
+                                                                         .Job
                                                                      : CheckSheet
                                                                          .BasedOn
-                                                                         .WorkOrder,
+                                                                         .Task,
                                                              CollectedByEmployee
                                                                  =
                                                                  currentSettings
