@@ -1,0 +1,7 @@
+namespace Gallenex.Mobile.Core.Interfaces
+{
+    public interface IReleaseNotes
+    {
+        string GetReleaseNotes();
+    }
+}
