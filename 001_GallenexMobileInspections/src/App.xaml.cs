@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 
 using Gallenex.Mobile.Core;
 using Gallenex.Mobile.Core.Interfaces;
-using Gallenex.Mobile.Core.Utilities;
 
 using Gallenex.Mobile.Inspections.Interfaces;
 using Gallenex.Mobile.Inspections.PageModels;
@@ -48,7 +47,7 @@ namespace Gallenex.Mobile.Inspections
 
         public App(string linkLocation = null, string linkQueries = null) : base(linkLocation, linkQueries)
         {
-            AppTitle = Resources.LoginTitle;
+            AppTitle = Inspections.Resources.LoginTitle;
             InitializeComponent();
 
             // Services are registered before the navigation stack is built, so the first page

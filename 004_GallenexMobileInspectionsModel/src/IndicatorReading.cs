@@ -22,7 +22,7 @@ namespace Gallenex.Mobile.Inspections.Model
      Table("IndicatorReading"),
      DataContract(Name = "DotNetIndicatorReading", Namespace = ""),
      CreatesUploadTransaction(ClassName = "IndicatorReading")]
-    public sealed class IndicatorReading : Persistent, INotifyPropertyChanged
+    public sealed class IndicatorReading : Persistent, INotifyPropertyChanged, IAllReadingTypes
     {
         private ObservableCollection<Image> photos = new ObservableCollection<Image>();
         private double? _valueCollected;

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Gallenex.Mobile.Inspections.Controls
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class IndicatorDetailCommon : ScrollView
     {
         /// <summary>
@@ -32,7 +31,7 @@ namespace Gallenex.Mobile.Inspections.Controls
                     IsVisible = true,
                     StyleClass = new List<string> { "Card" }
                 };
-                expandableItem.SetDynamicResource(Layout.PaddingProperty, "CardPadding");
+                expandableItem.SetDynamicResource(Xamarin.Forms.Layout.PaddingProperty, "CardPadding");
                 // Two-way so the item's Expanded value both sets and records the open state,
                 // keeping it when the card is recycled or rebuilt.
                 expandableItem.SetBinding(ExpandableItem.CardExpandedProperty, new Binding("Expanded", BindingMode.TwoWay));

@@ -1,6 +1,3 @@
-using Gallenex.Mobile.Inspections.Entries;
-using Gallenex.Mobile.Inspections.Extensions.Dtos;
-using Gallenex.Mobile.Inspections.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 namespace Gallenex.Mobile.Inspections.Controls
@@ -8,16 +5,22 @@ namespace Gallenex.Mobile.Inspections.Controls
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class IndicatorDetailCommon : ScrollView
 	{
-		public IndicatorDetailCommon()
+		/// <summary>
+		/// Markup is compiled at build time because of the XamlCompilation attribute, so XAML
+		/// errors surface during the build rather than at runtime.
+		/// </summary>
+		public IndicatorDetailCommon() : base()
 		{
 			// Builds the views declared in the XAML; named elements stay null until this runs.
+			// Must run before any named child element is accessed, because those fields stay null
+			// until it completes.
 			InitializeComponent();
 
 		}
 
 		protected override async void OnBindingContextChanged()
 		{
-			
+			base.OnBindingContextChanged();
 		}
 	}
 }

@@ -4,7 +4,6 @@ using Gallenex.Mobile.Core.Controls;
 using Gallenex.Mobile.Inspections.PageModels;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
-using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Device = Xamarin.Forms.Device;
 
 namespace Gallenex.Mobile.Inspections.Controls

@@ -32,7 +32,7 @@ namespace Gallenex.Mobile.Inspections.Converters
             return new Dictionary<SourceDataCollectionDocument?, ImageSource>
             {
                 {
-                    SourceDataCollectionDocument.WorkOrder,
+                    SourceDataCollectionDocument.WorkOrderTask,
                     new FontImageSource
                     {
                         FontFamily = "FontAwesomeSolid",
@@ -50,7 +50,7 @@ namespace Gallenex.Mobile.Inspections.Converters
                     }
                 },
                 {
-                    SourceDataCollectionDocument.StandardAsset,
+                    SourceDataCollectionDocument.StandardJob,
                     new FontImageSource
                     {
                         FontFamily = "FontAwesomeSolid",
@@ -59,7 +59,7 @@ namespace Gallenex.Mobile.Inspections.Converters
                     }
                 },
                 {
-                    SourceDataCollectionDocument.WorkTask,
+                    SourceDataCollectionDocument.SAPMaintenanceOrder,
                     new FontImageSource
                     {
                         FontFamily = "FontAwesomeSolid",
@@ -68,7 +68,7 @@ namespace Gallenex.Mobile.Inspections.Converters
                     }
                 },
                 {
-                    SourceDataCollectionDocument.AssetMaintenance,
+                    SourceDataCollectionDocument.InteropWorkOrder,
                     new FontImageSource
                     {
                         FontFamily = "FontAwesomeSolid",
@@ -77,7 +77,7 @@ namespace Gallenex.Mobile.Inspections.Converters
                     }
                 },
                 {
-                    SourceDataCollectionDocument.CustomerSiteAsset,
+                    SourceDataCollectionDocument.CountSheet,
                     new FontImageSource
                     {
                         FontFamily = "FontAwesomeSolid",

@@ -37,7 +37,7 @@ namespace Gallenex.Mobile.Inspections.Converters
             }
 
             // Null or foreign values convert back to Other.
-            return IndicatorReading.LowerReadingReason.Other;
+            return IndicatorReading.LowerReadingReason.NotSpecified;
         }
         #endregion
     }

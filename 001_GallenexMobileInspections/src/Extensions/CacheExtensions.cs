@@ -184,7 +184,7 @@ namespace Gallenex.Mobile.Inspections.Extensions
 			var addTransactions = await sql.GetTable<UploadTransaction>(
 				i =>
 					i.UniversalIDOfTheInstance == id &&
-					i.TransactionType == UploadTransaction.TransactionTypes.Add);
+					i.TransactionType == UploadTransaction.TransactionTypes.Creation);
 			// An Add transaction means the server has not seen the item yet, so every transaction
 			// for it, edits included, is discarded rather than uploaded.
 			if (addTransactions.Any())
@@ -301,7 +301,7 @@ namespace Gallenex.Mobile.Inspections.Extensions
 			}
 
 			// A null size is stored back as 0 before the comparison. Only Original skips resizing.
-			if ((maximumPhotoSize ??= 0) != SettingsBase.MaximumPhotoSize.Original)
+			if ((maximumPhotoSize ??= 0) != SettingsBase.MaximumPhotoSize.evOriginalSize)
 			{
 				toPost.Photo = ResizeImage(imageManager, maximumPhotoSize, toPost);
 			}
@@ -371,7 +371,7 @@ namespace Gallenex.Mobile.Inspections.Extensions
 		/// <param name="imageManager">Image Manager for resizing</param>
 		/// <param name="maximumPhotoSize">Maximum resulting image size</param>
 		/// <param name="toPost">Image being resized</param>
-		public static byte[] ResizeImage(IImageManager imageManager, SettingsBase.MaximumPhotoSize? maximumPhotoSize,
+		public static byte[] ResizeImage(this IImageManager imageManager, SettingsBase.MaximumPhotoSize? maximumPhotoSize,
 			Image toPost)
 		{
 			if (toPost == null)
@@ -396,23 +396,23 @@ namespace Gallenex.Mobile.Inspections.Extensions
 			if (maximumPhotoSize != null)
 				switch (maximumPhotoSize)
 				{
-					case SettingsBase.MaximumPhotoSize.VGA:
+					case SettingsBase.MaximumPhotoSize.evSmaller:
 						maxWidth = isLandscape ? 480 : 640;
 						maxHeight = isLandscape ? 640 : 480;
 						break;
-					case SettingsBase.MaximumPhotoSize.SVGA:
+					case SettingsBase.MaximumPhotoSize.evSmall:
 						maxWidth = isLandscape ? 600 : 800;
 						maxHeight = isLandscape ? 800 : 600;
 						break;
-					case SettingsBase.MaximumPhotoSize.XGA:
+					case SettingsBase.MaximumPhotoSize.evMedium:
 						maxWidth = isLandscape ? 768 : 1024;
 						maxHeight = isLandscape ? 1024 : 768;
 						break;
-					case SettingsBase.MaximumPhotoSize.SXGA:
+					case SettingsBase.MaximumPhotoSize.evLarge:
 						maxWidth = isLandscape ? 1024 : 1280;
 						maxHeight = isLandscape ? 1280 : 1024;
 						break;
-					case SettingsBase.MaximumPhotoSize.HD1080:
+					case SettingsBase.MaximumPhotoSize.evLarger:
 						maxWidth = isLandscape ? 1080 : 1920;
 						maxHeight = isLandscape ? 1920 : 1080;
 						break;
@@ -563,7 +563,7 @@ namespace Gallenex.Mobile.Inspections.Extensions
 				throw new ArgumentNullException(nameof(sql));
 			}
 
-			var transactions = await sql.GetTable<UploadTransaction>(t => t.TransactionType == UploadTransaction.TransactionTypes.Edit);
+			var transactions = await sql.GetTable<UploadTransaction>(t => t.TransactionType == UploadTransaction.TransactionTypes.Modification);
 			// Edits are applied oldest first, so the most recent edit to a field is the one that
 			// remains.
 			foreach (var transaction in transactions.OrderBy(t => t.DateAndTime))
@@ -717,7 +717,7 @@ namespace Gallenex.Mobile.Inspections.Extensions
 			return transactions;
 		}
 
-		public static UploadTransaction CreateUploadTransaction<T>(T item, Guid groupId, Employee currentEmployee, MobilePC currentComputer) where T : Persistent
+		public static UploadTransaction CreateUploadTransaction<T>(this T item, Guid groupId, Employee currentEmployee, MobilePC currentComputer) where T : Persistent
 		{
 			if (item == null)
 			{
@@ -760,7 +760,7 @@ namespace Gallenex.Mobile.Inspections.Extensions
 				MobileComputer = currentComputer,
 				Site = currentComputer?.Site,
 				TransactionType =
-					item.IsNew ? UploadTransaction.TransactionTypes.Add : UploadTransaction.TransactionTypes.Edit,
+					item.IsNew ? UploadTransaction.TransactionTypes.Creation : UploadTransaction.TransactionTypes.Modification,
 				UniversalIDOfTheInstance = item.UniversalID.ToString(),
 				Generated = generated,
 				ProcessLast = processLast
@@ -923,7 +923,7 @@ namespace Gallenex.Mobile.Inspections.Extensions
 		/// <summary>
 		/// Remove a list of photos including photos stored as DB instances.  
 		/// </summary>
-		public static async Task DeletePhotosFromDatabase(ISQLiteInstance sql, ObservableCollection<Image> photos)
+		public static async Task DeletePhotosFromDatabase(this ISQLiteInstance sql, ObservableCollection<Image> photos)
 		{
 			if (photos == null)
 			{

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Gallenex.Mobile.Core.Model;
-using Gallenex.Mobile.Inspections.ExtensionMethods;
 using Gallenex.Mobile.Inspections.Model;
 using Gallenex.Mobile.Inspections.PageModels;
 using Xamarin.Forms;
-using static Gallenex.Mobile.Inspections.ExtensionMethods.FontAwesomeFontExtensions;
 using static Gallenex.Mobile.Inspections.Model.IndicatorReading;
 
 namespace Gallenex.Mobile.Inspections.Interfaces

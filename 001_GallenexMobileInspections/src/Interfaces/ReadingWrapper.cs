@@ -13,6 +13,7 @@ namespace Gallenex.Mobile.Inspections.Interfaces
 
     public ReadingWrapper(IndicatorReading r) : this(r, null, null) { }
     public ReadingWrapper(WorkRequest wr) : this(null, null, wr) { }
+    public ReadingWrapper(IndicatorReading r, MeasurementPointReading mpr) : this(r, mpr, null) { }
 
     public ReadingWrapper(IndicatorReading r, MeasurementPointReading mpr, WorkRequest wr)
     {

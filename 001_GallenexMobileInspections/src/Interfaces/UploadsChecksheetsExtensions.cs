@@ -90,7 +90,7 @@ namespace Gallenex.Mobile.Inspections.Interfaces
                     // Progress is reset once the local copy has been cleared.
                     dcs.PercentComplete = 0;
                     // Only work-order sets get an UploadedItem record here.
-                    if(dcs.Type == DataCollectionSetType.WorkOrder)
+                    if(dcs.Type == DataCollectionSetType.OneTime)
                         await MarkDcsUploaded(thisInterface, dcs, trace);
                     return true;
                 }
@@ -183,7 +183,7 @@ namespace Gallenex.Mobile.Inspections.Interfaces
                     // This adds a "Process" call for the readings with no XML body, so the server
                     // processes what is already stored.
                     var mReadings = cs.CreateUploadTransaction(cs.UniversalID.Value, thisInterface.CurrentSettings?.CurrentEmployee, mobile);
-                    mReadings.TransactionType = TransactionTypes.NoTransaction;
+                    mReadings.TransactionType = TransactionTypes.MethodInvocation;
                     mReadings.SynchronizationHistoryId = historyId;
                     mReadings.XML = string.Empty;
                     mReadings.MethodName = "Process";
@@ -196,7 +196,7 @@ namespace Gallenex.Mobile.Inspections.Interfaces
                 dcs.PercentComplete = cs.CalculatePercentComplete();
 
                 dcs.DateAndTimeLastUploaded = DateTime.UtcNow;
-                dcs.Status = DataCollectionSetStatus.Completed;
+                dcs.Status = DataCollectionSetStatus.Uploaded;
 
                 // The set itself is sent in the same group as the readings.
                 var transaction = dcs.CreateUploadTransaction(cs.UniversalID.Value, thisInterface.CurrentSettings?.CurrentEmployee, mobile);
@@ -206,7 +206,7 @@ namespace Gallenex.Mobile.Inspections.Interfaces
                 if(cs.ProcessReadings != false)
                 {
                     var mActivity = dcs.CreateUploadTransaction(cs.UniversalID.Value, thisInterface.CurrentSettings?.CurrentEmployee, mobile);
-                    mActivity.TransactionType = TransactionTypes.NoTransaction;
+                    mActivity.TransactionType = TransactionTypes.MethodInvocation;
                     mActivity.SynchronizationHistoryId = historyId;
                     mActivity.MethodName = "mProcessActivity";
                     mActivity.XML = string.Empty;
@@ -215,10 +215,10 @@ namespace Gallenex.Mobile.Inspections.Interfaces
 
                 // Work orders also get an "mClose" call, so completing the sheet closes the order
                 // on the server.
-                if(dcs.Type == DataCollectionSetType.WorkOrder)
+                if(dcs.Type == DataCollectionSetType.OneTime)
                 {
                     var mActivity = dcs.CreateUploadTransaction(cs.UniversalID.Value, thisInterface.CurrentSettings?.CurrentEmployee, mobile);
-                    mActivity.TransactionType = TransactionTypes.NoTransaction;
+                    mActivity.TransactionType = TransactionTypes.MethodInvocation;
                     mActivity.MethodName = "mClose";
                     mActivity.SynchronizationHistoryId = historyId;
                     mActivity.XML = string.Empty;
@@ -262,7 +262,7 @@ namespace Gallenex.Mobile.Inspections.Interfaces
         {
             // Full-size photos go one per request; resized ones go two per request. For example, 5
             // photos at reduced size give batches of 2, 2 and 1.
-            var photoPartitionSize = photoSize == MaximumPhotoSize.Full ? 1 : 2;
+            var photoPartitionSize = photoSize == MaximumPhotoSize.evOriginalSize ? 1 : 2;
 
             List<UploadTransaction> failedTransactions = new List<UploadTransaction>(), successfulTransactions = new List<UploadTransaction>();
             for(var i = 0; i < photoUTs.Count; i += photoPartitionSize)
@@ -336,7 +336,7 @@ namespace Gallenex.Mobile.Inspections.Interfaces
                     if(maximumPhotoSize == null)
                         maximumPhotoSize = default(MaximumPhotoSize);
 
-                    if(maximumPhotoSize != MaximumPhotoSize.Full)
+                    if(maximumPhotoSize != MaximumPhotoSize.evOriginalSize)
                         image.Photo = thisInterface.ImageManager.ResizeImage(maximumPhotoSize, image);
 
                     var success = await thisInterface.Repository.PostImage(image, mobile);

@@ -7,11 +7,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using Gallenex.Mobile.Core.Barcodes;
 using Gallenex.Mobile.Core.Collections;
-using Gallenex.Mobile.Core.Helpers;
 using Gallenex.Mobile.Core.Interfaces;
 using Gallenex.Mobile.Core.Model;
 using Gallenex.Mobile.Core.PageModels;
-using Gallenex.Mobile.Core.Services.Http;
 using Gallenex.Mobile.Inspections.Collections;
 using Gallenex.Mobile.Inspections.Extensions;
 using Gallenex.Mobile.Inspections.Model;
@@ -531,6 +529,46 @@ namespace Gallenex.Mobile.Inspections.PageModels
         public bool EnablePullToRefresh => UserSettings?.EnablePullToRefresh == true;
 
         #endregion  // Properties
+
+        #region Constructors
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="ActivityListPageModel"/> class.
+        /// </summary>
+        public ActivityListPageModel(ILoginProvider loginProvider, ISQLiteInstance db, IEventTrace trace, IUsageTimer usageTimer, IPlatform platform, IUserSettings userSettings, IIOC ioc, IConnection connectivity, Interfaces.IDataRepository repository, IServerFlags serverFlags, IBarcodeReader barcodeReader, IManagedConfigurationWrapper mcw, IPermissionChecker permissions, IFile file)
+            : base(loginProvider, db, trace, usageTimer, platform, userSettings, ioc, connectivity, repository)
+        {
+            ServerFlags = serverFlags;
+            BarcodeReader = barcodeReader;
+            ManagedConfigurationWrapper = mcw;
+            PermissionChecker = permissions;
+            File = file;
+            DataCollectionSets = new ObservableRangeCollection<DataCollectionSetPageModel>();
+            ActivitiesToShow = new ObservableRangeCollection<DataCollectionSetPageModel>();
+            ItemClickedCommand = AddCommand<DataCollectionSetPageModel>(ItemClicked);
+            RefreshCommand = AddCommand(RefreshData);
+            // Pull to refresh can only execute when the user setting enables it.
+            RefreshListCommand = new AsyncCommand(async () => await WrapInIsBusy(RefreshData), () => EnablePullToRefresh);
+            FavoriteCommand = AddCommand<DataCollectionSetPageModel>(FavoriteClicked);
+            FilterCommand = AddCommand(ToggleOnFilterChecksheets);
+            ScanBarcodeCommand = AddCommand(this.ScanBarcode, nameof(ScanBarcodeCommand), () => BarcodeReader != null);
+            ScanNFCCommand = AddCommand(AddScanNFCCommandAsync);
+            ClearScannedCommand = AddCommand(ClearScanned);
+            SettingsCommand = AddCommand(SettingsCommandAsync);
+            UploadChecksheetsCommand = AddCommand(UploadChecksheetsAsync);
+            NoWorkFoundIconSource = new FontImageSource
+            {
+                FontFamily = "FontAwesomeRegular",
+                Glyph = "\uF317",
+                Color = UserSettings.CurrentTheme.BodyIconButtonColour,
+                Size = 128
+            };
+            Title = Resources.AppName;
+            // Typing is debounced by 250 ms.
+            Searcher = new DelayedIncrementalSearcher(250, FilterAndSearchAsyncLocked);
+        }
+
+        #endregion // Constructors
 
         #region Methods
 

@@ -127,7 +127,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
 
         public bool CumulativeCollected => IsStateOrValueNotDefault && IsCumulative == true;
 
-        public double? CurrentMeterReading => Item?.IndicatorToRead?.TypeOfValueMeasured == Indicator.MeasurementValueType.CumulativeCount ? Item?.IndicatorToRead?.MeterReading : default;
+        public double? CurrentMeterReading => Item?.IndicatorToRead?.TypeOfValueMeasured == Indicator.MeasurementValueType.Cumulative ? Item?.IndicatorToRead?.MeterReading : default;
 
         public CheckSheet CurrentCheckSheet
         {
@@ -325,7 +325,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
         /// </summary>
         public bool IsStateOrValueNotDefault => ValueCollected.HasValue || Item?.CurrentState != null;
 
-        public bool IsVariableMeasurementPointsType => Item?.IndicatorToRead?.MeasurementPointsType == Indicator.MeasurementPointType.Variable;
+        public bool IsVariableMeasurementPointsType => Item?.IndicatorToRead?.MeasurementPointsType == Indicator.MeasurementPointType.evVariable;
 
         public IndicatorReading Item
         {
@@ -456,7 +456,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
         public ObservableRangeCollection<MeasurementPointReadingPageModel> MeasurementPointReadings
         {
             get => _measurementPointReadings;
-            private set
+            set
             {
                 if (Equals(_measurementPointReadings, value))
                 {
@@ -923,8 +923,8 @@ namespace Gallenex.Mobile.Inspections.PageModels
                 if ((PreviousReadingChartEntries == null || !PreviousReadingChartEntries.Any()) &&
                     Item.IndicatorToRead.PreviousReadings.Count > 1)
                 {
-                    if (Item.IndicatorToRead.TypeOfValueMeasured == Indicator.MeasurementValueType.NumericCount ||
-                        Item.IndicatorToRead.TypeOfValueMeasured == Indicator.MeasurementValueType.CumulativeCount)
+                    if (Item.IndicatorToRead.TypeOfValueMeasured == Indicator.MeasurementValueType.Numeric ||
+                        Item.IndicatorToRead.TypeOfValueMeasured == Indicator.MeasurementValueType.Cumulative)
                     {
                         for (int counter = 0; counter < Item.IndicatorToRead.PreviousReadings.Count; counter++)
                         {

@@ -39,7 +39,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
             }
         }
 
-        public bool SelectAssets => AppliesTo.AppliesTo == IndicatorReading.UnavailableAppliesTo.SelectedAssets;
+        public bool SelectAssets => AppliesTo.AppliesTo == IndicatorReading.UnavailableAppliesTo.AllSelectedAssets;
 
         ObservableRangeCollection<Asset> _assets = new ObservableRangeCollection<Asset>();
         public ObservableRangeCollection<Asset> Assets
@@ -144,7 +144,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
 
                 switch (AppliesTo.AppliesTo)
                 {
-                    case IndicatorReading.UnavailableAppliesTo.ThisAsset:
+                    case IndicatorReading.UnavailableAppliesTo.AllIndicatorsForThisAsset:
                         // Compares ParentAsset by reference, not by UniversalID, unlike the
                         // selected-assets case.
                         readings = CheckSheet?
@@ -153,20 +153,20 @@ namespace Gallenex.Mobile.Inspections.PageModels
                         Trace.TrackEvent<BaseMarkAvailabilityPageModel>("Asset availability changed for all indicators on this asset");
                         
                         break;
-                    case IndicatorReading.UnavailableAppliesTo.ThisChecksheet:
+                    case IndicatorReading.UnavailableAppliesTo.AllIndicatorsOnThisChecksheet:
                         readings = CheckSheet?.Readings;
 
                         Trace.TrackEvent<BaseMarkAvailabilityPageModel>("Asset availability changed for all indicators on this checksheet");
                         
                         break;
-                    case IndicatorReading.UnavailableAppliesTo.ThisReading:
+                    case IndicatorReading.UnavailableAppliesTo.ThisIndicatorOnly:
                         readings = CheckSheet?
                             .Readings.Where(reading => reading.UniversalID == Reading.UniversalID);
 
                         Trace.TrackEvent<BaseMarkAvailabilityPageModel>("Asset availability changed for this indicator");
                         
                         break;
-                    case IndicatorReading.UnavailableAppliesTo.SelectedAssets:
+                    case IndicatorReading.UnavailableAppliesTo.AllSelectedAssets:
                         // Copies each listed asset's flag onto the parent asset of every matching
                         // reading, matched by UniversalID. The copy lets the flags be updated for
                         // readings whose ParentAsset is a different object from the list entry.

@@ -10,7 +10,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
     /// List item page model for a checksheet document. It adds nothing to the base list item
     /// behaviour.
     /// </summary>
-    public class ChecksheetDocumentPageModel : ListItemPageModel<ChecksheetDocument>
+    public partial class ChecksheetDocumentPageModel : ListItemPageModel<ChecksheetDocument>
     {
         public ChecksheetDocumentPageModel(ChecksheetDocument item, IUserSettings userSettings) : base(item, userSettings)
         {

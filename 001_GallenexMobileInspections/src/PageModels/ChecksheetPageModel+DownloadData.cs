@@ -36,10 +36,10 @@ namespace Gallenex.Mobile.Inspections.PageModels {
 
 		private static async Task<TaskBase> GetTaskAndPreviousReadings(DataCollectionSet dcs, MobilePC mobile, ISQLiteInstance SQL, IDataRepository repository, DateTime startedAt, TimeSpan attemptFetchAfter, IConnection connectivity, IEventTrace trace) {
 			switch (dcs.SourceDocumentType) {
-				case DataCollectionSetBase.SourceDataCollectionDocument.WorkOrder:
+				case DataCollectionSetBase.SourceDataCollectionDocument.WorkOrderTask:
 					return await GetWorkOrderTaskAndPreviousReadings(dcs, mobile, SQL, repository, startedAt, attemptFetchAfter, connectivity);
 	            case DataCollectionSetBase.SourceDataCollectionDocument.StandardTask:
-		        case DataCollectionSetBase.SourceDataCollectionDocument.StandardChecksheetTemplate:
+		        case DataCollectionSetBase.SourceDataCollectionDocument.StandardJob:
                     return await GetStandardTaskAndPreviousReadings(dcs, mobile, SQL, repository, startedAt, attemptFetchAfter, connectivity);
 				default:
 					NotSupportedException exception = new NotSupportedException(Resources.InvalidSourceType);

@@ -114,7 +114,7 @@ namespace Gallenex.Mobile.Inspections.PageModels {
                     };
                     // The split-screen layout applies only when both the checksheet style asks for
                     // it and the user has enabled split screen.
-                    InstructionsAboveIndicatorList = Checksheet?.ChecksheetReadingsEntryStyle == CheckSheet.ReadingsEntryStyle.ListScanAssetSplitScreen && UserSettings.SplitScreenEnabled;
+                    InstructionsAboveIndicatorList = Checksheet?.ChecksheetReadingsEntryStyle == CheckSheet.ReadingsEntryStyle.ReadingsWithInstructions && UserSettings.SplitScreenEnabled;
                     UpdateSelectedItem();
                     // Border colours depend on state that may have changed on a child page, so
                     // each reading is told to re-read its colour.
@@ -155,6 +155,38 @@ namespace Gallenex.Mobile.Inspections.PageModels {
         protected Task ScanNFCAsync() {
 		    return PushPageModel<NfcReadPageModel, NfcReadPageModelData>(new NfcReadPageModelData { PostProcessFxn = GetNFCData});
         }
+
+        public ChecksheetPageModel(ILoginProvider loginProvider, ISQLiteInstance db, IEventTrace trace, IUsageTimer usageTimer, IPlatform platform, IUserSettings userSettings, IServerFlags serverFlags, IIOC ioc, IConnection connectivity, IDataRepository repository, IMedia media, IPermissionChecker permissions, Settings currentSettings, IBarcodeReader barcodeReader, IImageManager imageManager, IFile file)
+			: base(loginProvider, db, trace, usageTimer, platform, userSettings, ioc, connectivity, repository) {
+			ServerFlags = serverFlags;
+			Media = media;
+			PermissionChecker = permissions;
+			CurrentSettings = currentSettings;
+			BarcodeReader = barcodeReader;
+			ImageManager = imageManager;
+			File = file;
+			Readings = new ObservableRangeCollection<IndicatorReadingPageModel>();
+			ReadingsToShow = new ObservableRangeCollection<IndicatorReadingPageModel>();
+			WorkRequests = new ObservableRangeCollection<WorkRequestsPageModel>();
+			ChecksheetDocuments = new ObservableRangeCollection<ChecksheetDocumentPageModel>();
+			Searcher = new DelayedIncrementalSearcher(250, SearchAsync);
+			ClearChecksheetCommand = AddCommand(ClearChecksheet, nameof(ClearChecksheetCommand));
+			ItemClickedCommand = AddCommand<IndicatorReadingPageModel>(ItemClicked, nameof(ItemClickedCommand));
+			ScanBarcodeCommand = AddCommand(this.ScanBarcode, nameof(ScanBarcodeCommand), () => BarcodeReader != null);
+			AddIndicatorReadingCommand = AddCommand(AddIndicatorReading, nameof(AddIndicatorReadingCommand));
+			ScanNFCCommand = AddCommand(ScanNFCAsync, nameof(ScanNFCCommand));
+			UploadChecksheetCommand = AddCommand(() => UploadChecksheet(), nameof(UploadChecksheetCommand));
+			DefaultToNormalCommand = AddCommand(DefaultToNormal, nameof(DefaultToNormalCommand));
+			FilterCommand = AddCommand(ToggleOnFilterIndicators, nameof(FilterCommand));
+			ClearScannedCommand = AddCommand(ClearBarcodeScanned, nameof(ClearScannedCommand));
+			WorkRequestCommand = AddCommand(CreateWorkRequest, nameof(WorkRequestCommand));
+			PartialUploadChecksheetCommand = AddCommand(() => UploadChecksheet(true), nameof(PartialUploadChecksheetCommand));
+			WorkRequestClickedCommand = AddCommand<WorkRequestsPageModel>(ExistingWorkRequest, nameof(WorkRequestClickedCommand));
+			ChecksheetDocumentClickedCommand = AddCommand<ChecksheetDocumentPageModel>(OpenDocument, nameof(ChecksheetDocumentClickedCommand));
+			NoReadingsIconSource = new FontImageSource { FontFamily = "FontAwesomeRegular", Glyph = "\uF317", Color = UserSettings.CurrentTheme.BodyIconButtonColour, Size = 128 };
+			WorkRequestIconSource = new FontImageSource { FontFamily = "FontAwesomeSolid", Glyph = "\uF0AD", Color = UserSettings.CurrentTheme.BodyIconButtonColour };
+			DocumentIconSource = new FontImageSource { FontFamily = "FontAwesomeSolid", Glyph = "\uF0C6", Color = UserSettings.CurrentTheme.BodyIconButtonColour };
+		}
 
         public override void Initialize(ChecksheetInformation initData) {
 			base.Initialize(initData);
@@ -383,7 +415,7 @@ namespace Gallenex.Mobile.Inspections.PageModels {
 			await Task.Run(() => {
                 // Only unanswered condition readings without an alarm, that allow a default, are
                 // not marked unavailable, and are open for entry get the default normal state.
-                Checksheet?.Readings?.Where(r => r.IndicatorToRead?.TypeOfValueMeasured == Indicator.MeasurementValueType.Condition && r.IndicatorToRead?.HasAnAlarm != true && r.IndicatorToRead?.DefaultToNormalAllowed == true && r.CurrentState == null && r.AssetUnavailable != true && r.DataEntryAllowed).ForEach(r => r.CurrentState = r.IndicatorToRead.DefaultToNormalState);
+                Checksheet?.Readings?.Where(r => r.IndicatorToRead?.TypeOfValueMeasured == Indicator.MeasurementValueType.Descriptive && r.IndicatorToRead?.HasAnAlarm != true && r.IndicatorToRead?.DefaultToNormalAllowed == true && r.CurrentState == null && r.AssetUnavailable != true && r.DataEntryAllowed).ForEach(r => r.CurrentState = r.IndicatorToRead.DefaultToNormalState);
 			});
             // Saved right away so the defaults survive leaving the page.
             await SQL.SaveCheckSheetAsync(ServerFlags.SupportsChecksheetDownload, ServerFlags.AutoAssignChecksheetLoggedinUser, Checksheet, CurrentSettings?.CurrentEmployee, ImageManager, CurrentSettings?.InspectionPhotoMaxSize, File, Trace);

@@ -1,7 +1,6 @@
 using Gallenex.Mobile.Core.Collections;
 using Gallenex.Mobile.Core.Extensions;
 using Gallenex.Mobile.Core.Interfaces;
-using Gallenex.Mobile.Core.Helpers;
 using Gallenex.Mobile.Core.Model;
 using Gallenex.Mobile.Core.Services;
 using Gallenex.Mobile.Inspections.Collections;

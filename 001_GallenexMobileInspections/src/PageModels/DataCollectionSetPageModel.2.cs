@@ -10,7 +10,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
     /// List row for a data-collection set, adding a favourite heart and a date-based text colour
     /// cue to the shared list item behaviour.
     /// </summary>
-    public sealed class DataCollectionSetPageModel : ListItemPageModel<DataCollectionSet>
+    public sealed partial class DataCollectionSetPageModel : ListItemPageModel<DataCollectionSet>
     {
 
         #region Fields  (1) 

@@ -1,13 +1,9 @@
 using System;
 using Gallenex.Mobile.Core.Collections;
-using Gallenex.Mobile.Core.Helpers;
-using Gallenex.Mobile.Core.Logging;
 using Gallenex.Mobile.Core.Model;
 using Gallenex.Mobile.Core.PageModels;
-using Gallenex.Mobile.Core.Resources;
 using Gallenex.Mobile.Inspections.Model;
 using Gallenex.Mobile.Inspections.Pages;
-using Gallenex.Mobile.Inspections.Resources;
 using FreshMvvm;
 using Xamarin.Forms;
 
@@ -16,7 +12,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
     /// <summary>
     /// Simple page model for a <see cref="DataCollectionSet"/>
     /// </summary>
-    public class DataCollectionSetPageModel : ListItemPageModel<DataCollectionSet>
+    public partial class DataCollectionSetPageModel : ListItemPageModel<DataCollectionSet>
     {
 
         /// <summary>
@@ -87,11 +83,6 @@ namespace Gallenex.Mobile.Inspections.PageModels
         }
 
         /// <summary>
-        /// Gets or sets data that is used to dynamically modify the text color
-        /// </summary>
-        public DateToTextCriteriaInformation TextColourCriteria { get; set; }
-
-        /// <summary>
         /// The activity code
         /// </summary>
         public string ActivityCode
@@ -140,10 +131,5 @@ namespace Gallenex.Mobile.Inspections.PageModels
             get;
             set;
         }
-
-        /// <summary>
-        /// Gets or sets the heart icon
-        /// </summary>
-        public FontImageSource HeartIcon { get; set; }
     }
 }

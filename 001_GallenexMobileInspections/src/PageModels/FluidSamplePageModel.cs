@@ -1,6 +1,6 @@
 using System;
 using Xamarin.Forms;
-using Gallenex.Mobile.Extensions.Extensions;
+using FreshMvvm;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Linq;

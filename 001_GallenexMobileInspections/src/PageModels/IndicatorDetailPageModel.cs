@@ -12,7 +12,6 @@ namespace Gallenex.Mobile.Inspections.PageModels
     using Gallenex.Mobile.Core.Barcodes;
     using Gallenex.Mobile.Core.Collections;
     using Gallenex.Mobile.Core.Controls;
-    using Gallenex.Mobile.Core.Exceptions;
     using Gallenex.Mobile.Core.Extensions;
     using Gallenex.Mobile.Core.Interfaces;
     using Gallenex.Mobile.Core.Model;

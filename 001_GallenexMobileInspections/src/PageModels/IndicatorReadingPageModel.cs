@@ -96,9 +96,9 @@ namespace Gallenex.Mobile.Inspections.PageModels
 				// this line must stay before initData is built.
 				CoreMethods = ParentCoreMethods;
 				((IPageModel)this.PreviousPageModel).ChildPageModel = this;
-				var initData = new IndicatorReadingInformation(Reading: Item, CheckSheet: CurrentCheckSheet,
-																											 PageModelNavigation: CoreMethods,
-																											 ParentPageModelNavigation: ParentCoreMethods);
+				var initData = new IndicatorReadingInformation(reading: Item, checksheet: CurrentCheckSheet,
+																											 coreMethods: CoreMethods,
+																											 parentCoreMethods: ParentCoreMethods);
 
 				// In multi-screen mode the formatted instructions open in the flyout page; in
 				// single-screen mode they open straight in the HTML viewer.
@@ -128,7 +128,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
 
 		protected async Task PushNotes()
 		{
-			await this.PushPageModel<NotesPageModel, IReadingPageModel>(this, animate: true);
+			await this.PushPageModel<NotesPageModel, NotesInformation>(new NotesInformation(this), animate: true);
 		}
 
 		protected async Task AddMeasurementPointAsync()

@@ -2,7 +2,6 @@ using Gallenex.Mobile.Core.PageModels;
 using Gallenex.Mobile.Core.Services;
 using Gallenex.Mobile.Inspections.Interfaces;
 using Gallenex.Mobile.Inspections.Model;
-using Gallenex.Mobile.Inspections.Views;
 using FreshMvvm;
 using Xamarin.Forms;
 
@@ -32,13 +31,13 @@ namespace Gallenex.Mobile.Inspections.PageModels
 			// For example, with a lower limit of 10, the value 12 matches.
 			switch (this.State?.Position)
 			{
-				case IndicatorState.StatePosition.StateIsLower:
+				case IndicatorState.StatePosition.Top:
 					if (fValue >= this.State.RangeLowerLimit) return true;
 					break;
-				case IndicatorState.StatePosition.StateIsMidRange:
+				case IndicatorState.StatePosition.Middle:
 					if (fValue >= this.State.RangeLowerLimit && fValue <= this.State.RangeUpperLimit) return true;
 					break;
-				case IndicatorState.StatePosition.StateIsHigher:
+				case IndicatorState.StatePosition.Bottom:
 					if (fValue <= this.State.RangeUpperLimit) return true;
 					break;
 			}

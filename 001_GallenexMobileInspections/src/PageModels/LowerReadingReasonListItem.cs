@@ -23,11 +23,11 @@ namespace Gallenex.Mobile.Inspections.PageModels
 
 			switch (reason)
 			{
-				case IndicatorReading.LowerReadingReason.LowerReasonTransformerRolledOver:
+				case IndicatorReading.LowerReadingReason.MeterRollOver:
 					return Resources.LowerReadingReasonMeterRollOver;
-				case IndicatorReading.LowerReadingReason.LowerReasonPreviousReadingIncorrect:
+				case IndicatorReading.LowerReadingReason.PreviousReadingIncorrect:
 					return Resources.LowerReadingReasonPreviousReadingIncorrect;
-				case IndicatorReading.LowerReadingReason.LowerReasonNotSpecified:
+				case IndicatorReading.LowerReadingReason.NotSpecified:
 					return Resources.LowerReadingReasonNotSpecified;
 				// Any reason not listed above falls back to the not-specified text.
 				default:
@@ -67,9 +67,9 @@ namespace Gallenex.Mobile.Inspections.PageModels
 		readonly static Lazy<LowerReadingReasonListItem[]> _reasonForLowerReadingList
 				= new Lazy<LowerReadingReasonListItem[]>(() => new LowerReadingReasonListItem[]
 				{
-					new LowerReadingReasonListItem(IndicatorReading.LowerReadingReason.LowerReasonNotSpecified),
-					new LowerReadingReasonListItem(IndicatorReading.LowerReadingReason.LowerReasonTransformerRolledOver),
-					new LowerReadingReasonListItem(IndicatorReading.LowerReadingReason.LowerReasonPreviousReadingIncorrect)
+					new LowerReadingReasonListItem(IndicatorReading.LowerReadingReason.NotSpecified),
+					new LowerReadingReasonListItem(IndicatorReading.LowerReadingReason.MeterRollOver),
+					new LowerReadingReasonListItem(IndicatorReading.LowerReadingReason.PreviousReadingIncorrect)
 
 				});
 

@@ -14,8 +14,8 @@ using Gallenex.Mobile.Inspections.Collections;
 using Gallenex.Mobile.Inspections.Extensions;
 using Gallenex.Mobile.Inspections.Interfaces;
 using Gallenex.Mobile.Inspections.Model;
-using Gallenex.Mobile.Inspections.Model.Indicator;
-using Gallenex.Mobile.Inspections.Model.IndicatorReading;
+using static Gallenex.Mobile.Inspections.Model.Indicator;
+using static Gallenex.Mobile.Inspections.Model.IndicatorReading;
 using FreshMvvm;
 using Xamarin.Forms;
 
@@ -230,7 +230,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
 
 		public bool? IsCumulative => Parent.IsCumulative;
 		public bool IsStateOrValueNotDefault => ValueCollected.HasValue || Item?.State != null;
-		public bool IsVariableMeasurementPointsType => Parent?.Item?.IndicatorToRead?.MeasurementPointsType == MeasurementPointType.Variable;
+		public bool IsVariableMeasurementPointsType => Parent?.Item?.IndicatorToRead?.MeasurementPointsType == MeasurementPointType.evVariable;
 
 		private MeasurementPointReading _item;
 		/// <summary>
@@ -532,7 +532,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
 					// indicators: no value gives no state, and otherwise the first state whose
 					// range matches, or none. The state is set before the value so it is written
 					// first.
-					if (!Item.Loading && Parent.Item.IndicatorToRead.TypeOfValueMeasured != MeasurementValueType.Formula) 
+					if (!Item.Loading && Parent.Item.IndicatorToRead.TypeOfValueMeasured != MeasurementValueType.RuleBased) 
 					{
 						// IndicatorStates includes the null-state wrapper, and it is tested like
 						// the real states.

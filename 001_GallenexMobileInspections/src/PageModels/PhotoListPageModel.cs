@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using System.Collections.ObjectModel;
 using Gallenex.Mobile.Core.Collections;
 using Gallenex.Mobile.Core.Interfaces;
-using Gallenex.Mobile.Core.Exceptions;
 
 using Gallenex.Mobile.Inspections.Interfaces;
 using Gallenex.Mobile.Inspections.Collections;

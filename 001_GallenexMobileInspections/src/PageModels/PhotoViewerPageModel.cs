@@ -13,9 +13,7 @@ using Gallenex.Mobile.Inspections.Interfaces;
 using Gallenex.Mobile.Core.PageModels;
 using ColorPicker.Sliders;
 using Gallenex.Mobile.Core.Model;
-using Gallenex.Mobile.Inspections.Delegates;
 using System.IO;
-using Network = Gallenex.Mobile.Core.Network;
 
 namespace Gallenex.Mobile.Inspections.PageModels
 {

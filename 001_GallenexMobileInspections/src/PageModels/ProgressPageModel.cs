@@ -5,7 +5,6 @@ namespace Gallenex.Mobile.Inspections.PageModels
     using Gallenex.Mobile.Core.Interfaces;
     using Gallenex.Mobile.Core.Model;
     using Gallenex.Mobile.Core.PageModels;
-    using Gallenex.Mobile.Inspections.Dtos;
     using Gallenex.Mobile.Inspections.Interfaces;
     using Gallenex.Mobile.Inspections.Model;
     using FreshMvvm;

@@ -9,7 +9,6 @@ namespace Gallenex.Mobile.Inspections.PageModels
     using Gallenex.Mobile.Inspections.Model;
     using FreshMvvm;
     using Xamarin.Forms;
-    using Xamarin.Forms.Automation;
     using Xamarin.Forms.Xaml;
 
     public class ReadingColourPageModel<TINIT, TRINIT> : BaseInspectionsPageModel<TINIT, TRINIT>

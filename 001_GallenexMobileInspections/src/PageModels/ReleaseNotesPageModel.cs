@@ -6,13 +6,10 @@ namespace Gallenex.Mobile.Inspections.PageModels
     using Gallenex.Mobile.Core.Model;
     using Gallenex.Mobile.Core.PageModels;
     using Gallenex.Mobile.Core.Services;
-    using Gallenex.Mobile.Inspections.Dtos;
-    using Gallenex.Mobile.Inspections.Enumerators;
     using Gallenex.Mobile.Inspections.Interfaces;
     using FreshMvvm;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
-    using TaskOrientation = Enumerators.TaskOrientation;
 
     /// <summary>
     /// Release Notes Page.

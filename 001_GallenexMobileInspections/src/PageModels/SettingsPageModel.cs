@@ -1,5 +1,5 @@
 using Gallenex.Mobile.Core.Interfaces;
-using Gallenex.Mobile.Core.Model.SettingsBase;
+using static Gallenex.Mobile.Core.Model.SettingsBase;
 using Gallenex.Mobile.Core.Services;
 using Gallenex.Mobile.Inspections.Interfaces;
 using System;

@@ -1,14 +1,10 @@
 using System.Collections.Generic;
 using Gallenex.Mobile.Core.Controls;
 using Gallenex.Mobile.Core.Converters;
-using Gallenex.Mobile.Core.Helpers;
 using Gallenex.Mobile.Core.Interfaces;
 using Gallenex.Mobile.Inspections.Converters;
 using Gallenex.Mobile.Inspections.Interfaces;
-using Gallenex.Mobile.Inspections.Logging;
 using Gallenex.Mobile.Inspections.PageModels;
-using Gallenex.Mobile.Inspections.Settings;
-using Gallenex.Mobile.Inspections.Statics;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using AppResources = Gallenex.Mobile.Inspections.Resources;

@@ -249,5 +249,17 @@ namespace Gallenex.Mobile.Inspections.Pages
                 ? value
                 : Application.Current.Resources[key];
         }
+
+        /// <summary>
+        /// The row loader that InitializeComponent hands to the item template: it builds each row
+        /// through <see cref="LoadDataTemplate"/> of the page it belongs to.
+        /// </summary>
+        private sealed class ActivityItemTemplate
+        {
+            internal object[] parentValues;
+            internal ActivityListPage root;
+
+            internal object LoadDataTemplate() => root.LoadDataTemplate();
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using Gallenex.Mobile.Inspections.PageModels;
 using Xamarin.Forms;
 

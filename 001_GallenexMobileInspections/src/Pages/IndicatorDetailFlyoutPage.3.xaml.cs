@@ -1,4 +1,3 @@
-using Gallenex.Common.Extensions;
 using Gallenex.Mobile.Inspections.Controls;
 using Gallenex.Mobile.Inspections.Layout;
 using Gallenex.Mobile.Inspections.Model;

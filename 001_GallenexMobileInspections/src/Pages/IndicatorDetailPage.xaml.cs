@@ -3,7 +3,6 @@ using Gallenex.Mobile.Core.Converters;
 using Gallenex.Mobile.Core.Interfaces;
 using Gallenex.Mobile.Inspections.PageModels;
 using Gallenex.Mobile.Inspections.Templates;
-using Gallenex.Mobile.Inspections.Validation;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 

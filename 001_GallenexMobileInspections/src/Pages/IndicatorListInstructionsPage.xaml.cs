@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Input;
 using Gallenex.Mobile.Core.Controls;
-using Gallenex.Mobile.Core.Xaml;
 using Gallenex.Mobile.Inspections.Templates;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;

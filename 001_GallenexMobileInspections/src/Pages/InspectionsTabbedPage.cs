@@ -7,9 +7,7 @@ using Gallenex.Mobile.Core.Model;
 using Gallenex.Mobile.Core.Extensions;
 using Gallenex.Mobile.Core.Pages;
 using Gallenex.Mobile.Core.Converters;
-using Gallenex.Mobile.Core.Publishers;
 using Gallenex.Mobile.Core.Services;
-using Gallenex.Mobile.Core.Rests;
 using Gallenex.Mobile.Core.PageModels;
 using Gallenex.Mobile.Inspections.PageModels;
 
@@ -61,7 +59,7 @@ namespace Gallenex.Mobile.Inspections.Pages
                         // Insert the checksheet work request page
                         control.Children?.Add(new ChecksheetWorkRequestPage
                         {
-                            Title = Resources.ChecksheetWorkRequestTab,
+                            Title = Inspections.Resources.ChecksheetWorkRequestTab,
                             AutomationId = "checksheet_work_request_tab_id",
                             IconImageSource = (control.BindingContext as ChecksheetPageModel)?.WorkRequestIconSource
                         });
@@ -124,7 +122,7 @@ namespace Gallenex.Mobile.Inspections.Pages
                         // Insert the checksheet document page
                         control.Children?.Add(new ChecksheetDocumentPage
                         {
-                            Title = Resources.ChecksheetDocumentTab,
+                            Title = Inspections.Resources.ChecksheetDocumentTab,
                             AutomationId = "checksheet_document_tab_id",
                             IconImageSource = (control.BindingContext as ChecksheetPageModel)?.DocumentIconSource
                         });

@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using Gallenex.Mobile.Core.Model;
 using Gallenex.Mobile.Core.Services;
-using Gallenex.Mobile.Core.Rests;
 using Gallenex.Mobile.Core.Interfaces;
 using Gallenex.Mobile.Core.Extensions;
 using Gallenex.Mobile.Core.PageModels;
@@ -38,7 +37,7 @@ namespace Gallenex.Mobile.Inspections.Pages
             MapLocationErrorMessage = false;
             MapPositionErrorMessage = false;
 
-            Title = Resources.ChecksheetMapTab;
+            Title = Inspections.Resources.ChecksheetMapTab;
             
             var layout = new StackLayout();
             
@@ -63,8 +62,8 @@ namespace Gallenex.Mobile.Inspections.Pages
             });
             
             // Alerts sit above the map in the stack and take no room while their flag is false.
-            layout.Children.Add(CreateAlertView(nameof(MapLocationErrorMessage), Resources.ChecksheetMapTabLocationNotEnabled, LocationErrorCommand));
-            layout.Children.Add(CreateAlertView(nameof(MapPositionErrorMessage), Resources.ChecksheetMapTabNoPosition, PositionErrorCommand));
+            layout.Children.Add(CreateAlertView(nameof(MapLocationErrorMessage), Inspections.Resources.ChecksheetMapTabLocationNotEnabled, LocationErrorCommand));
+            layout.Children.Add(CreateAlertView(nameof(MapPositionErrorMessage), Inspections.Resources.ChecksheetMapTabNoPosition, PositionErrorCommand));
             layout.Children.Add(Map);
             
             // Zero spacing keeps hidden alerts from leaving gaps above the map.

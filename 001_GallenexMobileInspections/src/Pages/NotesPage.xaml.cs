@@ -1,5 +1,4 @@
 using Xamarin.Forms.Xaml;
-using Gallenex.Globalization;
 using Gallenex.Mobile.Inspections.PageModels;
 using Xamarin.Forms;
 

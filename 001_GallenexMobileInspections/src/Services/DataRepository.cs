@@ -47,8 +47,8 @@ namespace Gallenex.Mobile.Inspections.Services
 
             switch (forDataCollectionSet?.SourceDocumentType)
             {
-                case SourceDataCollectionDocument.OrderTask:
-                case SourceDataCollectionDocument.RouteTask:
+                case SourceDataCollectionDocument.StandardJob:
+                case SourceDataCollectionDocument.StandardTask:
                     // ReSharper disable once AssignNullToNotNullAttribute
                     var taskUniversalId = forDataCollectionSet?.AssignedStandardTask?.UniversalID ?? forDataCollectionSet?.AssignedStandardTaskId;
                     if (taskUniversalId is null)
@@ -66,7 +66,7 @@ namespace Gallenex.Mobile.Inspections.Services
                         standardTask.LastDownloadedAt = DateTime.UtcNow;
                     return standardTask;
 
-                case SourceDataCollectionDocument.WorkOrder:
+                case SourceDataCollectionDocument.WorkOrderTask:
                     // ReSharper disable once AssignNullToNotNullAttribute
                     var workOrderUniversalId = forDataCollectionSet?.AssignedWorkOrderTask?.UniversalID ?? forDataCollectionSet?.AssignedWorkOrderTaskId;
                     if (workOrderUniversalId is null)

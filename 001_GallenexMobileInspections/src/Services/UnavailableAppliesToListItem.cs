@@ -1,4 +1,4 @@
-using Gallenex.Mobile.Inspections.Model.IndicatorReading;
+using static Gallenex.Mobile.Inspections.Model.IndicatorReading;
 using System;
 using System.Collections.Generic;
 
@@ -20,16 +20,16 @@ namespace Gallenex.Mobile.Inspections.Services
             string text;
             switch (appliesTo)
             {
-                case UnavailableAppliesTo.AssetAndBelow:
+                case UnavailableAppliesTo.AllIndicatorsForThisAsset:
                     text = Resources.AppliesToAllIndicatorsForThisAsset;
                     break;
-                case UnavailableAppliesTo.Checksheet:
+                case UnavailableAppliesTo.AllIndicatorsOnThisChecksheet:
                     text = Resources.AppliesToAllIndicatorsOnThisChecksheet;
                     break;
-                case UnavailableAppliesTo.Indicator:
+                case UnavailableAppliesTo.ThisIndicatorOnly:
                     text = Resources.AppliesToThisIndicatorOnly;
                     break;
-                case UnavailableAppliesTo.SelectedAssets:
+                case UnavailableAppliesTo.AllSelectedAssets:
                     text = Resources.AppliesToSelectedAssets;
                     break;
                 case UnavailableAppliesTo.AllIndicatorsAssetAndBelow:
@@ -70,10 +70,10 @@ namespace Gallenex.Mobile.Inspections.Services
         private static readonly Lazy<List<UnavailableAppliesToListItem>> _appliesToList = new Lazy<List<UnavailableAppliesToListItem>>(() =>
             new List<UnavailableAppliesToListItem>()
             {
-                new UnavailableAppliesToListItem(UnavailableAppliesTo.Indicator),
-                new UnavailableAppliesToListItem(UnavailableAppliesTo.AssetAndBelow),
-                new UnavailableAppliesToListItem(UnavailableAppliesTo.Checksheet),
-                new UnavailableAppliesToListItem(UnavailableAppliesTo.SelectedAssets)
+                new UnavailableAppliesToListItem(UnavailableAppliesTo.ThisIndicatorOnly),
+                new UnavailableAppliesToListItem(UnavailableAppliesTo.AllIndicatorsForThisAsset),
+                new UnavailableAppliesToListItem(UnavailableAppliesTo.AllIndicatorsOnThisChecksheet),
+                new UnavailableAppliesToListItem(UnavailableAppliesTo.AllSelectedAssets)
             });
 
         public static List<UnavailableAppliesToListItem> AppliesToList => _appliesToList.Value;

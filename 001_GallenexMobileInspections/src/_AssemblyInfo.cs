@@ -1,1 +1,0 @@
-[assembly: Xamarin.Forms.Dependency(typeof(Gallenex.Mobile.Inspections.Features.DefaultDialogHandlingService))]
