@@ -16,7 +16,7 @@ namespace GALLENEX.Mobile.Common.Droid.Startup
             // relies on the experimental CarouselView being enabled.
             Forms.SetFlags(flags);
             Popup.Init(extends);
-            Platform.Init(extends, bundle);
+            Xamarin.Essentials.Platform.Init(extends, bundle);
             Forms.Init(extends, bundle);
         }
 

@@ -1,0 +1,278 @@
+// Stand-in for Xamarin.Forms' Android platform (Xamarin.Forms.Platform.Android.dll): the activity
+// that hosts the app, renderer bases, image source handlers and the colour/font extensions. Renderers
+// are created by the device screen for the elements they are registered for; they draw nothing.
+using System;
+using System.ComponentModel;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Xamarin.Forms.Internals;
+using AColor = Android.Graphics.Color;
+using AContext = Android.Content.Context;
+using ABitmap = Android.Graphics.Bitmap;
+using Bundle = Android.OS.Bundle;
+
+namespace Xamarin.Forms.Platform.Android
+{
+    public class FormsAppCompatActivity : global::Android.App.Activity
+    {
+        enum State { None, Create, Start, Restart, Resume, Pause, Stop, Destroy }
+
+        State previous, current;
+        Application application;
+
+        protected void LoadApplication(Application application)
+        {
+            this.application = application ?? throw new ArgumentNullException(nameof(application));
+            Application.SetCurrentApplication(application);
+            global::Android.DeviceScreen.Current?.Load(this, application);
+        }
+
+        protected internal override void OnCreate(Bundle savedInstanceState) { base.OnCreate(savedInstanceState); Move(State.Create); }
+        protected internal override void OnStart() { base.OnStart(); Move(State.Start); }
+        protected internal override void OnRestart() { base.OnRestart(); Move(State.Restart); }
+        protected internal override void OnResume() { base.OnResume(); Move(State.Resume); }
+        protected internal override void OnPause() { base.OnPause(); Move(State.Pause); }
+        protected internal override void OnStop() { base.OnStop(); Move(State.Stop); }
+        protected internal override void OnDestroy() { base.OnDestroy(); Move(State.Destroy); }
+
+        /// <summary>The application hears start, resume and sleep from the activity's lifecycle, as on Android.</summary>
+        void Move(State next)
+        {
+            previous = current;
+            current = next;
+            if (previous == State.Create && next == State.Start)
+            {
+                application?.SendStart();
+            }
+            else if (previous == State.Restart && next == State.Start)
+            {
+                application?.SendResume();
+            }
+            else if (previous == State.Pause && next == State.Stop)
+            {
+                application?.SendSleep();
+            }
+        }
+
+        /// <summary>Back goes to the top modal page or the main page; unhandled, the activity's own back runs.</summary>
+        public override void OnBackPressed()
+        {
+            var main = application?.MainPage;
+            var modal = main?.Navigation.ModalStack.LastOrDefault();
+            var root = modal ?? main;
+            if (root != null && root.SendBackButtonPressed())
+            {
+                return;
+            }
+
+            if (modal != null)
+            {
+                main.Navigation.PopModalAsync();
+                return;
+            }
+
+            base.OnBackPressed();
+        }
+    }
+
+    public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
+    {
+        public ElementChangedEventArgs(TElement oldElement, TElement newElement)
+        {
+            OldElement = oldElement;
+            NewElement = newElement;
+        }
+
+        public TElement OldElement { get; }
+
+        public TElement NewElement { get; }
+    }
+
+    public class VisualElementChangedEventArgs : ElementChangedEventArgs<VisualElement>
+    {
+        public VisualElementChangedEventArgs(VisualElement oldElement, VisualElement newElement) : base(oldElement, newElement) { }
+    }
+
+    public interface IVisualElementRenderer : IRegisterable, IDisposable
+    {
+        VisualElement Element { get; }
+
+        global::Android.Views.View View { get; }
+
+        event EventHandler<VisualElementChangedEventArgs> ElementChanged;
+
+        void SetElement(VisualElement element);
+    }
+
+    public abstract class VisualElementRenderer<TElement> : global::Android.Views.ViewGroup, IVisualElementRenderer where TElement : VisualElement
+    {
+        protected VisualElementRenderer(AContext context) : base(context) { }
+
+        public TElement Element { get; private set; }
+
+        VisualElement IVisualElementRenderer.Element => Element;
+
+        public global::Android.Views.View View => this;
+
+        public global::Android.Views.ViewGroup ViewGroup => this;
+
+        public event EventHandler<VisualElementChangedEventArgs> ElementChanged;
+
+        void IVisualElementRenderer.SetElement(VisualElement element) => SetElement((TElement)element);
+
+        public void SetElement(TElement element)
+        {
+            var old = Element;
+            if (old != null)
+            {
+                old.PropertyChanged -= OnPropertyChanged;
+            }
+
+            Element = element;
+            if (element != null)
+            {
+                element.PropertyChanged += OnPropertyChanged;
+            }
+
+            OnElementChanged(new ElementChangedEventArgs<TElement>(old, element));
+        }
+
+        void OnPropertyChanged(object sender, PropertyChangedEventArgs e) => OnElementPropertyChanged(sender, e);
+
+        protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e)
+            => ElementChanged?.Invoke(this, new VisualElementChangedEventArgs(e.OldElement, e.NewElement));
+
+        protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e) { }
+
+        public void Dispose() => SetElement(null);
+    }
+
+    public abstract class ViewRenderer<TView, TNativeView> : VisualElementRenderer<TView>
+        where TView : View where TNativeView : global::Android.Views.View
+    {
+        protected ViewRenderer(AContext context) : base(context) { }
+
+        public TNativeView Control { get; private set; }
+
+        protected virtual TNativeView CreateNativeControl() => default;
+
+        protected void SetNativeControl(TNativeView control)
+        {
+            Control = control;
+            AddView(control);
+        }
+    }
+
+    public class SearchBarRenderer : ViewRenderer<SearchBar, global::Android.Widget.SearchView>
+    {
+        public SearchBarRenderer(AContext context) : base(context) { }
+
+        protected override global::Android.Widget.SearchView CreateNativeControl() => new global::Android.Widget.SearchView(Context);
+
+        protected override void OnElementChanged(ElementChangedEventArgs<SearchBar> e)
+        {
+            base.OnElementChanged(e);
+            if (e.NewElement != null && Control == null)
+            {
+                SetNativeControl(CreateNativeControl());
+            }
+
+            if (Control != null && e.NewElement != null)
+            {
+                Control.QueryHint = e.NewElement.Placeholder;
+                Control.SetQuery(e.NewElement.Text, false);
+            }
+        }
+    }
+
+    public class WebViewRenderer : ViewRenderer<WebView, global::Android.Webkit.WebView>
+    {
+        public WebViewRenderer(AContext context) : base(context) { }
+
+        protected override global::Android.Webkit.WebView CreateNativeControl() => new global::Android.Webkit.WebView(Context);
+
+        protected override void OnElementChanged(ElementChangedEventArgs<WebView> e)
+        {
+            base.OnElementChanged(e);
+            if (e.NewElement != null && Control == null)
+            {
+                var web = CreateNativeControl();
+                web.Settings.JavaScriptEnabled = true;
+                web.Settings.DomStorageEnabled = true;
+                SetNativeControl(web);
+            }
+        }
+    }
+
+    public abstract class ItemsViewRenderer<TItemsView> : VisualElementRenderer<TItemsView> where TItemsView : ItemsView
+    {
+        protected ItemsViewRenderer(AContext context) : base(context) { }
+
+        public virtual void OnChildAttachedToWindow(global::Android.Views.View child) { }
+    }
+
+    public class CarouselViewRenderer : ItemsViewRenderer<ItemsView>
+    {
+        /// <summary>A pending jump to a position (-1: none); the head's fix reads and clears it by name.</summary>
+        private int _gotoPosition = -1;
+
+        public CarouselViewRenderer(AContext context) : base(context) { }
+    }
+
+    public interface IImageSourceHandler : IRegisterable
+    {
+        Task<ABitmap> LoadImageAsync(ImageSource imagesource, AContext context, CancellationToken cancelationToken = default);
+    }
+
+    /// <summary>Draws a FontImageSource's glyph into a bitmap (size in dp, colour white when unset).</summary>
+    public sealed class FontImageSourceHandler : IImageSourceHandler
+    {
+        public Task<ABitmap> LoadImageAsync(ImageSource imagesource, AContext context, CancellationToken cancelationToken = default)
+        {
+            if (!(imagesource is FontImageSource font) || string.IsNullOrEmpty(font.Glyph))
+            {
+                return Task.FromResult<ABitmap>(null);
+            }
+
+            var paint = new global::Android.Graphics.Paint
+            {
+                TextSize = global::Android.Util.TypedValue.ApplyDimension(global::Android.Util.ComplexUnitType.Dip, (float)font.Size, context.Resources.DisplayMetrics),
+                Color = (font.Color != Color.Default ? font.Color : Color.White).ToAndroid(),
+                AntiAlias = true,
+            };
+            paint.SetTypeface(FontExtensions.ToTypeFace(font.FontFamily, FontAttributes.None));
+            var width = Math.Max(1, (int)(paint.MeasureText(font.Glyph) + .5f));
+            var baseline = (int)(-paint.Ascent() + .5f);
+            var bitmap = ABitmap.CreateBitmap(width, Math.Max(1, (int)(baseline + paint.Descent() + .5f)), ABitmap.Config.Argb8888);
+            new global::Android.Graphics.Canvas(bitmap).DrawText(font.Glyph, 0, baseline, paint);
+            return Task.FromResult(bitmap);
+        }
+    }
+
+    public static class ColorExtensions
+    {
+        static int Byte(double component) => (int)Math.Round(Math.Clamp(component, 0, 1) * 255);
+
+        public static AColor ToAndroid(this Color self) => new AColor(Byte(self.R), Byte(self.G), Byte(self.B), Byte(self.A));
+    }
+
+    public static class FontExtensions
+    {
+        /// <summary>The typeface of a font family: an [ExportFont] font of the app, else the system's family of that name.</summary>
+        public static global::Android.Graphics.Typeface ToTypeFace(string fontFamily, FontAttributes attr = FontAttributes.None)
+        {
+            var style = (attr.HasFlag(FontAttributes.Bold) ? global::Android.Graphics.TypefaceStyle.Bold : 0)
+                | (attr.HasFlag(FontAttributes.Italic) ? global::Android.Graphics.TypefaceStyle.Italic : 0);
+            if (string.IsNullOrEmpty(fontFamily))
+            {
+                return global::Android.Graphics.Typeface.Default;
+            }
+
+            var (hasFont, path) = FontRegistrar.HasFont(fontFamily);
+            return hasFont && path != null
+                ? global::Android.Graphics.Typeface.CreateFromFile(path)
+                : global::Android.Graphics.Typeface.Create(fontFamily, style);
+        }
+    }
+}
