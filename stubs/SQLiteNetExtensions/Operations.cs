@@ -1,6 +1,7 @@
 // Replacement for the relationship operations of SQLiteNetExtensions 2.x and SQLiteNetExtensions.Async 2.x
 // (not served), on sqlite-net: reads ManyToOne / OneToMany / TextBlob properties of a row and writes a row with
-// its children, recursively over the relationships marked CascadeRead / CascadeInsert.
+// its children, recursively over the relationships marked CascadeRead / CascadeInsert, or with its ManyToOne
+// foreign keys only (InsertOrReplaceWithReferencesOne, for the ReferencesOne attribute of the models).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -140,6 +141,23 @@ namespace SQLiteNetExtensions.Extensions
         public static void UpdateWithChildren(this SQLiteConnection conn, object element)
         {
             conn.RunInTransaction(() => Write(conn, element, false, new HashSet<object>(), false));
+        }
+
+        /// <summary>Writes the row after refreshing its ManyToOne foreign keys (and TextBlobs); no related row is written.</summary>
+        public static void InsertOrReplaceWithReferencesOne(this SQLiteConnection conn, object element)
+        {
+            RefreshForeignKeys(conn, element);
+            conn.InsertOrReplace(element);
+        }
+
+        public static void InsertOrReplaceAllWithReferencesOne(this SQLiteConnection conn, IEnumerable elements)
+        {
+            conn.RunInTransaction(() =>
+            {
+                foreach (var element in elements)
+                    if (element != null)
+                        conn.InsertOrReplaceWithReferencesOne(element);
+            });
         }
 
         static void Write(SQLiteConnection conn, object element, bool recursive, HashSet<object> visited, bool replace)
