@@ -42,7 +42,7 @@ namespace Android
         readonly List<Dialog> dialogs = new List<Dialog>();
         readonly List<Exception> errors = new List<Exception>();
         UiLoop loop;
-        Frame frame = new Frame();
+        Snapshot frame = new Snapshot();
         TaskCompletionSource<string> gallery;
         bool background, ended;
 
@@ -109,14 +109,23 @@ namespace Android
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (_, a) => dialogs.Add(Dialog.Alert(a)));
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (_, a) => dialogs.Add(Dialog.Sheet(a)));
             MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (_, a) => dialogs.Add(Dialog.Prompt(a)));
-            loop.Invoke(() =>
+            try
             {
-                Activity = activity ?? throw new ArgumentNullException(nameof(activity));
-                activity.Intent = intent ?? new Intent(Intent.ActionMain);
-                activity.OnCreate(savedInstanceState);
-                activity.OnStart();
-                activity.OnResume();
-            });
+                loop.Invoke(() =>
+                {
+                    Activity = activity ?? throw new ArgumentNullException(nameof(activity));
+                    activity.Intent = intent ?? new Intent(Intent.ActionMain);
+                    activity.OnCreate(savedInstanceState);
+                    activity.OnStart();
+                    activity.OnResume();
+                });
+            }
+            catch
+            {
+                Stop();
+                throw;
+            }
+
             return Show(null);
         }
 
@@ -263,14 +272,17 @@ namespace Android
         {
             var started = Environment.TickCount64;
             string previous = null;
-            Frame current = null;
+            Snapshot current = null;
             while (loop != null)
             {
-                if (loop.IsIdle(SettleTime, BusyTimeout, WaitingForUser) || Environment.TickCount64 - started > MaxWait.TotalMilliseconds)
+                // After two seconds a steady screen is enough, so chatty timers cannot hold the screen back.
+                var elapsed = Environment.TickCount64 - started;
+                var late = elapsed > MaxWait.TotalMilliseconds;
+                if (late || loop.IsIdle(elapsed > 2000 ? TimeSpan.FromMilliseconds(20) : SettleTime, BusyTimeout, WaitingForUser))
                 {
-                    var (changed, next) = loop.Invoke(() => (SyncPages(), Render()), quiet: true);
+                    var (changed, next) = loop.Invoke(() => (SyncPages(), SafeRender()), quiet: true);
                     current = next;
-                    if ((!changed && next.Text == previous) || Environment.TickCount64 - started > MaxWait.TotalMilliseconds)
+                    if ((!changed && next.Text == previous) || late)
                     {
                         break;
                     }
@@ -296,6 +308,21 @@ namespace Android
             output.WriteLine(LastScreen);
             output.Flush();
             return LastScreen;
+        }
+
+        Snapshot SafeRender()
+        {
+            try
+            {
+                return Render();
+            }
+            catch (Exception e)
+            {
+                Crash(e);
+                var broken = new Snapshot();
+                broken.Lines.AppendLine($"=== (the screen could not be drawn: {e.GetType().Name}) ===");
+                return broken;
+            }
         }
 
         void Execute(string command)

@@ -26,7 +26,7 @@ namespace Android
         readonly ConditionalWeakTable<ImageSource, object> drawnIcons = new();
         List<Page> shown = new List<Page>();
 
-        sealed class Frame
+        sealed class Snapshot
         {
             public readonly StringBuilder Lines = new StringBuilder();
             public readonly List<Target> Targets = new List<Target>();
@@ -145,9 +145,9 @@ namespace Android
             catch (Exception e) { Crash(e); }
         }
 
-        Frame Render()
+        Snapshot Render()
         {
-            var f = new Frame();
+            var f = new Snapshot();
             if (ended)
             {
                 f.Lines.AppendLine("=== (the app has ended) ===");
@@ -223,7 +223,7 @@ namespace Android
             _ => string.IsNullOrEmpty(page.Title) ? $"({page.GetType().Name})" : page.Title,
         };
 
-        void RenderPage(Frame f, Page page)
+        void RenderPage(Snapshot f, Page page)
         {
             switch (page)
             {
@@ -250,7 +250,7 @@ namespace Android
         }
 
         /// <summary>Prints an element (or, inside a list item, adds it to the item's parts) and its visible children.</summary>
-        void RenderElement(Frame f, Element element, List<string> parts)
+        void RenderElement(Snapshot f, Element element, List<string> parts)
         {
             if (element is VisualElement visual)
             {
@@ -375,7 +375,7 @@ namespace Android
             }
         }
 
-        void RenderCarousel(Frame f, CarouselView carousel)
+        void RenderCarousel(Snapshot f, CarouselView carousel)
         {
             var items = Enumerate(carousel.ItemsSource);
             f.Carousels.Add(carousel);
@@ -386,7 +386,7 @@ namespace Android
             }
         }
 
-        void RenderItems(Frame f, Element owner, IEnumerable source, DataTemplate template, IEnumerable<object> selected)
+        void RenderItems(Snapshot f, Element owner, IEnumerable source, DataTemplate template, IEnumerable<object> selected)
         {
             var items = Enumerate(source);
             if (items.Count == 0 && owner is ItemsView withEmpty && (withEmpty.EmptyView != null || withEmpty.EmptyViewTemplate != null))
@@ -431,7 +431,7 @@ namespace Android
             }
         }
 
-        void RenderBindableItems(Frame f, Layout layout)
+        void RenderBindableItems(Snapshot f, Layout layout)
         {
             var i = 0;
             foreach (var child in ((IElementController)layout).LogicalChildren.OfType<View>().Where(c => c.IsVisible))
