@@ -1,8 +1,7 @@
 using System;
 using System.Threading.Tasks;
-using Gallenex.Mobile.Core.Interfaces;
 
-namespace Gallenex.Mobile.Core.Services
+namespace Gallenex.Mobile.Core.Interfaces
 {
     /// <summary>
     /// A command over an asynchronous or plain action. An exception thrown by the action is handed to
