@@ -78,17 +78,8 @@ namespace Xamarin.Forms.Platform.Android
 
         public OSAppTheme RequestedTheme => OSAppTheme.Light;
 
-        public void BeginInvokeOnMainThread(Action action)
-        {
-            if (Screen == null)
-            {
-                action();
-            }
-            else
-            {
-                Screen.Post(action);
-            }
-        }
+        /// <summary>Queues the action on the device screen's UI thread; with no screen running (the app has ended) it is dropped.</summary>
+        public void BeginInvokeOnMainThread(Action action) => Screen?.Post(action);
 
         public Ticker CreateTicker() => new DeviceTicker();
 
@@ -165,7 +156,11 @@ namespace Xamarin.Forms.Platform.Android
         Timer timer;
 
         protected override void EnableTimer()
-            => timer ??= new Timer(_ => Device.BeginInvokeOnMainThread(() => SendSignals(-1)), null, 16, 16);
+            => timer ??= new Timer(_ =>
+            {
+                if (global::Android.DeviceScreen.Current == null) DisableTimer();
+                else Device.BeginInvokeOnMainThread(() => SendSignals(-1));
+            }, null, 16, 16);
 
         protected override void DisableTimer()
         {
