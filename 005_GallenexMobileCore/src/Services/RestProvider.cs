@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -51,9 +52,9 @@ namespace Gallenex.Mobile.Core.Services
             {
                 return await SendAsync<T>(HttpMethod.Get, relativeUri, null, authenticated, WriteSettings).ConfigureAwait(false);
             }
-            catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException || e is JsonException || e is InvalidOperationException)
+            catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException || e is JsonException)
             {
-                trace?.TrackException(e, new System.Collections.Generic.Dictionary<string, string> { { "Get", relativeUri } });
+                trace?.TrackException(e, new Dictionary<string, string> { { "Get", relativeUri } });
                 return default;
             }
         }
@@ -64,9 +65,9 @@ namespace Gallenex.Mobile.Core.Services
             {
                 return await SendAsync<T>(HttpMethod.Post, relativeUri, payload, authenticated, upload ? UploadSettings : WriteSettings).ConfigureAwait(false);
             }
-            catch (Exception e) when (!throwOnError && (e is HttpRequestException || e is TaskCanceledException || e is JsonException || e is InvalidOperationException))
+            catch (Exception e) when (!throwOnError && (e is HttpRequestException || e is TaskCanceledException || e is JsonException))
             {
-                trace?.TrackException(e, new System.Collections.Generic.Dictionary<string, string> { { "Post", relativeUri } });
+                trace?.TrackException(e, new Dictionary<string, string> { { "Post", relativeUri } });
                 return default;
             }
         }
@@ -75,10 +76,12 @@ namespace Gallenex.Mobile.Core.Services
         {
             var session = SessionManager.Instance;
             var login = session.LoginInfo;
-            if (string.IsNullOrEmpty(login?.ServerAddress))
-                throw new InvalidOperationException("Not signed in to a server.");
-            if (authenticated && (login.AccessToken == null || session.HasExpired(login, DateTime.UtcNow)))
-                throw new InvalidOperationException("The session has ended.");
+            if (string.IsNullOrEmpty(login?.ServerAddress) || authenticated && (login.AccessToken == null || session.HasExpired(login, DateTime.UtcNow)))
+            {
+                // No call is made without a live login.
+                trace?.TrackEvent<RestProvider>("Not signed in", new Dictionary<string, string> { { "Uri", relativeUri } });
+                return default;
+            }
 
             using (var request = new HttpRequestMessage(method, Combine(login.ServerAddress, relativeUri)))
             {
