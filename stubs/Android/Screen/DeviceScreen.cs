@@ -346,7 +346,10 @@ namespace Android
             {
                 case "": return;
                 case "help": Notice(Help); return;
-                case "wait": Thread.Sleep(TimeSpan.FromSeconds(double.Parse(rest, System.Globalization.CultureInfo.InvariantCulture))); return;
+                case "wait":
+                    if (double.TryParse(rest, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var seconds)) Thread.Sleep(TimeSpan.FromSeconds(seconds));
+                    else Notice("wait how many seconds?");
+                    return;
                 case "quit": ended = true; return;
                 case "offline": loop.Invoke(() => Essentials.Connectivity.SetNetworkAccess(Essentials.NetworkAccess.None)); return;
                 case "online": loop.Invoke(() => Essentials.Connectivity.SetNetworkAccess(Essentials.NetworkAccess.Internet)); return;

@@ -176,15 +176,15 @@ namespace Android
             var tools = chain.SelectMany(p => p.ToolbarItems).ToList();
             if (tools.Count > 0)
             {
-                string Show(ToolbarItem t)
+                string Tool(ToolbarItem t)
                 {
                     var text = string.IsNullOrEmpty(t.Text) ? ImageName(t.IconImageSource) : t.Text;
                     f.Add(t, text, numbered: false);
                     return $"[{text}]" + (t.IsEnabled ? string.Empty : "(off)");
                 }
 
-                var primary = tools.Where(t => t.Order != ToolbarItemOrder.Secondary).Select(Show).ToList();
-                var menu = tools.Where(t => t.Order == ToolbarItemOrder.Secondary).Select(Show).ToList();
+                var primary = tools.Where(t => t.Order != ToolbarItemOrder.Secondary).Select(Tool).ToList();
+                var menu = tools.Where(t => t.Order == ToolbarItemOrder.Secondary).Select(Tool).ToList();
                 f.Lines.AppendLine("toolbar: " + string.Join(" ", primary) + (menu.Count > 0 ? "   menu: " + string.Join(" ", menu) : string.Empty));
             }
 
