@@ -1,39 +1,216 @@
-// COMPILE STUB for the non-UI half of the core: CoreApp belongs to the UI half, whose writer replaces this file.
-// Signatures as 001's App uses them (gaps/core-services.md §2.2).
 using System;
+using System.Threading;
+using System.Threading.Tasks;
 using FreshMvvm;
+using FreshTinyIoC;
+using Gallenex.Mobile.Core.Barcodes;
+using Gallenex.Mobile.Core.Database;
 using Gallenex.Mobile.Core.Interfaces;
+using Gallenex.Mobile.Core.PageModels;
+using Gallenex.Mobile.Core.Services;
+using Gallenex.Mobile.Core.Styles;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 
 namespace Gallenex.Mobile.Core
 {
+    /// <summary>
+    /// The base of the app (the root of App.xaml): registers the core's services, loads the theme and styles,
+    /// and shows the sign-in page until somebody is signed in, then the app's root page model in a navigation
+    /// container (<see cref="SetupNavigationStack{TPageModel}"/>). Logout and the end of a session come back to
+    /// the sign-in page (<see cref="ShowLogin"/>).
+    /// </summary>
     public abstract class CoreApp : Application, ICoreApp
     {
+        private Func<Page> createRoot;
+        private FreshNavigationContainer root;
+
+        /// <param name="linkLocation">The deep link's target ("computer", "activity", "checksheet", "indicator"), for IPlatform.</param>
+        /// <param name="linkQueries">The deep link's query (<c>key=value&amp;…</c>).</param>
         protected CoreApp(string linkLocation = null, string linkQueries = null)
         {
+            RegisterServices(linkLocation, linkQueries);
+            var settings = FreshIOC.Container.Resolve<IUserSettings>();
+            if (settings is UserSettings stored && RequestedTheme == OSAppTheme.Dark)
+                stored.CurrentTheme = new Theme(OSAppTheme.Dark);
+            CoreStyles.Load(Resources, settings.CurrentTheme);
+            settings.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(IUserSettings.CurrentTheme))
+                    settings.CurrentTheme?.ApplyTo(Resources);
+            };
         }
 
+        /// <summary>The model types the app's database keeps a table for.</summary>
         public abstract ITableTypeProvider TableTypeProvider { get; }
 
-        public static ISQLiteInstance SQL => FreshIOC.Container.Resolve<ISQLiteInstance>();
+        public static ISQLiteInstance SQL => Service<ISQLiteInstance>();
 
-        public static ISecure SecureStorage => FreshIOC.Container.Resolve<ISecure>();
+        public static ISecure SecureStorage => Service<ISecure>();
 
-        public static IServerFlags ServerFlags => FreshIOC.Container.Resolve<IServerFlags>();
+        public static IServerFlags ServerFlags => Service<IServerFlags>();
 
-        public static IEventTrace Trace => FreshIOC.Container.Resolve<IEventTrace>();
+        public static IEventTrace Trace => Service<IEventTrace>();
 
+        /// <summary>The title of the sign-in page and the About popup.</summary>
         public string AppTitle { get; set; }
 
+        /// <summary>Set when the app resumes; the next page model to appear checks the session and clears it.</summary>
         public static bool IsResuming { get; set; }
 
+        /// <summary>Raised when the app resumes (by this class's OnResume).</summary>
         public event EventHandler Resumed;
 
-        protected void OnStartCommon(string appCenterSecret)
+        /// <summary>
+        /// Builds the navigation: the sign-in page when nobody is signed in (or the session has ended), otherwise
+        /// <typeparamref name="TPageModel"/>'s page in a navigation container. Call once the services are registered.
+        /// </summary>
+        public void SetupNavigationStack<TPageModel>() where TPageModel : FreshBasePageModel
         {
+            createRoot = () => FreshPageModelResolver.ResolvePageModel<TPageModel>();
+            root = null;
+            var login = FreshIOC.Container.Resolve<ILoginProvider>();
+            if (Task.Run(login.GetAndValidateLoginInfo).GetAwaiter().GetResult() != null)
+                ShowRoot();
+            else
+                MainPage = FreshPageModelResolver.ResolvePageModel<LoginPageModel>();
         }
 
-        public void SetupNavigationStack<TPageModel>() where TPageModel : FreshBasePageModel
+        /// <summary>Shows the root page (after sign-in); the same root page model is shown again after a later sign-in.</summary>
+        public void ShowRoot()
+        {
+            if (createRoot == null)
+                throw new InvalidOperationException("SetupNavigationStack has not been called.");
+            BasePageModel.LoggingOut = false;
+            if (root == null)
+                root = new FreshNavigationContainer(createRoot(), Constants.DefaultNavigationServiceName);
+            else
+                FreshIOC.Container.Register<IFreshNavigationService>(root, root.NavigationServiceName);
+            MainPage = root;
+        }
+
+        /// <summary>Closes popups and modal pages, pops to the root and shows the sign-in page with <paramref name="message"/>.</summary>
+        public async Task ShowLogin(string message = null)
+        {
+            BasePageModel.LoggingOut = true;
+            while (PopupNavigation.Instance.PopupStack.Count > 0)
+                await PopupNavigation.Instance.PopAsync(false);
+            while (MainPage?.Navigation.ModalStack.Count > 0)
+                await MainPage.Navigation.PopModalAsync(false);
+            if (root != null && root.Navigation.NavigationStack.Count > 1)
+                await root.PopToRootAsync(false);
+            MainPage = FreshPageModelResolver.ResolvePageModel<LoginPageModel>(message);
+        }
+
+        /// <summary>Common start-up: reports the start (telemetry goes to the log; <paramref name="appCenterSecret"/> is not used).</summary>
+        protected void OnStartCommon(string appCenterSecret)
+        {
+            Trace?.TrackEvent<CoreApp>("Start", new System.Collections.Generic.Dictionary<string, string>
+            {
+                { "App", AppTitle }, { "Version", AppInfo.VersionString }, { "Platform", Device.RuntimePlatform },
+            });
+        }
+
+        protected override void OnResume()
+        {
+            IsResuming = true;
+            Resumed?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Registers the core's services. The deep link always replaces IPlatform; every other service is
+        /// registered only when nobody (the platform, a test) has registered one before, so the Android head's
+        /// scanner, NFC, managed configuration and permission are kept.
+        /// </summary>
+        private void RegisterServices(string linkLocation, string linkQueries)
+        {
+            var ioc = FreshIOC.Container;
+            ioc.Register<IPlatform>(new PlatformService(linkLocation, linkQueries));
+            Default<IEventTrace, EventTrace>();
+            if (!Registered<ISQLiteInstance>())
+                ioc.Register<ISQLiteInstance>(new SQLiteInstance(TableTypeProvider));
+            Default<ISecure, SecureStorageService>();
+            Default<IUsageTimer, UsageTimer>();
+            Default<IIOC, IocService>();
+            Default<IConnection, ConnectionService>();
+            Default<IFile, FileService>();
+            Default<IImageManager, ImageManager>();
+            Default<IMedia, CustomMedia>();
+            Default<IPermissionChecker, PermissionChecker>();
+            Default<IRestProvider, RestProvider>();
+            Default<ILoginProvider, LoginProvider>();
+            Default<IBarcodeReader, NoBarcodeReader>();
+            Default<INfc, NoNfc>();
+            Default<IManagedConfigurationWrapper, NoManagedConfiguration>();
+            Default<IReadMediaImagesPermission, ReadMediaImagesPermission>();
+            if (!Registered<IServerFlags>())
+                ioc.Register<IServerFlags>(Stored<ServerFlags>() ?? new ServerFlags());
+            if (!Registered<IUserSettings>())
+            {
+                var settings = Stored<UserSettings>() ?? new UserSettings();
+                ioc.Register<IUserSettings>(settings);
+                if (settings.SessionDuration > 0)
+                    SessionManager.Instance.SessionDuration = TimeSpan.FromHours(settings.SessionDuration.Value);
+            }
+        }
+
+        private static bool Registered<T>() => FreshTinyIoCContainer.Current.CanResolve(typeof(T));
+
+        private static void Default<TInterface, TImplementation>() where TInterface : class where TImplementation : class, TInterface
+        {
+            if (!Registered<TInterface>())
+                FreshIOC.Container.Register<TInterface, TImplementation>().AsSingleton();
+        }
+
+        private static T Service<T>() where T : class => Registered<T>() ? FreshIOC.Container.Resolve<T>() : null;
+
+        /// <summary>The stored single row of <typeparamref name="T"/>, or null.</summary>
+        private static T Stored<T>() where T : class, new()
+        {
+            try
+            {
+                var sql = FreshIOC.Container.Resolve<ISQLiteInstance>();
+                return Task.Run(() => sql.GetFirstResult<T>()).GetAwaiter().GetResult();
+            }
+            catch (Exception e)
+            {
+                Trace?.TrackException(e);
+                return null;
+            }
+        }
+
+        /// <summary>No scanner: scans never come.</summary>
+        private sealed class NoBarcodeReader : IBarcodeReader
+        {
+            public void RegisterBarcodeListener(IBarcodeListener listener) { }
+
+            public void UnregisterBarcodeListener(IBarcodeListener listener) { }
+
+            public Task ScanAsync(IBarcodeListener listener) => Task.CompletedTask;
+
+            public void Uninitialize() { }
+        }
+
+        /// <summary>No NFC: the NFC pages say so.</summary>
+        private sealed class NoNfc : INfc
+        {
+            public bool IsAvailable => false;
+
+            public Task<NfcResult> ReadTagAsync(CancellationToken cancellationToken) => Task.FromResult(new NfcResult());
+
+            public Task<NfcResult> WriteTagAsync(string payload, CancellationToken cancellationToken) => Task.FromResult(new NfcResult());
+        }
+
+        /// <summary>No device management: nothing is configured.</summary>
+        private sealed class NoManagedConfiguration : IManagedConfigurationWrapper
+        {
+            public string GetSettingsJson() => null;
+
+            public IUserSettings GetSettingsIndividually() => null;
+        }
+
+        private sealed class ReadMediaImagesPermission : Permissions.Photos, IReadMediaImagesPermission
         {
         }
     }
