@@ -7,6 +7,8 @@ using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
 using View = Android.Views.View;
 
+[assembly: ExportRenderer(typeof(CarouselView), typeof(GALLENEX.Mobile.Common.Droid.Renderers.CarouselViewRendererFix))]
+
 namespace GALLENEX.Mobile.Common.Droid.Renderers
 {
     [Preserve(AllMembers = true)]
