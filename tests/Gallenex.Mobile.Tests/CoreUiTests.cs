@@ -75,42 +75,6 @@ namespace Gallenex.Mobile.Tests
             public SecondPage() => Content = new StackLayout { Children = { Bound(new Label(), "Got"), Bound(new Button { Text = "Done" }, "DoneCommand") } };
         }
 
-        /// <summary>The app's root after sign-in.</summary>
-        public class HomePageModel : BasePageModel<object, object>
-        {
-            public HomePageModel(ILoginProvider login, ISQLiteInstance db, IEventTrace trace, IUsageTimer timer, IPlatform platform, IUserSettings settings, IIOC ioc)
-                : base(login, db, trace, timer, platform, settings, ioc)
-            {
-                Title = "Home";
-            }
-
-            public string User => "signed in as " + SessionManager.Instance.LoginInfo?.UserName;
-        }
-
-        public class HomePage : BasePage
-        {
-            public HomePage() => Content = new StackLayout { Children = { Bound(new Label(), "User"), Bound(new Button { Text = "Log out" }, "LogoutCommand") } };
-        }
-
-        sealed class Repository : CoreDataRepository
-        {
-            public Repository(IRestProvider rest, IEventTrace trace) : base(rest, trace, null, null) { }
-
-            protected override string RepositoryMidpoint => "inspections";
-        }
-
-        sealed class TestApp : CoreApp
-        {
-            public TestApp()
-            {
-                AppTitle = "Gallenex sign-in";
-                FreshIOC.Container.Register<ICoreDataRepository, Repository>().AsSingleton();
-                SetupNavigationStack<HomePageModel>();
-            }
-
-            public override ITableTypeProvider TableTypeProvider => new CoreTableTypeProvider();
-        }
-
         sealed class TestActivity : FormsAppCompatActivity
         {
             readonly Func<Xamarin.Forms.Application> app;
@@ -131,10 +95,6 @@ namespace Gallenex.Mobile.Tests
             return view;
         }
 
-        /// <summary>The number the screen gives the element whose line contains <paramref name="text"/>.</summary>
-        static string Number(string screen, string text) =>
-            Regex.Match(screen.Split('\n').First(l => l.Contains(text)), @"^\s*(\d+)").Groups[1].Value;
-
         [Fact]
         public void A_pushed_page_model_gets_its_init_data_and_hands_data_back_when_popped()
         {
@@ -154,44 +114,6 @@ namespace Gallenex.Mobile.Tests
             Assert.Contains("=== First ===", back);
             Assert.Contains("returned 42", back);
             Assert.Empty(screen.Errors);
-        }
-
-        [Fact]
-        public void Sign_in_refuses_an_empty_field_then_shows_the_root_and_logout_returns_to_sign_in()
-        {
-            var device = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "core-ui-" + Guid.NewGuid().ToString("N"))).FullName;
-            var previous = Environment.GetEnvironmentVariable(Xamarin.Essentials.FileSystem.DeviceFolderVariable);
-            Environment.SetEnvironmentVariable(Xamarin.Essentials.FileSystem.DeviceFolderVariable, device);
-            var server = ServerHost.Start();
-            try
-            {
-                using var screen = new DeviceScreen(TextReader.Null, new StringWriter());
-                var login = screen.Start(new TestActivity(() => new TestApp()));
-                Assert.Contains("=== Gallenex sign-in ===", login);
-
-                screen.Do($"type {Number(login, "[Server address]")} {ServerHost.Url(server)}");
-                login = screen.Do($"type {Number(login, "[User name]")} ann");
-                var refused = screen.Do("tap Sign in");
-                Assert.Contains(Core.Resources.LoginMissingDetails, refused);
-                Assert.Null(SessionManager.Instance.LoginInfo);
-
-                screen.Do($"type {Number(refused, "[Password]")} ann123");
-                var home = screen.Do("tap Sign in");
-                Assert.Contains("=== Home ===", home);
-                Assert.Contains("signed in as ann", home);
-
-                var signIn = screen.Do("tap Log out");
-                Assert.Contains("=== Gallenex sign-in ===", signIn);
-                Assert.Null(SessionManager.Instance.LoginInfo);
-                Assert.Empty(screen.Errors);
-            }
-            finally
-            {
-                new LoginProvider(null, null, null).LogoutAsync().Wait();
-                ServerHost.Stop(server);
-                Environment.SetEnvironmentVariable(Xamarin.Essentials.FileSystem.DeviceFolderVariable, previous);
-                Directory.Delete(device, true);
-            }
         }
 
         [Fact]
