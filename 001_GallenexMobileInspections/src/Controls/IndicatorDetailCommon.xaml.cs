@@ -22,5 +22,11 @@ namespace Gallenex.Mobile.Inspections.Controls
 		{
 			base.OnBindingContextChanged();
 		}
+
+		/// <summary>
+		/// The reading entry has lost focus (the keyboard is gone): lays the card out again so its
+		/// sections take their new sizes.
+		/// </summary>
+		private void HandleUnfocused() => ForceLayout();
 	}
 }
