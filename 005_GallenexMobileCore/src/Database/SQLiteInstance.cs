@@ -214,10 +214,10 @@ namespace Gallenex.Mobile.Core.Database
         public Task<int> InsertOrReplace<T>(T item) where T : Persistent, new() =>
             item == null ? Task.FromResult(0) : Run(c => c.InsertOrReplace(item), item.GetType());
 
-        public Task InsertOrReplaceWithChildren(object item, bool recursive = false) =>
+        public Task InsertOrReplaceWithChildren(object item, bool recursive = true) =>
             item == null ? Task.CompletedTask : Run(c => c.InsertOrReplaceWithChildren(item, recursive), item.GetType());
 
-        public Task InsertOrReplaceAllWithChildren<T>(IEnumerable<T> items, bool recursive = false) where T : Persistent
+        public Task InsertOrReplaceAllWithChildren<T>(IEnumerable<T> items, bool recursive = true) where T : Persistent
         {
             var list = Present(items);
             return Run(c => c.InsertOrReplaceAllWithChildren(list, recursive), TypesOf(list));

@@ -73,10 +73,10 @@ namespace Gallenex.Mobile.Core.Interfaces
         /// <summary>Writes one row, without its relationships.</summary>
         Task<int> InsertOrReplace<T>(T item) where T : Persistent, new();
 
-        /// <summary>Writes the row and its children (those marked CascadeInsert, recursively when asked).</summary>
-        Task InsertOrReplaceWithChildren(object item, bool recursive = false);
+        /// <summary>Writes the row and its children (those marked CascadeInsert, and theirs unless told not to).</summary>
+        Task InsertOrReplaceWithChildren(object item, bool recursive = true);
 
-        Task InsertOrReplaceAllWithChildren<T>(IEnumerable<T> items, bool recursive = false) where T : Persistent;
+        Task InsertOrReplaceAllWithChildren<T>(IEnumerable<T> items, bool recursive = true) where T : Persistent;
 
         /// <summary>Writes the row after refreshing its many-to-one foreign keys from the objects it references; children are not written.</summary>
         Task InsertOrReplaceWithReferencesOne<T>(T item) where T : Persistent;

@@ -168,14 +168,14 @@ namespace Android
             return true;
         }
 
-        /// <summary>A finger in the middle of a list item: a tap gesture on the item's root (or its only child) takes it, else the item is selected.</summary>
+        /// <summary>A finger in the middle of a list item: a tap gesture on the item's root (or its only visible child) takes it, else the item is selected.</summary>
         void TapItem(ItemEntry item)
         {
             for (var element = item.View; element != null;)
             {
                 if (element is VisualElement visual && !visual.IsEnabled) return;
                 if (SendTapped(element)) return;
-                var children = ((IElementController)element).LogicalChildren;
+                var children = ((IElementController)element).LogicalChildren.Where(c => !(c is VisualElement v) || v.IsVisible).ToList();
                 element = element is Layout && children.Count != 1 ? null : children.FirstOrDefault();
             }
 
