@@ -231,7 +231,7 @@ namespace Gallenex.Mobile.Inspections.Interfaces
             bool? overallResult = true;
             var result = await thisInterface.Repository.PostUploadTransactions(wr, mobile);
             // The main group counts as one progress step whether it succeeded or not.
-            thisInterface.ProgressModel.Progress += PercentIncrease;
+            thisInterface.ProgressModel?.Progress += PercentIncrease;
             overallResult &= (result == true);
             if(result == true)
             {
@@ -283,7 +283,7 @@ namespace Gallenex.Mobile.Inspections.Interfaces
                 else
                     photoGroup.UploadTransactions.ForEach(ut => successfulTransactions.Add(ut));
 
-                thisInterface.ProgressModel.Progress += PercentIncrease;
+                thisInterface.ProgressModel?.Progress += PercentIncrease;
                 trace.TrackEvent<IUploadsChecksheets>("Upload photo result", new Dictionary<string, string>() { { "Result", result?.ToString() } });
             }
 

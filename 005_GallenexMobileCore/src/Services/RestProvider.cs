@@ -37,6 +37,8 @@ namespace Gallenex.Mobile.Core.Services
         {
             DateTimeZoneHandling = DateTimeZoneHandling.Utc,
             ContractResolver = new UploadContractResolver(),
+            // An uploaded graph holds back-references (an asset's barcode names the asset): each is written once.
+            ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
         };
 
         private readonly IEventTrace trace;
