@@ -103,7 +103,8 @@ namespace Server
         JsonNode RenderValue(string key, JsonNode v, int depth, HashSet<string> path)
         {
             if (v is JsonArray list) return new JsonArray(list.Select(x => RenderValue(key, x, depth, path)).ToArray());
-            if (depth > 0 && v is JsonObject && Id(v) is string id && !NoExpand.Contains(key) && !path.Contains(id) && Find(id, out _) is JsonObject target)
+            // A site (a leaf) goes whole at any depth: the app stores each nested site as a row, so a bare reference would blank it.
+            if ((depth > 0 || key == "Site") && v is JsonObject && Id(v) is string id && !NoExpand.Contains(key) && !path.Contains(id) && Find(id, out _) is JsonObject target)
                 return Render(target, depth - 1, path);
             return v?.DeepClone();
         }

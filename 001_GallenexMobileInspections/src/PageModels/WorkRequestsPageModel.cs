@@ -368,7 +368,6 @@ namespace Gallenex.Mobile.Inspections.PageModels
             ExistingWorkRequest = initData.IsExisting;
             // This is true only when the loaded item has at least one photo.
             ExistingPhoto = Item?.Photos != null && Item?.Photos.Count > 0;
-            WorkRequestTitle = !ExistingWorkRequest ? PageTitle : EditPageTitle;
             
             if (Checksheet != null)
             {
@@ -387,6 +386,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
                 // listed asset is used, and this stays null when the list is empty.
                 SelectedAsset = Checksheet.SelectedReading?.IndicatorToRead?.ParentAsset ?? Assets.FirstOrDefault();
             }
+            WorkRequestTitle = !ExistingWorkRequest ? PageTitle : EditPageTitle;
 
             // For an existing item, the edit fields are filled from its stored title and
             // description.
