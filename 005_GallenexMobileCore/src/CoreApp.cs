@@ -119,40 +119,35 @@ namespace Gallenex.Mobile.Core
         }
 
         /// <summary>
-        /// Registers the core's services. The deep link always replaces IPlatform; every other service is
-        /// registered only when nobody (the platform, a test) has registered one before, so the Android head's
-        /// scanner, NFC, managed configuration and permission are kept.
+        /// Registers the core's services (they replace those of an earlier app in this process). The platform's
+        /// scanner, NFC, managed configuration and permission, registered by the Android head before the app is
+        /// loaded, are kept; defaults stand in where none was registered.
         /// </summary>
         private void RegisterServices(string linkLocation, string linkQueries)
         {
             var ioc = FreshIOC.Container;
             ioc.Register<IPlatform>(new PlatformService(linkLocation, linkQueries));
-            Default<IEventTrace, EventTrace>();
-            if (!Registered<ISQLiteInstance>())
-                ioc.Register<ISQLiteInstance>(new SQLiteInstance(TableTypeProvider));
-            Default<ISecure, SecureStorageService>();
-            Default<IUsageTimer, UsageTimer>();
-            Default<IIOC, IocService>();
-            Default<IConnection, ConnectionService>();
-            Default<IFile, FileService>();
-            Default<IImageManager, ImageManager>();
-            Default<IMedia, CustomMedia>();
-            Default<IPermissionChecker, PermissionChecker>();
-            Default<IRestProvider, RestProvider>();
-            Default<ILoginProvider, LoginProvider>();
+            ioc.Register<IEventTrace, EventTrace>().AsSingleton();
+            ioc.Register<ISQLiteInstance>(new SQLiteInstance(TableTypeProvider));
+            ioc.Register<ISecure, SecureStorageService>().AsSingleton();
+            ioc.Register<IUsageTimer, UsageTimer>().AsSingleton();
+            ioc.Register<IIOC, IocService>().AsSingleton();
+            ioc.Register<IConnection, ConnectionService>().AsSingleton();
+            ioc.Register<IFile, FileService>().AsSingleton();
+            ioc.Register<IImageManager, ImageManager>().AsSingleton();
+            ioc.Register<IMedia, CustomMedia>().AsSingleton();
+            ioc.Register<IPermissionChecker, PermissionChecker>().AsSingleton();
+            ioc.Register<IRestProvider, RestProvider>().AsSingleton();
+            ioc.Register<ILoginProvider, LoginProvider>().AsSingleton();
             Default<IBarcodeReader, NoBarcodeReader>();
             Default<INfc, NoNfc>();
             Default<IManagedConfigurationWrapper, NoManagedConfiguration>();
             Default<IReadMediaImagesPermission, ReadMediaImagesPermission>();
-            if (!Registered<IServerFlags>())
-                ioc.Register<IServerFlags>(Stored<ServerFlags>() ?? new ServerFlags());
-            if (!Registered<IUserSettings>())
-            {
-                var settings = Stored<UserSettings>() ?? new UserSettings();
-                ioc.Register<IUserSettings>(settings);
-                if (settings.SessionDuration > 0)
-                    SessionManager.Instance.SessionDuration = TimeSpan.FromHours(settings.SessionDuration.Value);
-            }
+            ioc.Register<IServerFlags>(Stored<ServerFlags>() ?? new ServerFlags());
+            var settings = Stored<UserSettings>() ?? new UserSettings();
+            ioc.Register<IUserSettings>(settings);
+            if (settings.SessionDuration > 0)
+                SessionManager.Instance.SessionDuration = TimeSpan.FromHours(settings.SessionDuration.Value);
         }
 
         private static bool Registered<T>() => FreshTinyIoCContainer.Current.CanResolve(typeof(T));

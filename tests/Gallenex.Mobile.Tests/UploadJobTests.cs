@@ -1,10 +1,7 @@
 using System;
-using System.Collections;
 using System.Linq;
-using System.Reflection;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
-using FreshTinyIoC;
 using Server;
 using Xunit;
 using R = Gallenex.Mobile.Inspections.Resources;
@@ -21,16 +18,11 @@ namespace Gallenex.Mobile.Tests
         const string Route = "60000000-0000-0000-0000-000000000001", WorkOrder = "60000000-0000-0000-0000-000000000002";
         const string Pressure = "62000000-0000-0000-0000-000000000001";
 
-        /// <summary>
-        /// The app on a fresh device, showing Ann's activity list on Route tablet 1. The process-wide container would hand
-        /// an earlier app's services (its database in a deleted device folder) to this one, so it is emptied before and
-        /// after, as a new process would be.
-        /// </summary>
+        /// <summary>The app on a fresh device, showing Ann's activity list on Route tablet 1.</summary>
         sealed class Phone : IDisposable
         {
             public Phone()
             {
-                ForgetServices();
                 App = new RunningApp();
                 App.Do("tap Close");
                 App.Do("item 1");
@@ -38,14 +30,7 @@ namespace Gallenex.Mobile.Tests
 
             public RunningApp App { get; }
 
-            static void ForgetServices() => ((IDictionary)typeof(FreshTinyIoCContainer)
-                .GetField("registrations", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(FreshTinyIoCContainer.Current)).Clear();
-
-            public void Dispose()
-            {
-                App.Dispose();
-                ForgetServices();
-            }
+            public void Dispose() => App.Dispose();
         }
 
         static string Open(RunningApp app, string activity) => app.Do($"item {app.Number(activity + " |")}");
