@@ -60,6 +60,8 @@ namespace Android.Views
             return found;
         }
 
+        public void Layout(int l, int t, int r, int b) => OnLayout(true, l, t, r, b);
+
         protected virtual void OnLayout(bool changed, int l, int t, int r, int b) { }
 
         public class LayoutParams

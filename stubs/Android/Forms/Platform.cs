@@ -212,12 +212,93 @@ namespace Xamarin.Forms.Platform.Android
         public virtual void OnChildAttachedToWindow(global::Android.Views.View child) { }
     }
 
+    /// <summary>
+    /// Keeps the carousel's Position and CurrentItem in step with the item its list shows, as Xamarin.Forms'
+    /// renderer does: a change of either asks for a jump (pending until the list has scrolled there; a newer
+    /// CurrentItem replaces a jump not yet made), and at layout the list scrolls to it or to Position. Like the
+    /// real one, the first jump stays pending when the list already shows that item, and the list then
+    /// reports that item at layout, reverting a later change of Position.
+    /// </summary>
     public class CarouselViewRenderer : ItemsViewRenderer<ItemsView>
     {
         /// <summary>A pending jump to a position (-1: none); the head's fix reads and clears it by name.</summary>
         private int _gotoPosition = -1;
+        int shown;
+        readonly System.Collections.Generic.Dictionary<int, global::Android.Views.View> attached = new();
 
         public CarouselViewRenderer(AContext context) : base(context) { }
+
+        CarouselView Carousel => Element as CarouselView;
+
+        System.Collections.Generic.List<object> Items => Carousel?.ItemsSource?.Cast<object>().ToList() ?? new System.Collections.Generic.List<object>();
+
+        protected override void OnElementChanged(ElementChangedEventArgs<ItemsView> e)
+        {
+            base.OnElementChanged(e);
+            var items = Items;
+            if (Carousel == null || items.Count == 0) return;
+            var index = items.IndexOf(Carousel.CurrentItem);
+            _gotoPosition = index >= 0 ? index : Math.Clamp(Carousel.Position, 0, items.Count - 1);
+            ((IElementController)Carousel).SetValueFromRenderer(CarouselView.PositionProperty, _gotoPosition);
+            SetCurrentItem(Carousel.Position);
+        }
+
+        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (Carousel == null || Items.Count == 0) return;
+            if (e.PropertyName == CarouselView.PositionProperty.PropertyName)
+            {
+                if (Carousel.Position == _gotoPosition) _gotoPosition = -1;
+                if (_gotoPosition == -1) _gotoPosition = Carousel.Position;
+                SetCurrentItem(Carousel.Position);
+            }
+            else if (e.PropertyName == CarouselView.CurrentItemProperty.PropertyName)
+            {
+                var position = Items.IndexOf(Carousel.CurrentItem);
+                if (position < 0) return;
+                if (_gotoPosition == -1 && position != Carousel.Position) _gotoPosition = position;
+                else if (_gotoPosition != -1 && _gotoPosition != shown) _gotoPosition = position == shown ? -1 : position;
+            }
+        }
+
+        /// <summary>The list scrolls to the pending jump, else to Position; a list already at a pending jump reports its item.</summary>
+        protected override void OnLayout(bool changed, int l, int t, int r, int b)
+        {
+            var count = Items.Count;
+            if (Carousel == null || count == 0) return;
+            if (_gotoPosition == -1 && Carousel.Position != shown) _gotoPosition = Carousel.Position;
+            if (_gotoPosition >= 0 && _gotoPosition < count && _gotoPosition != shown)
+            {
+                shown = _gotoPosition;
+                if (!attached.ContainsKey(shown))
+                {
+                    var child = attached[shown] = new global::Android.Views.View(Context);
+                    AddView(child);
+                    OnChildAttachedToWindow(child);
+                }
+
+                Scrolled(shown);
+            }
+            else if (_gotoPosition == shown && shown != Carousel.Position)
+            {
+                Scrolled(shown);
+            }
+        }
+
+        /// <summary>The list's scroll event: the item in the middle becomes the carousel's, unless another jump is pending.</summary>
+        void Scrolled(int centre)
+        {
+            if (_gotoPosition != -1 && _gotoPosition != centre) return;
+            _gotoPosition = -1;
+            ((IElementController)Carousel).SetValueFromRenderer(CarouselView.PositionProperty, centre);
+            SetCurrentItem(centre);
+        }
+
+        void SetCurrentItem(int position)
+        {
+            var items = Items;
+            if (position >= 0 && position < items.Count) ((IElementController)Carousel).SetValueFromRenderer(CarouselView.CurrentItemProperty, items[position]);
+        }
     }
 
     public interface IImageSourceHandler : IRegisterable

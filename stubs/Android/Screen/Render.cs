@@ -179,8 +179,12 @@ namespace Android
                 string Tool(ToolbarItem t)
                 {
                     var text = string.IsNullOrEmpty(t.Text) ? ImageName(t.IconImageSource) : t.Text;
+                    var twin = f.Targets.Any(x => x.Element is ToolbarItem && x.Text == text);
                     f.Add(t, text, numbered: false);
-                    return $"[{text}]" + (t.IsEnabled ? string.Empty : "(off)");
+                    // An item labelled like another one is told (and tapped) by its icon.
+                    var icon = twin && t.IconImageSource != null ? ImageName(t.IconImageSource) : null;
+                    if (icon != null) f.Add(t, icon, numbered: false);
+                    return $"[{text}{(icon != null ? $" ({icon})" : string.Empty)}]" + (t.IsEnabled ? string.Empty : "(off)");
                 }
 
                 var primary = tools.Where(t => t.Order != ToolbarItemOrder.Secondary).Select(Tool).ToList();
@@ -293,7 +297,9 @@ namespace Android
                     Emit($"search [{search.Placeholder}] = {search.Text}", search.Placeholder);
                     return;
                 case Button button:
-                    var caption = string.IsNullOrEmpty(button.Text) ? ImageName(button.ImageSource) : button.Text;
+                    var caption = string.IsNullOrEmpty(button.Text) ? ImageName(button.ImageSource)
+                        : button.Text.All(c => c >= '\uE000' && c <= '\uF8FF') ? "icon " + string.Join(" ", button.Text.Select(c => ((int)c).ToString("x")))
+                        : button.Text;
                     Emit($"<{caption}>", caption);
                     return;
                 case ImageButton imageButton:
@@ -377,6 +383,7 @@ namespace Android
 
         void RenderCarousel(Snapshot f, CarouselView carousel)
         {
+            if (renderers.TryGetValue(carousel, out var renderer) && renderer is global::Android.Views.ViewGroup list) Guard(() => list.Layout(0, 0, (int)carousel.Width, (int)carousel.Height));
             var items = Enumerate(carousel.ItemsSource);
             f.Carousels.Add(carousel);
             f.Lines.AppendLine($"   carousel {(items.Count == 0 ? 0 : carousel.Position + 1)}/{items.Count}   (swipe left|right)");
@@ -510,7 +517,7 @@ namespace Android
             }
         }
 
-        static bool IsTappable(Element element) => element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
+        static bool IsTappable(Element element) => element is View view && (view.GestureRecognizers.OfType<TapGestureRecognizer>().Any() || TouchOwner(view).owner != null);
 
         static List<object> Enumerate(IEnumerable source) => source?.Cast<object>().ToList() ?? new List<object>();
 

@@ -5,6 +5,8 @@ using System;
 using System.Globalization;
 using System.Linq;
 using Rg.Plugins.Popup.Services;
+using TouchTracking;
+using TouchTracking.Forms;
 using Xamarin.Forms;
 
 namespace Android
@@ -145,6 +147,14 @@ namespace Android
                 }
 
                 if (SendTapped(element)) return;
+                var (owner, effect) = TouchOwner(element);
+                if (owner == element)
+                {
+                    var centre = Centre((View)target.Element, owner);
+                    Stroke(owner, effect, centre, centre);
+                    return;
+                }
+
                 if (frame.ItemRoots.TryGetValue(element, out var item))
                 {
                     Select(item);
@@ -158,6 +168,36 @@ namespace Android
             button.SendPressed();
             button.SendReleased();
             button.SendClicked();
+        }
+
+        /// <summary>The view (the element or a parent) whose TouchEffect hears a finger on the element, and that effect.</summary>
+        static (View owner, TouchEffect effect) TouchOwner(Element element)
+        {
+            for (; element != null && !(element is Page); element = element.Parent)
+            {
+                if (element is View view && view.Effects.OfType<TouchEffect>().FirstOrDefault() is TouchEffect effect) return (view, effect);
+            }
+
+            return (null, null);
+        }
+
+        /// <summary>The middle of a view in the units of the touch-tracked view holding it.</summary>
+        static Point Centre(View view, View owner)
+        {
+            var point = new Point(view.Width / 2, view.Height / 2);
+            for (Element e = view; e != owner && e is VisualElement v; e = e.Parent) point = point.Offset(v.X, v.Y);
+            return point;
+        }
+
+        /// <summary>A finger on a touch-tracked view: pressed at the first point, moved through the others, released at the last.</summary>
+        static void Stroke(View owner, TouchEffect effect, params Point[] points)
+        {
+            var id = Environment.TickCount64;
+            for (var i = 0; i < points.Length; i++)
+            {
+                var type = i == 0 ? TouchActionType.Pressed : i == points.Length - 1 ? TouchActionType.Released : TouchActionType.Moved;
+                effect.OnTouchAction(owner, new TouchActionEventArgs(id, type, new TouchTrackingPoint((float)points[i].X, (float)points[i].Y), type != TouchActionType.Released));
+            }
         }
 
         static bool SendTapped(Element element)
@@ -313,6 +353,17 @@ namespace Android
         void Swipe(string direction)
         {
             var carousel = frame.Carousels.FirstOrDefault();
+            var surface = frame.Targets.Where(t => t.Layer == 0).Select(t => t.Element as View).FirstOrDefault(v => v != null && TouchOwner(v).owner != null);
+            if (carousel == null && surface != null && dialogs.Count == 0 && PopupNavigation.Instance.PopupStack.Count == 0)
+            {
+                // A finger drawn across the middle of a touch-tracked view, from one side to the other.
+                var (owner, effect) = TouchOwner(surface);
+                var centre = Centre(surface, owner);
+                var sign = direction == "left" ? -1 : 1;
+                Stroke(owner, effect, Enumerable.Range(0, 5).Select(i => centre.Offset(sign * surface.Width * (i - 2) / 5, 0)).ToArray());
+                return;
+            }
+
             if (carousel == null || dialogs.Count > 0)
             {
                 Notice("there is nothing to swipe");
