@@ -9,6 +9,7 @@ using Gallenex.Mobile.Core.Pages;
 using Gallenex.Mobile.Core.Converters;
 using Gallenex.Mobile.Core.Services;
 using Gallenex.Mobile.Core.PageModels;
+using Gallenex.Mobile.Inspections.Interfaces;
 using Gallenex.Mobile.Inspections.PageModels;
 
 namespace Gallenex.Mobile.Inspections.Pages
@@ -17,7 +18,7 @@ namespace Gallenex.Mobile.Inspections.Pages
     /// Tabbed checksheet page whose work request and document tabs are added or removed as their
     /// visibility properties change.
     /// </summary>
-    public class InspectionsTabbedPage : BaseTabbedPage
+    public class InspectionsTabbedPage : BaseTabbedPage, IChecksheetPage
     {
         /// <summary>
         /// Registered with ChecksheetPage as the declaring type, so the change callback runs for

@@ -347,6 +347,9 @@ namespace Android
                     var js = renderers.TryGetValue(web, out var r) && r is WebViewRenderer w && w.Control != null ? w.Control.Settings.JavaScriptEnabled : true;
                     Emit($"web: {Cut(source, 300)} (javascript {(js ? "on" : "off")})");
                     return;
+                case Xamarin.Forms.Maps.Map map when parts == null:
+                    RenderMap(f, map);
+                    return;
                 case CarouselView carousel when parts == null:
                     RenderCarousel(f, carousel);
                     return;
@@ -435,6 +438,20 @@ namespace Android
                 f.ItemRoots[view] = entry;
                 var mark = selected.Contains(items[i]) || (owner is ListView lv && Equals(lv.SelectedItem, items[i])) ? "*" : string.Empty;
                 f.Lines.AppendLine($"   #{entry.Number}{mark} {string.Join(" | ", parts.Where(p => !string.IsNullOrEmpty(p)))}");
+            }
+        }
+
+        /// <summary>A map as its region and its pins, one item each (a finger on an item taps the pin's marker).</summary>
+        void RenderMap(Snapshot f, Xamarin.Forms.Maps.Map map)
+        {
+            var region = map.VisibleRegion is Xamarin.Forms.Maps.MapSpan r
+                ? $": {r.Center.Latitude:0.######}, {r.Center.Longitude:0.######} ±{r.LatitudeDegrees / 2:0.######}°/{r.LongitudeDegrees / 2:0.######}°" : string.Empty;
+            f.Lines.AppendLine($"   map ({map.MapType.ToString().ToLowerInvariant()}){region}");
+            for (var i = 0; i < map.Pins.Count; i++)
+            {
+                var entry = new ItemEntry { Number = f.Items.Count + 1, Owner = map, Item = map.Pins[i], View = map.Pins[i], Index = i, Layer = f.Layer };
+                f.Items.Add(entry);
+                f.Lines.AppendLine($"   #{entry.Number} pin {map.Pins[i].Label} | {map.Pins[i].Position}");
             }
         }
 

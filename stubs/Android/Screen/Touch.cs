@@ -226,6 +226,9 @@ namespace Android
         {
             switch (item.Owner)
             {
+                case Xamarin.Forms.Maps.Map _ when item.Item is Xamarin.Forms.Maps.Pin pin:
+                    pin.SendMarkerClick();
+                    return;
                 case ListView list:
                     list.NotifyRowTapped(item.Index, item.Cell ?? (Cell)item.View.Parent);
                     return;
