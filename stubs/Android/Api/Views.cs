@@ -85,12 +85,14 @@ namespace Android.Widget
 {
     using Android.Views;
 
-    /// <summary>A search field; like Android's it holds a "search_plate" view behind the text (the underline).</summary>
+    /// <summary>A search field; like Android's it holds a "search_plate" view behind the text, drawn as an underline.</summary>
     public class SearchView : ViewGroup
     {
         public SearchView(Context context) : base(context)
         {
-            AddView(new View(context) { Id = Resources.GetIdentifier("android:id/search_plate", null, null) });
+            var plate = new View(context) { Id = Resources.GetIdentifier("android:id/search_plate", null, null) };
+            plate.SetBackgroundColor(Color.Black);
+            AddView(plate);
         }
 
         public string Query { get; private set; }

@@ -294,7 +294,10 @@ namespace Android
                     Emit($"[{editor.Placeholder}] = {OneLine(editor.Text)}", editor.Placeholder);
                     return;
                 case SearchBar search:
-                    Emit($"search [{search.Placeholder}] = {search.Text}", search.Placeholder);
+                    var plate = renderers.TryGetValue(search, out var sr) && sr is SearchBarRenderer bar && bar.Control != null
+                        ? bar.Control.FindViewById(bar.Control.Resources.GetIdentifier("android:id/search_plate", null, null)) : null;
+                    var underline = plate != null && plate.BackgroundColor != global::Android.Graphics.Color.Transparent ? " (underlined)" : string.Empty;
+                    Emit($"search [{search.Placeholder}] = {search.Text}{underline}", search.Placeholder);
                     return;
                 case Button button:
                     var caption = string.IsNullOrEmpty(button.Text) ? ImageName(button.ImageSource)
@@ -493,7 +496,14 @@ namespace Android
         {
             if (renderers.TryGetValue(element, out _)) return;
             object renderer = null;
-            var type = Registrar.Registered.GetHandlerType(element.GetType());
+            // The platform's own renderers serve the views no [ExportRenderer] claims.
+            var type = Registrar.Registered.GetHandlerType(element.GetType()) ?? element switch
+            {
+                SearchBar _ => typeof(SearchBarRenderer),
+                WebView _ => typeof(WebViewRenderer),
+                CarouselView _ => typeof(CarouselViewRenderer),
+                _ => null,
+            };
             if (type != null && typeof(IVisualElementRenderer).IsAssignableFrom(type))
             {
                 try
