@@ -144,6 +144,9 @@ namespace Gallenex.Mobile.Inspections.PageModels
             // These values are captured once on entry; CancelChanges writes them back if anything
             // was changed.
             OriginalFileName = ImagePageModel.Item.FileName;
+            // Only the save of a downloaded checksheet loads a photo's bytes; a photo of a checksheet
+            // built on the device has them read from its file here, for rotate, edit and cancel.
+            ImagePageModel.Item.Photo ??= System.IO.File.ReadAllBytes(ImagePageModel.Item.FileName);
             OriginalPhoto = ImagePageModel.Item.Photo;
         }
 
