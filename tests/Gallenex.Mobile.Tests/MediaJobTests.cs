@@ -138,6 +138,8 @@ namespace Gallenex.Mobile.Tests
             app.Do($"tap {In(app, "Coupling", "<Notes>")}");
             app.Do("type 1 Loose guard");
             app.Do("tap Save");
+            Assert.Contains("= Loose guard", app.Do($"tap {In(app, "Coupling", "<Notes>")}"));
+            app.Do("tap Save");
             app.Do($"tap {In(app, "Coupling", "<icon f030>")}");
             Assert.Contains("Coupling_", app.Do($"tap {In(app, "Coupling", "<icon f302>")}"));
             app.Do("back");
@@ -173,6 +175,8 @@ namespace Gallenex.Mobile.Tests
                 Assert.Equal((20, 40), (turned.Width, turned.Height));
             app.Do("tap Edit comments");
             app.Do("type 1 Gauge glass cracked");
+            app.Do("tap Save");
+            Assert.Contains("= Gauge glass cracked", app.Do("tap Edit comments"));
             app.Do("tap Save");
             app.Do("tap OK");
 

@@ -1,6 +1,7 @@
 // Stand-in for Xamarin.Forms' Android platform (Xamarin.Forms.Platform.Android.dll): the activity
 // that hosts the app, renderer bases, image source handlers and the colour/font extensions. Renderers
-// are created by the device screen for the elements they are registered for; they draw nothing.
+// are created by the device screen for the elements they are registered for (the platform's own serve search bars, web
+// views and carousels no export claims); they draw nothing.
 using System;
 using System.ComponentModel;
 using System.Linq;
