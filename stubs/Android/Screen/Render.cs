@@ -179,8 +179,12 @@ namespace Android
                 string Tool(ToolbarItem t)
                 {
                     var text = string.IsNullOrEmpty(t.Text) ? ImageName(t.IconImageSource) : t.Text;
+                    var twin = f.Targets.Any(x => x.Element is ToolbarItem && x.Text == text);
                     f.Add(t, text, numbered: false);
-                    return $"[{text}]" + (t.IsEnabled ? string.Empty : "(off)");
+                    // An item labelled like another one is told (and tapped) by its icon.
+                    var icon = twin && t.IconImageSource != null ? ImageName(t.IconImageSource) : null;
+                    if (icon != null) f.Add(t, icon, numbered: false);
+                    return $"[{text}{(icon != null ? $" ({icon})" : string.Empty)}]" + (t.IsEnabled ? string.Empty : "(off)");
                 }
 
                 var primary = tools.Where(t => t.Order != ToolbarItemOrder.Secondary).Select(Tool).ToList();
@@ -290,10 +294,15 @@ namespace Android
                     Emit($"[{editor.Placeholder}] = {OneLine(editor.Text)}", editor.Placeholder);
                     return;
                 case SearchBar search:
-                    Emit($"search [{search.Placeholder}] = {search.Text}", search.Placeholder);
+                    var plate = renderers.TryGetValue(search, out var sr) && sr is SearchBarRenderer bar && bar.Control != null
+                        ? bar.Control.FindViewById(bar.Control.Resources.GetIdentifier("android:id/search_plate", null, null)) : null;
+                    var underline = plate != null && plate.BackgroundColor != global::Android.Graphics.Color.Transparent ? " (underlined)" : string.Empty;
+                    Emit($"search [{search.Placeholder}] = {search.Text}{underline}", search.Placeholder);
                     return;
                 case Button button:
-                    var caption = string.IsNullOrEmpty(button.Text) ? ImageName(button.ImageSource) : button.Text;
+                    var caption = string.IsNullOrEmpty(button.Text) ? ImageName(button.ImageSource)
+                        : button.Text.All(c => c >= '\uE000' && c <= '\uF8FF') ? "icon " + string.Join(" ", button.Text.Select(c => ((int)c).ToString("x")))
+                        : button.Text;
                     Emit($"<{caption}>", caption);
                     return;
                 case ImageButton imageButton:
@@ -341,6 +350,9 @@ namespace Android
                     var js = renderers.TryGetValue(web, out var r) && r is WebViewRenderer w && w.Control != null ? w.Control.Settings.JavaScriptEnabled : true;
                     Emit($"web: {Cut(source, 300)} (javascript {(js ? "on" : "off")})");
                     return;
+                case Xamarin.Forms.Maps.Map map when parts == null:
+                    RenderMap(f, map);
+                    return;
                 case CarouselView carousel when parts == null:
                     RenderCarousel(f, carousel);
                     return;
@@ -377,6 +389,7 @@ namespace Android
 
         void RenderCarousel(Snapshot f, CarouselView carousel)
         {
+            if (renderers.TryGetValue(carousel, out var renderer) && renderer is global::Android.Views.ViewGroup list) Guard(() => list.Layout(0, 0, (int)carousel.Width, (int)carousel.Height));
             var items = Enumerate(carousel.ItemsSource);
             f.Carousels.Add(carousel);
             // As the platform renderer does, a CurrentItem set by the app scrolls the carousel to it.
@@ -434,6 +447,20 @@ namespace Android
             }
         }
 
+        /// <summary>A map as its region and its pins, one item each (a finger on an item taps the pin's marker).</summary>
+        void RenderMap(Snapshot f, Xamarin.Forms.Maps.Map map)
+        {
+            var region = map.VisibleRegion is Xamarin.Forms.Maps.MapSpan r
+                ? $": {r.Center.Latitude:0.######}, {r.Center.Longitude:0.######} ±{r.LatitudeDegrees / 2:0.######}°/{r.LongitudeDegrees / 2:0.######}°" : string.Empty;
+            f.Lines.AppendLine($"   map ({map.MapType.ToString().ToLowerInvariant()}){region}");
+            for (var i = 0; i < map.Pins.Count; i++)
+            {
+                var entry = new ItemEntry { Number = f.Items.Count + 1, Owner = map, Item = map.Pins[i], View = map.Pins[i], Index = i, Layer = f.Layer };
+                f.Items.Add(entry);
+                f.Lines.AppendLine($"   #{entry.Number} pin {map.Pins[i].Label} | {map.Pins[i].Position}");
+            }
+        }
+
         void RenderBindableItems(Snapshot f, Layout layout)
         {
             var i = 0;
@@ -472,7 +499,14 @@ namespace Android
         {
             if (renderers.TryGetValue(element, out _)) return;
             object renderer = null;
-            var type = Registrar.Registered.GetHandlerType(element.GetType());
+            // The platform's own renderers serve the views no [ExportRenderer] claims.
+            var type = Registrar.Registered.GetHandlerType(element.GetType()) ?? element switch
+            {
+                SearchBar _ => typeof(SearchBarRenderer),
+                WebView _ => typeof(WebViewRenderer),
+                CarouselView _ => typeof(CarouselViewRenderer),
+                _ => null,
+            };
             if (type != null && typeof(IVisualElementRenderer).IsAssignableFrom(type))
             {
                 try
@@ -513,7 +547,7 @@ namespace Android
             }
         }
 
-        static bool IsTappable(Element element) => element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
+        static bool IsTappable(Element element) => element is View view && (view.GestureRecognizers.OfType<TapGestureRecognizer>().Any() || TouchOwner(view).owner != null);
 
         static List<object> Enumerate(IEnumerable source) => source?.Cast<object>().ToList() ?? new List<object>();
 
