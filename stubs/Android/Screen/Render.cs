@@ -392,9 +392,6 @@ namespace Android
             if (renderers.TryGetValue(carousel, out var renderer) && renderer is global::Android.Views.ViewGroup list) Guard(() => list.Layout(0, 0, (int)carousel.Width, (int)carousel.Height));
             var items = Enumerate(carousel.ItemsSource);
             f.Carousels.Add(carousel);
-            // As the platform renderer does, a CurrentItem set by the app scrolls the carousel to it.
-            var current = items.IndexOf(carousel.CurrentItem);
-            if (current >= 0 && current != carousel.Position) carousel.Position = current;
             f.Lines.AppendLine($"   carousel {(items.Count == 0 ? 0 : carousel.Position + 1)}/{items.Count}   (swipe left|right)");
             if (items.Count > 0)
             {
