@@ -103,8 +103,9 @@ namespace Server
         JsonNode RenderValue(string key, JsonNode v, int depth, HashSet<string> path)
         {
             if (v is JsonArray list) return new JsonArray(list.Select(x => RenderValue(key, x, depth, path)).ToArray());
-            if (depth > 0 && v is JsonObject && Id(v) is string id && !NoExpand.Contains(key) && !path.Contains(id) && Find(id, out _) is JsonObject target)
-                return Render(target, depth - 1, path);
+            // A site is always nested (it has no references): a bare {"UniversalID"} would store a site without its name.
+            if ((depth > 0 || key == "Site") && v is JsonObject && Id(v) is string id && !NoExpand.Contains(key) && !path.Contains(id) && Find(id, out _) is JsonObject target)
+                return Render(target, Math.Max(depth - 1, 0), path);
             return v?.DeepClone();
         }
 

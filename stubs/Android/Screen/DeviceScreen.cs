@@ -364,7 +364,7 @@ namespace Android
         }
 
         const string Help = "commands: tap <n|text>, type <n> <text>, item <n>, pick <n> <option>, toggle <n>, slide <n> <value>, "
-            + "tab <name>, swipe left|right, back, scan <code>, nfc <text>, offline, online, sleep, resume, wait <seconds>, quit";
+            + "tab <name>, swipe left|right|down, back, scan <code>, nfc <text>, offline, online, sleep, resume, wait <seconds>, quit";
 
         void Resume()
         {

@@ -32,6 +32,7 @@ namespace Android
             public readonly List<Target> Targets = new List<Target>();
             public readonly List<ItemEntry> Items = new List<ItemEntry>();
             public readonly List<CarouselView> Carousels = new List<CarouselView>();
+            public readonly List<RefreshView> Refreshers = new List<RefreshView>();
             public readonly Dictionary<Element, ItemEntry> ItemRoots = new Dictionary<Element, ItemEntry>();
             public int Layer;
             public string Text => Lines.ToString();
@@ -341,6 +342,9 @@ namespace Android
                     var js = renderers.TryGetValue(web, out var r) && r is WebViewRenderer w && w.Control != null ? w.Control.Settings.JavaScriptEnabled : true;
                     Emit($"web: {Cut(source, 300)} (javascript {(js ? "on" : "off")})");
                     return;
+                case RefreshView refresh:
+                    f.Refreshers.Add(refresh);
+                    break;
                 case CarouselView carousel when parts == null:
                     RenderCarousel(f, carousel);
                     return;

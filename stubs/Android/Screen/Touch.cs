@@ -312,6 +312,15 @@ namespace Android
 
         void Swipe(string direction)
         {
+            if (direction == "down")
+            {
+                // A pull down on the list: the refresh view starts refreshing (and runs its command) if it is enabled.
+                var refresh = frame.Refreshers.FirstOrDefault();
+                if (refresh == null || dialogs.Count > 0 || !refresh.IsEnabled) Notice("there is nothing to pull down");
+                else refresh.SetValueFromRenderer(RefreshView.IsRefreshingProperty, true);
+                return;
+            }
+
             var carousel = frame.Carousels.FirstOrDefault();
             if (carousel == null || dialogs.Count > 0)
             {
