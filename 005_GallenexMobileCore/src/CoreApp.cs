@@ -77,16 +77,13 @@ namespace Gallenex.Mobile.Core
                 MainPage = FreshPageModelResolver.ResolvePageModel<LoginPageModel>();
         }
 
-        /// <summary>Shows the root page (after sign-in); the same root page model is shown again after a later sign-in.</summary>
+        /// <summary>Shows the root page (after sign-in); each sign-in gets a new root page model, which starts as on app start.</summary>
         public void ShowRoot()
         {
             if (createRoot == null)
                 throw new InvalidOperationException("SetupNavigationStack has not been called.");
             BasePageModel.LoggingOut = false;
-            if (root == null)
-                root = new FreshNavigationContainer(createRoot(), Constants.DefaultNavigationServiceName);
-            else
-                FreshIOC.Container.Register<IFreshNavigationService>(root, root.NavigationServiceName);
+            root = new FreshNavigationContainer(createRoot(), Constants.DefaultNavigationServiceName);
             MainPage = root;
         }
 
