@@ -355,6 +355,15 @@ namespace Android
 
         void Swipe(string direction)
         {
+            if (direction == "down")
+            {
+                // A pull down on the list: the refresh view starts refreshing (and runs its command) if it is enabled.
+                var refresh = frame.Refreshers.FirstOrDefault();
+                if (refresh == null || dialogs.Count > 0 || !refresh.IsEnabled) Notice("there is nothing to pull down");
+                else refresh.SetValueFromRenderer(RefreshView.IsRefreshingProperty, true);
+                return;
+            }
+
             var carousel = frame.Carousels.FirstOrDefault();
             var surface = frame.Targets.Where(t => t.Layer == 0).Select(t => t.Element as View).FirstOrDefault(v => v != null && TouchOwner(v).owner != null);
             if (carousel == null && surface != null && dialogs.Count == 0 && PopupNavigation.Instance.PopupStack.Count == 0)
