@@ -143,8 +143,8 @@ namespace Gallenex.Mobile.Core
             ioc.Register<IServerFlags>(Stored<ServerFlags>() ?? new ServerFlags());
             var settings = Stored<UserSettings>() ?? new UserSettings();
             ioc.Register<IUserSettings>(settings);
-            if (settings.SessionDuration > 0)
-                SessionManager.Instance.SessionDuration = TimeSpan.FromHours(settings.SessionDuration.Value);
+            SessionManager.Instance.SessionDuration = settings.SessionDuration > 0
+                ? TimeSpan.FromHours(settings.SessionDuration.Value) : SessionManager.DefaultSessionDuration;
         }
 
         private static bool Registered<T>() => FreshTinyIoCContainer.Current.CanResolve(typeof(T));

@@ -7,11 +7,9 @@ using System.Threading;
 using Android;
 using Android.Content;
 using FreshMvvm;
-using FreshTinyIoC;
 using Gallenex.Mobile.Core.Database;
 using Gallenex.Mobile.Core.Interfaces;
 using Gallenex.Mobile.Core.Model;
-using Gallenex.Mobile.Core.Services;
 using Gallenex.Mobile.Inspections.Droid;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Bson;
@@ -28,15 +26,10 @@ namespace Gallenex.Mobile.Tests
     /// session end and unsent-data warning, driven on the device screen against the stand-in server.
     /// </summary>
     [Collection("Device screen")]
-    public sealed class ActivityListJobTests : IDisposable
+    public sealed class ActivityListJobTests
     {
         const string Pc1 = "20000000-0000-0000-0000-000000000001", Pc2 = "20000000-0000-0000-0000-000000000002";
         const string WorkOrderActivity = "60000000-0000-0000-0000-000000000002";
-
-        // Each app here starts as a new process would: nothing kept in memory from an earlier app.
-        public ActivityListJobTests() => ForgetMemory();
-
-        public void Dispose() => ForgetMemory();
 
         [Fact]
         public void J02_pcs_empty_offline_then_refreshed_searched_favourited_and_picked()
@@ -289,28 +282,11 @@ namespace Gallenex.Mobile.Tests
             Assert.Equal(synchronisations + 1, app.Data.All("SynchronizationHistories").Count);
         }
 
-        /// <summary>
-        /// What a new process does not have: the services an earlier app registered (database of its device folder, user
-        /// settings, server flags, connectivity, login provider, usage timer, settings); the app registers them anew from the device folder.
-        /// </summary>
-        static void ForgetMemory()
-        {
-            var ioc = FreshTinyIoCContainer.Current;
-            ioc.Unregister<ISQLiteInstance>();
-            ioc.Unregister<IUserSettings>();
-            ioc.Unregister<IServerFlags>();
-            ioc.Unregister<IConnection>();
-            ioc.Unregister<ILoginProvider>();
-            ioc.Unregister<IUsageTimer>();
-            ioc.Unregister<Inspections.Model.Settings>();
-            SessionManager.Instance.SessionDuration = SessionManager.DefaultSessionDuration;
-        }
-
         /// <summary>The app ended and started again by the OS on the same device folder, with <paramref name="link"/> as its intent's data.</summary>
         static DeviceScreen Relaunch(DeviceScreen running, string link = null)
         {
             running.Stop();
-            ForgetMemory();
+            RunningApp.ForgetEarlierApp();
             var screen = new DeviceScreen(TextReader.Null, new StringWriter());
             // In this process the build's first launch goes on, so its release notes show again: closed here.
             if (screen.Start(new MainActivity(), link == null ? null : new Intent(Intent.ActionView, Android.Net.Uri.Parse(link))).Contains(Res.ReleaseNotesTitle))

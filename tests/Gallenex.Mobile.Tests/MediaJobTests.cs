@@ -2,9 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using FreshTinyIoC;
 using Gallenex.Mobile.Core.Interfaces;
-using Gallenex.Mobile.Core.Services;
 using SkiaSharp;
 using Xamarin.Forms;
 using Xunit;
@@ -17,27 +15,9 @@ namespace Gallenex.Mobile.Tests
     /// Android head's renderers (A3-A6), driven on the device screen against the stand-in server.
     /// </summary>
     [Collection("Device screen")]
-    public sealed class MediaJobTests : IDisposable
+    public sealed class MediaJobTests
     {
         const string PumpRound = "1", WorkOrder = "2";
-
-        // Each app here starts as a new process would: nothing kept in memory from an earlier app.
-        public MediaJobTests() => ForgetMemory();
-
-        public void Dispose() => ForgetMemory();
-
-        static void ForgetMemory()
-        {
-            var ioc = FreshTinyIoCContainer.Current;
-            ioc.Unregister<ISQLiteInstance>();
-            ioc.Unregister<IUserSettings>();
-            ioc.Unregister<IServerFlags>();
-            ioc.Unregister<IConnection>();
-            ioc.Unregister<ILoginProvider>();
-            ioc.Unregister<IUsageTimer>();
-            ioc.Unregister<Inspections.Model.Settings>();
-            SessionManager.Instance.SessionDuration = SessionManager.DefaultSessionDuration;
-        }
 
         /// <summary>Signed in as ann on Route tablet 1, the activity opened and one of its readings shown.</summary>
         static RunningApp Reading(string activity, int reading)

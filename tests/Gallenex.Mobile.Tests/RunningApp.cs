@@ -23,6 +23,7 @@ namespace Gallenex.Mobile.Tests
             device = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "gallenex-" + Guid.NewGuid().ToString("N"))).FullName;
             previousDevice = Environment.GetEnvironmentVariable(Xamarin.Essentials.FileSystem.DeviceFolderVariable);
             Environment.SetEnvironmentVariable(Xamarin.Essentials.FileSystem.DeviceFolderVariable, device);
+            ForgetEarlierApp();
             Server = ServerHost.Start();
             Screen = new DeviceScreen(TextReader.Null, new StringWriter());
             Page = Screen.Start(new MainActivity());
@@ -52,6 +53,9 @@ namespace Gallenex.Mobile.Tests
             Do($"type {Number("[Password]")} {password}");
             return Do("tap Sign in");
         }
+
+        /// <summary>What a new process would not have: the settings an earlier app in this process registered.</summary>
+        public static void ForgetEarlierApp() => FreshMvvm.FreshIOC.Container.Unregister<Inspections.Model.Settings>();
 
         public void Dispose()
         {
