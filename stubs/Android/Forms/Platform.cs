@@ -217,7 +217,72 @@ namespace Xamarin.Forms.Platform.Android
         /// <summary>A pending jump to a position (-1: none); the head's fix reads and clears it by name.</summary>
         private int _gotoPosition = -1;
 
+        private bool _initialized;
+
         public CarouselViewRenderer(AContext context) : base(context) { }
+
+        CarouselView Carousel => Element as CarouselView;
+
+        System.Collections.Generic.List<object> Items => Carousel?.ItemsSource?.Cast<object>().ToList() ?? new System.Collections.Generic.List<object>();
+
+        protected override void OnElementChanged(ElementChangedEventArgs<ItemsView> e)
+        {
+            base.OnElementChanged(e);
+            _initialized = false;
+            UpdateInitialPosition();
+        }
+
+        /// <summary>As the platform's renderer: Position and CurrentItem follow each other through a scroll to the item.</summary>
+        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            base.OnElementPropertyChanged(sender, e);
+            if (Carousel == null) return;
+            if (!_initialized || e.PropertyName == ItemsView.ItemsSourceProperty.PropertyName) UpdateInitialPosition();
+            else if (e.PropertyName == CarouselView.PositionProperty.PropertyName) UpdateFromPosition();
+            else if (e.PropertyName == CarouselView.CurrentItemProperty.PropertyName) UpdateFromCurrentItem();
+        }
+
+        /// <summary>The current item wins over the position; without one the item at the position becomes current.</summary>
+        void UpdateInitialPosition()
+        {
+            var items = Items;
+            if (Carousel == null || items.Count == 0) return;
+            var position = Carousel.CurrentItem != null ? items.IndexOf(Carousel.CurrentItem) : -1;
+            _gotoPosition = -1;
+            _initialized = true;
+            ScrolledTo(position >= 0 ? position : Math.Clamp(Carousel.Position, 0, items.Count - 1));
+        }
+
+        void UpdateFromPosition()
+        {
+            var position = Carousel.Position;
+            if (position == _gotoPosition) _gotoPosition = -1;
+            if (_gotoPosition == -1 && position >= 0 && position < Items.Count && Items.IndexOf(Carousel.CurrentItem) != position)
+            {
+                _gotoPosition = position;
+                ScrolledTo(position);
+            }
+        }
+
+        void UpdateFromCurrentItem()
+        {
+            var position = Items.IndexOf(Carousel.CurrentItem);
+            if (_gotoPosition == -1 && position >= 0 && position != Carousel.Position)
+            {
+                _gotoPosition = position;
+                ScrolledTo(position);
+            }
+        }
+
+        /// <summary>The end of a scroll: the carousel is told its position and current item.</summary>
+        void ScrolledTo(int position)
+        {
+            if (_gotoPosition != -1 && _gotoPosition != position) return;
+            IElementController controller = Carousel;
+            controller.SetValueFromRenderer(CarouselView.PositionProperty, position);
+            controller.SetValueFromRenderer(CarouselView.CurrentItemProperty, Items[position]);
+            _gotoPosition = -1;
+        }
     }
 
     public interface IImageSourceHandler : IRegisterable
