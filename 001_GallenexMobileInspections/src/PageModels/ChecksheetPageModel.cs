@@ -520,6 +520,8 @@ namespace Gallenex.Mobile.Inspections.PageModels {
 		            // scanned.
 		            checksheet = await task.CreateChecksheetAsync(DataCollectionSet, CurrentSettings, CurrentSettings.EnforceRouteCompliance != true, ServerFlags.SupportsMultipleMeasurementPoints, i => string.Format(CultureInfo.CurrentCulture, Resources.DefaultMeasurementPointNameFormat, i));
 		            checksheet.StopLoading();
+		            // The new readings and points end loading too, so entries derive state and entry info.
+		            checksheet.Readings.ForEach(r => { r.StopLoading(); r.MeasurementPointReadings?.ForEach(p => p.StopLoading()); });
 		            DataCollectionSet.LocalChecksheet = checksheet;
 		            // The checksheet is stored before the set that references it through
 		            // LocalChecksheet.
