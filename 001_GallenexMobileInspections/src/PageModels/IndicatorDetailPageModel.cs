@@ -169,6 +169,8 @@ namespace Gallenex.Mobile.Inspections.PageModels
                 this.OnPropertyChanged(nameof(this.MarkUnavailableText));
                 this.OnPropertyChanged(nameof(this.MarkUnavailableIcon));
                 this.OnPropertyChanged(nameof(this.SelectedItem));
+                // The commands' CanExecute reads the selected reading, so they are re-evaluated.
+                this.Commands.ForEach(cmd => cmd.ChangeCanExecute());
             }
         }
 
