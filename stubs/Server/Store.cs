@@ -120,6 +120,8 @@ namespace Server
                     o["MeasurementPoints"] = Kids(Where("MeasurementPoints", "Indicator", id).OrderBy(Sequence), depth - 1);
                     var history = History(id).ToList();
                     o["PreviousReadings"] = Kids(history, depth - 1);
+                    // Nested under their indicator they carry it as IndicatorToRead, which the app re-links as PreviousReadingOn.
+                    foreach (var r in o["PreviousReadings"].AsArray().OfType<JsonObject>()) r["IndicatorToRead"] = Ref(id);
                     if (history.Count > 0) o["MostRecentReading"] = Render(history[0], depth - 1, path);
                     break;
                 case "StandardTasks":
