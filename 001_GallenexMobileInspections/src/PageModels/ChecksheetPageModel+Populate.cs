@@ -67,6 +67,8 @@ namespace Gallenex.Mobile.Inspections.PageModels {
             List<IndicatorReadingPageModel> readings = InitializeReadingPageModels(Checksheet, ScanBarcodeCommand, LoginProvider, SQL, Trace, UsageTimer, Platform, UserSettings, ServerFlags, IOC, Media, PermissionChecker, CoreMethods, CoreMethods, GetNFCData, ImageManager, File, CurrentSettings);
 		    
 			foreach (IndicatorReadingPageModel r in readings) {
+			    // The row's instruction buttons record themselves as this page's child.
+			    r.PreviousPageModel = this;
 			    // Entry locks are reset on every rebuild, so barcode unlocks from an earlier scan
 			    // are lost here.
 			    r.Item.DataEntryAllowed = CurrentSettings?.EnforceRouteCompliance != true;
