@@ -92,7 +92,10 @@ namespace Gallenex.Mobile.Tests
 
             app.Do("swipe left");
             app.Do("swipe left");
-            Assert.Contains("picker [] = " + R.LowerReadingReasonNotSpecified, Type(app, "1000"));
+            page = Type(app, "1000");
+            Assert.Contains("picker [] = " + R.LowerReadingReasonNotSpecified, page);
+            Assert.Contains("progress 25%", page);
+            Assert.Contains("progress 50%", app.Do($"pick {app.Number("picker [] = ")} {R.LowerReadingReasonMeterRollOver}"));
             app.Do("back");
 
             page = app.Do("tap Default to normal");
