@@ -173,6 +173,15 @@ namespace Gallenex.Mobile.Tests
             var page = app.Do("tap OK");
             Assert.Contains("#5* Bearing temp | P-12 - Cooling pump | 5 of 5", page);
             Assert.Contains("progress 20%", page);
+
+            app.Do("item 2");
+            app.Do("tap Add reading");
+            app.Do($"pick {app.Number("picker []")} M-12 - Pump motor");
+            app.Do($"pick {app.Number("(Run hours)")} Run hours");
+            Type(app, "1300");
+            page = app.Do("tap OK");
+            Assert.Contains("carousel 6/6", page);
+            Assert.Contains("[Reading] = 1300", page);
         }
 
         [Fact]

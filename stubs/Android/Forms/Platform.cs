@@ -217,7 +217,8 @@ namespace Xamarin.Forms.Platform.Android
         /// <summary>A pending jump to a position (-1: none); the head's fix reads and clears it by name.</summary>
         private int _gotoPosition = -1;
 
-        private bool _initialized;
+        /// <summary>A scroll to <see cref="_gotoPosition"/> is under way; it ends on a later turn of the UI loop.</summary>
+        private bool _scrolling;
 
         public CarouselViewRenderer(AContext context) : base(context) { }
 
@@ -225,63 +226,58 @@ namespace Xamarin.Forms.Platform.Android
 
         System.Collections.Generic.List<object> Items => Carousel?.ItemsSource?.Cast<object>().ToList() ?? new System.Collections.Generic.List<object>();
 
+        /// <summary>At the first layout the current item wins over the position; without one the position's item becomes current.</summary>
         protected override void OnElementChanged(ElementChangedEventArgs<ItemsView> e)
         {
             base.OnElementChanged(e);
-            _initialized = false;
-            UpdateInitialPosition();
+            _gotoPosition = Carousel == null ? -1 : InitialPosition();
+            Scrolled();
         }
 
-        /// <summary>As the platform's renderer: Position and CurrentItem follow each other through a scroll to the item.</summary>
+        /// <summary>As the platform's renderer: a new list, Position or CurrentItem makes the list scroll, and the scroll sets both.</summary>
         protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             base.OnElementPropertyChanged(sender, e);
             if (Carousel == null) return;
-            if (!_initialized || e.PropertyName == ItemsView.ItemsSourceProperty.PropertyName) UpdateInitialPosition();
-            else if (e.PropertyName == CarouselView.PositionProperty.PropertyName) UpdateFromPosition();
-            else if (e.PropertyName == CarouselView.CurrentItemProperty.PropertyName) UpdateFromCurrentItem();
+            if (e.PropertyName == ItemsView.ItemsSourceProperty.PropertyName) JumpTo(InitialPosition());
+            else if (e.PropertyName == CarouselView.PositionProperty.PropertyName) JumpTo(Carousel.Position);
+            else if (e.PropertyName == CarouselView.CurrentItemProperty.PropertyName) JumpTo(Items.IndexOf(Carousel.CurrentItem));
         }
 
-        /// <summary>The current item wins over the position; without one the item at the position becomes current.</summary>
-        void UpdateInitialPosition()
+        int InitialPosition()
         {
             var items = Items;
-            if (Carousel == null || items.Count == 0) return;
-            var position = Carousel.CurrentItem != null ? items.IndexOf(Carousel.CurrentItem) : -1;
-            _gotoPosition = -1;
-            _initialized = true;
-            ScrolledTo(position >= 0 ? position : Math.Clamp(Carousel.Position, 0, items.Count - 1));
+            var position = items.IndexOf(Carousel.CurrentItem);
+            return position >= 0 ? position : Math.Clamp(Carousel.Position, 0, Math.Max(0, items.Count - 1));
         }
 
-        void UpdateFromPosition()
+        /// <summary>A jump scrolls later; a newer jump replaces one not yet made; none is needed when Position and CurrentItem agree.</summary>
+        void JumpTo(int position)
         {
-            var position = Carousel.Position;
-            if (position == _gotoPosition) _gotoPosition = -1;
-            if (_gotoPosition == -1 && position >= 0 && position < Items.Count && Items.IndexOf(Carousel.CurrentItem) != position)
+            var items = Items;
+            if (position < 0 || position >= items.Count) return;
+            if (position == Carousel.Position && Equals(items[position], Carousel.CurrentItem))
             {
-                _gotoPosition = position;
-                ScrolledTo(position);
+                _gotoPosition = -1;
+                return;
             }
-        }
 
-        void UpdateFromCurrentItem()
-        {
-            var position = Items.IndexOf(Carousel.CurrentItem);
-            if (_gotoPosition == -1 && position >= 0 && position != Carousel.Position)
-            {
-                _gotoPosition = position;
-                ScrolledTo(position);
-            }
+            _gotoPosition = position;
+            if (_scrolling) return;
+            _scrolling = true;
+            Device.BeginInvokeOnMainThread(Scrolled);
         }
 
         /// <summary>The end of a scroll: the carousel is told its position and current item.</summary>
-        void ScrolledTo(int position)
+        void Scrolled()
         {
-            if (_gotoPosition != -1 && _gotoPosition != position) return;
+            _scrolling = false;
+            var (items, position) = (Items, _gotoPosition);
+            _gotoPosition = -1;
+            if (Carousel == null || position < 0 || position >= items.Count) return;
             IElementController controller = Carousel;
             controller.SetValueFromRenderer(CarouselView.PositionProperty, position);
-            controller.SetValueFromRenderer(CarouselView.CurrentItemProperty, Items[position]);
-            _gotoPosition = -1;
+            controller.SetValueFromRenderer(CarouselView.CurrentItemProperty, items[position]);
         }
     }
 
