@@ -35,15 +35,18 @@ namespace Gallenex.Mobile.Tests
             var app = new RunningApp(user: user, password: user + "123");
             app.Do("tap Close");
             app.Do($"tap {pc}");
-            if (tabbed)
-            {
-                app.Do("tap Settings");
-                app.Do($"toggle {app.Number("switch:")}");
-                app.Do("tap OK");
-            }
+            if (tabbed) SinglePageOff(app);
 
             app.Do($"tap {activity}");
             return app;
+        }
+
+        /// <summary>Settings: the single-page switch off (tabbed checksheet with a split list and detail).</summary>
+        static void SinglePageOff(RunningApp app)
+        {
+            app.Do("tap Settings");
+            app.Do($"toggle {app.Number("switch:")}");
+            app.Do("tap OK");
         }
 
         static string Type(RunningApp app, string value) => app.Do($"type {app.Number("[Reading]")} {value}");
@@ -63,9 +66,7 @@ namespace Gallenex.Mobile.Tests
             Assert.Contains("Documents", page);
             app.Do("back");
 
-            app.Do("tap Settings");
-            app.Do($"toggle {app.Number("switch:")}");
-            app.Do("tap OK");
+            SinglePageOff(app);
             page = app.Do("tap Pump round");
             Assert.Contains("-- flyout --", page);
             Assert.Contains("carousel 1/4", page);
@@ -238,9 +239,7 @@ namespace Gallenex.Mobile.Tests
             app.Do("back");
             app.Do("back");
 
-            app.Do("tap Settings");
-            app.Do($"toggle {app.Number("switch:")}");
-            app.Do("tap OK");
+            SinglePageOff(app);
             app.Do("tap Pump round");
             var buttons = Regex.Matches(app.Page.Split('\n').First(l => l.Contains("Bearing temp")), @"(\d+) <icon f05a>");
             Assert.Contains("=== Instructions ===", app.Do($"tap {buttons[0].Groups[1]}"));
