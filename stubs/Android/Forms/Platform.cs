@@ -215,17 +215,15 @@ namespace Xamarin.Forms.Platform.Android
 
     /// <summary>
     /// Keeps the carousel's Position and CurrentItem in step with the item its list shows, as Xamarin.Forms'
-    /// renderer does: a change of either asks for a jump (pending until the list has scrolled there; a newer
-    /// CurrentItem replaces a jump not yet made), and at layout the list scrolls to it or to Position. Like the
-    /// real one, the first jump stays pending when the list already shows that item, and the list then
-    /// reports that item at layout, reverting a later change of Position.
+    /// renderer does: a change of either makes the list scroll on a later turn, and the scroll sets both.
     /// </summary>
     public class CarouselViewRenderer : ItemsViewRenderer<ItemsView>
     {
         /// <summary>A pending jump to a position (-1: none); the head's fix reads and clears it by name.</summary>
         private int _gotoPosition = -1;
-        int shown;
-        readonly System.Collections.Generic.Dictionary<int, global::Android.Views.View> attached = new();
+
+        /// <summary>A scroll to <see cref="_gotoPosition"/> is under way; it ends on a later turn of the UI loop.</summary>
+        private bool _scrolling;
 
         public CarouselViewRenderer(AContext context) : base(context) { }
 
@@ -233,72 +231,58 @@ namespace Xamarin.Forms.Platform.Android
 
         System.Collections.Generic.List<object> Items => Carousel?.ItemsSource?.Cast<object>().ToList() ?? new System.Collections.Generic.List<object>();
 
+        /// <summary>At the first layout the current item wins over the position; without one the position's item becomes current.</summary>
         protected override void OnElementChanged(ElementChangedEventArgs<ItemsView> e)
         {
             base.OnElementChanged(e);
-            var items = Items;
-            if (Carousel == null || items.Count == 0) return;
-            var index = items.IndexOf(Carousel.CurrentItem);
-            _gotoPosition = index >= 0 ? index : Math.Clamp(Carousel.Position, 0, items.Count - 1);
-            ((IElementController)Carousel).SetValueFromRenderer(CarouselView.PositionProperty, _gotoPosition);
-            SetCurrentItem(Carousel.Position);
+            _gotoPosition = Carousel == null ? -1 : InitialPosition();
+            Scrolled();
         }
 
+        /// <summary>As the platform's renderer: a new list, Position or CurrentItem makes the list scroll, and the scroll sets both.</summary>
         protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (Carousel == null || Items.Count == 0) return;
-            if (e.PropertyName == CarouselView.PositionProperty.PropertyName)
-            {
-                if (Carousel.Position == _gotoPosition) _gotoPosition = -1;
-                if (_gotoPosition == -1) _gotoPosition = Carousel.Position;
-                SetCurrentItem(Carousel.Position);
-            }
-            else if (e.PropertyName == CarouselView.CurrentItemProperty.PropertyName)
-            {
-                var position = Items.IndexOf(Carousel.CurrentItem);
-                if (position < 0) return;
-                if (_gotoPosition == -1 && position != Carousel.Position) _gotoPosition = position;
-                else if (_gotoPosition != -1 && _gotoPosition != shown) _gotoPosition = position == shown ? -1 : position;
-            }
+            base.OnElementPropertyChanged(sender, e);
+            if (Carousel == null) return;
+            if (e.PropertyName == ItemsView.ItemsSourceProperty.PropertyName) JumpTo(InitialPosition());
+            else if (e.PropertyName == CarouselView.PositionProperty.PropertyName) JumpTo(Carousel.Position);
+            else if (e.PropertyName == CarouselView.CurrentItemProperty.PropertyName) JumpTo(Items.IndexOf(Carousel.CurrentItem));
         }
 
-        /// <summary>The list scrolls to the pending jump, else to Position; a list already at a pending jump reports its item.</summary>
-        protected override void OnLayout(bool changed, int l, int t, int r, int b)
-        {
-            var count = Items.Count;
-            if (Carousel == null || count == 0) return;
-            if (_gotoPosition == -1 && Carousel.Position != shown) _gotoPosition = Carousel.Position;
-            if (_gotoPosition >= 0 && _gotoPosition < count && _gotoPosition != shown)
-            {
-                shown = _gotoPosition;
-                if (!attached.ContainsKey(shown))
-                {
-                    var child = attached[shown] = new global::Android.Views.View(Context);
-                    AddView(child);
-                    OnChildAttachedToWindow(child);
-                }
-
-                Scrolled(shown);
-            }
-            else if (_gotoPosition == shown && shown != Carousel.Position)
-            {
-                Scrolled(shown);
-            }
-        }
-
-        /// <summary>The list's scroll event: the item in the middle becomes the carousel's, unless another jump is pending.</summary>
-        void Scrolled(int centre)
-        {
-            if (_gotoPosition != -1 && _gotoPosition != centre) return;
-            _gotoPosition = -1;
-            ((IElementController)Carousel).SetValueFromRenderer(CarouselView.PositionProperty, centre);
-            SetCurrentItem(centre);
-        }
-
-        void SetCurrentItem(int position)
+        int InitialPosition()
         {
             var items = Items;
-            if (position >= 0 && position < items.Count) ((IElementController)Carousel).SetValueFromRenderer(CarouselView.CurrentItemProperty, items[position]);
+            var position = items.IndexOf(Carousel.CurrentItem);
+            return position >= 0 ? position : Math.Clamp(Carousel.Position, 0, Math.Max(0, items.Count - 1));
+        }
+
+        /// <summary>A jump scrolls later; a newer jump replaces one not yet made; none is needed when Position and CurrentItem agree.</summary>
+        void JumpTo(int position)
+        {
+            var items = Items;
+            if (position < 0 || position >= items.Count) return;
+            if (position == Carousel.Position && Equals(items[position], Carousel.CurrentItem))
+            {
+                _gotoPosition = -1;
+                return;
+            }
+
+            _gotoPosition = position;
+            if (_scrolling) return;
+            _scrolling = true;
+            Device.BeginInvokeOnMainThread(Scrolled);
+        }
+
+        /// <summary>The end of a scroll: the carousel is told its position and current item.</summary>
+        void Scrolled()
+        {
+            _scrolling = false;
+            var (items, position) = (Items, _gotoPosition);
+            _gotoPosition = -1;
+            if (Carousel == null || position < 0 || position >= items.Count) return;
+            IElementController controller = Carousel;
+            controller.SetValueFromRenderer(CarouselView.PositionProperty, position);
+            controller.SetValueFromRenderer(CarouselView.CurrentItemProperty, items[position]);
         }
     }
 
