@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Gallenex.Mobile.Tests
 {
-    /// <summary>J01 sign in and out, J02 the mobile PCs: the app started as the launcher starts it.</summary>
+    /// <summary>J01 sign in and out, J02 the mobile PCs, A7 managed configuration: the app started as the launcher starts it.</summary>
     [Collection("Device screen")]
     public class AppStartTests
     {
@@ -20,6 +20,13 @@ namespace Gallenex.Mobile.Tests
             app.Do("tap Close");
             Assert.Contains("=== Sign in ===", app.Do("tap Log out"));
             Assert.Empty(app.Screen.Errors);
+        }
+
+        [Fact]
+        public void A7_managed_configuration_replaces_the_user_settings_on_the_first_load()
+        {
+            using var app = new RunningApp(managedConfiguration: "{\"UserSettingsJson\": \"{\\\"DisableConnection\\\": true}\"}");
+            Assert.Contains(Inspections.Resources.NetworkConnectionDisabled, app.Page);
         }
     }
 }

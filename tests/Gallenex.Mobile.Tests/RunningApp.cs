@@ -18,12 +18,16 @@ namespace Gallenex.Mobile.Tests
     {
         readonly string device, previousDevice;
 
-        public RunningApp(bool signIn = true, string user = "ann", string password = "ann123")
+        public RunningApp(bool signIn = true, string user = "ann", string password = "ann123", string managedConfiguration = null)
         {
             device = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "gallenex-" + Guid.NewGuid().ToString("N"))).FullName;
             previousDevice = Environment.GetEnvironmentVariable(Xamarin.Essentials.FileSystem.DeviceFolderVariable);
             Environment.SetEnvironmentVariable(Xamarin.Essentials.FileSystem.DeviceFolderVariable, device);
             ForgetEarlierApp();
+            if (managedConfiguration != null)
+            {
+                File.WriteAllText(Path.Combine(device, "managed_configuration.json"), managedConfiguration);
+            }
             Server = ServerHost.Start();
             Screen = new DeviceScreen(TextReader.Null, new StringWriter());
             Page = Screen.Start(new MainActivity());
