@@ -1,9 +1,7 @@
 using System;
-using System.Threading;
 using System.Threading.Tasks;
 using FreshMvvm;
 using FreshTinyIoC;
-using Gallenex.Mobile.Core.Barcodes;
 using Gallenex.Mobile.Core.Database;
 using Gallenex.Mobile.Core.Interfaces;
 using Gallenex.Mobile.Core.PageModels;
@@ -117,8 +115,8 @@ namespace Gallenex.Mobile.Core
 
         /// <summary>
         /// Registers the core's services (they replace those of an earlier app in this process). The platform's
-        /// scanner, NFC, managed configuration and permission, registered by the Android head before the app is
-        /// loaded, are kept; defaults stand in where none was registered.
+        /// scanner, NFC, managed configuration and permission are the Android head's, registered before the app
+        /// is loaded.
         /// </summary>
         private void RegisterServices(string linkLocation, string linkQueries)
         {
@@ -136,10 +134,6 @@ namespace Gallenex.Mobile.Core
             ioc.Register<IPermissionChecker, PermissionChecker>().AsSingleton();
             ioc.Register<IRestProvider, RestProvider>().AsSingleton();
             ioc.Register<ILoginProvider, LoginProvider>().AsSingleton();
-            Default<IBarcodeReader, NoBarcodeReader>();
-            Default<INfc, NoNfc>();
-            Default<IManagedConfigurationWrapper, NoManagedConfiguration>();
-            Default<IReadMediaImagesPermission, ReadMediaImagesPermission>();
             ioc.Register<IServerFlags>(Stored<ServerFlags>() ?? new ServerFlags());
             var settings = Stored<UserSettings>() ?? new UserSettings();
             ioc.Register<IUserSettings>(settings);
@@ -148,12 +142,6 @@ namespace Gallenex.Mobile.Core
         }
 
         private static bool Registered<T>() => FreshTinyIoCContainer.Current.CanResolve(typeof(T));
-
-        private static void Default<TInterface, TImplementation>() where TInterface : class where TImplementation : class, TInterface
-        {
-            if (!Registered<TInterface>())
-                FreshIOC.Container.Register<TInterface, TImplementation>().AsSingleton();
-        }
 
         private static T Service<T>() where T : class => Registered<T>() ? FreshIOC.Container.Resolve<T>() : null;
 
@@ -170,40 +158,6 @@ namespace Gallenex.Mobile.Core
                 Trace?.TrackException(e);
                 return null;
             }
-        }
-
-        /// <summary>No scanner: scans never come.</summary>
-        private sealed class NoBarcodeReader : IBarcodeReader
-        {
-            public void RegisterBarcodeListener(IBarcodeListener listener) { }
-
-            public void UnregisterBarcodeListener(IBarcodeListener listener) { }
-
-            public Task ScanAsync(IBarcodeListener listener) => Task.CompletedTask;
-
-            public void Uninitialize() { }
-        }
-
-        /// <summary>No NFC: the NFC pages say so.</summary>
-        private sealed class NoNfc : INfc
-        {
-            public bool IsAvailable => false;
-
-            public Task<NfcResult> ReadTagAsync(CancellationToken cancellationToken) => Task.FromResult(new NfcResult());
-
-            public Task<NfcResult> WriteTagAsync(string payload, CancellationToken cancellationToken) => Task.FromResult(new NfcResult());
-        }
-
-        /// <summary>No device management: nothing is configured.</summary>
-        private sealed class NoManagedConfiguration : IManagedConfigurationWrapper
-        {
-            public string GetSettingsJson() => null;
-
-            public IUserSettings GetSettingsIndividually() => null;
-        }
-
-        private sealed class ReadMediaImagesPermission : Permissions.Photos, IReadMediaImagesPermission
-        {
         }
     }
 }
