@@ -238,9 +238,8 @@ namespace Gallenex.Mobile.Inspections.Model
         {
             get
             {
-                // A standard job wins over a standard task, and with neither the source is a plain
-                // check sheet. CreatedFromWorkOrderTask plays no part, so a work-order-task sheet
-                // reports CheckSheet.
+                // A standard job wins over a standard task, and with neither the source is a work
+                // order task. CreatedFromWorkOrderTask plays no part.
                 return CreatedFromStandardJob == null ? CreatedFromStandardTask == null ? DataCollectionSetBase.SourceDataCollectionDocument.WorkOrderTask : DataCollectionSetBase.SourceDataCollectionDocument.StandardTask : DataCollectionSetBase.SourceDataCollectionDocument.StandardJob;
             }
         }

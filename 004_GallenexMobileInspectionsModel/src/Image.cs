@@ -454,7 +454,7 @@ namespace Gallenex.Mobile.Inspections.Model
         }
 
         /// <summary>
-        /// Read-only and derived. Path.GetFileNameWithoutExtension returns null for a null
+        /// Derived from FileName. Path.GetFileNameWithoutExtension returns null for a null
         /// FileName, so an unnamed photo has a null PhotoName and nothing is sent for it.
         /// </summary>
         [DataMember(EmitDefaultValue = false)]

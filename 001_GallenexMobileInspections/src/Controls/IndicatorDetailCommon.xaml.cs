@@ -12,8 +12,6 @@ namespace Gallenex.Mobile.Inspections.Controls
 		public IndicatorDetailCommon() : base()
 		{
 			// Builds the views declared in the XAML; named elements stay null until this runs.
-			// Must run before any named child element is accessed, because those fields stay null
-			// until it completes.
 			InitializeComponent();
 
 		}

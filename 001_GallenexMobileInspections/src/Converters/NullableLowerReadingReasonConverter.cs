@@ -36,7 +36,7 @@ namespace Gallenex.Mobile.Inspections.Converters
                 return reason.ReasonForLowerReading;
             }
 
-            // Null or foreign values convert back to Other.
+            // Null or foreign values convert back to NotSpecified.
             return IndicatorReading.LowerReadingReason.NotSpecified;
         }
         #endregion

@@ -26,8 +26,8 @@ namespace Gallenex.Mobile.Inspections.PageModels
 
 		public bool Matches(double fValue)
 		{
-			// A null State or an unknown position never matches. StateIsLower matches any value at
-			// or above the lower limit, and StateIsHigher any value at or below the upper limit.
+			// A null State or an unknown position never matches. Top matches any value at
+			// or above the lower limit, and Bottom any value at or below the upper limit.
 			// For example, with a lower limit of 10, the value 12 matches.
 			switch (this.State?.Position)
 			{

@@ -8,8 +8,8 @@ using Gallenex.Mobile.Core.Model.Portable;
 namespace Gallenex.Mobile.Core.Services
 {
     /// <summary>
-    /// Counts the time the app is in use, kept in the one row of table TimeCounter so it survives restarts. It runs
-    /// from construction; the app stops it on sleep and starts it on resume.
+    /// Counts the time the app runs, from construction, kept in the one row of table TimeCounter so it survives
+    /// restarts.
     /// </summary>
     public class UsageTimer : IUsageTimer
     {
