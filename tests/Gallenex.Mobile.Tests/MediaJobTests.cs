@@ -330,7 +330,7 @@ namespace Gallenex.Mobile.Tests
         }
 
         [Fact]
-        public void The_reading_carousel_opens_at_the_tapped_reading_and_swipes_from_the_first()
+        public void A6_the_reading_carousel_opens_at_the_tapped_reading_and_swipes_from_the_first()
         {
             using var app = Reading(WorkOrder, 3);
             Assert.Contains("carousel 3/4", app.Page);

@@ -225,6 +225,9 @@ namespace Xamarin.Forms.Platform.Android
         /// <summary>A scroll to <see cref="_gotoPosition"/> is under way; it ends on a later turn of the UI loop.</summary>
         private bool _scrolling;
 
+        /// <summary>The target of a first jump to 0, which scrolls nowhere, so no scroll ends it: the next Position scrolls back to it.</summary>
+        private bool _stale;
+
         public CarouselViewRenderer(AContext context) : base(context) { }
 
         CarouselView Carousel => Element as CarouselView;
@@ -235,8 +238,9 @@ namespace Xamarin.Forms.Platform.Android
         protected override void OnElementChanged(ElementChangedEventArgs<ItemsView> e)
         {
             base.OnElementChanged(e);
-            _gotoPosition = Carousel == null ? -1 : InitialPosition();
+            var first = _gotoPosition = Carousel == null ? -1 : InitialPosition();
             Scrolled();
+            if (_stale = first == 0) _gotoPosition = 0;
         }
 
         /// <summary>As the platform's renderer: a new list, Position or CurrentItem makes the list scroll, and the scroll sets both.</summary>
@@ -245,7 +249,7 @@ namespace Xamarin.Forms.Platform.Android
             base.OnElementPropertyChanged(sender, e);
             if (Carousel == null) return;
             if (e.PropertyName == ItemsView.ItemsSourceProperty.PropertyName) JumpTo(InitialPosition());
-            else if (e.PropertyName == CarouselView.PositionProperty.PropertyName) JumpTo(Carousel.Position);
+            else if (e.PropertyName == CarouselView.PositionProperty.PropertyName) JumpTo(_stale && _gotoPosition != -1 ? _gotoPosition : Carousel.Position);
             else if (e.PropertyName == CarouselView.CurrentItemProperty.PropertyName) JumpTo(Items.IndexOf(Carousel.CurrentItem));
         }
 
@@ -263,7 +267,7 @@ namespace Xamarin.Forms.Platform.Android
             if (position < 0 || position >= items.Count) return;
             if (position == Carousel.Position && Equals(items[position], Carousel.CurrentItem))
             {
-                _gotoPosition = -1;
+                if (!_stale) _gotoPosition = -1;
                 return;
             }
 
@@ -276,7 +280,7 @@ namespace Xamarin.Forms.Platform.Android
         /// <summary>The end of a scroll: the carousel is told its position and current item.</summary>
         void Scrolled()
         {
-            _scrolling = false;
+            _scrolling = _stale = false;
             var (items, position) = (Items, _gotoPosition);
             _gotoPosition = -1;
             if (Carousel == null || position < 0 || position >= items.Count) return;
