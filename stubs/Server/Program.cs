@@ -5,7 +5,8 @@
 // start and kept in memory (the files are never written); every answer is built from that data.
 //
 // Run:    dotnet run --project stubs/Server -- --urls http://127.0.0.1:5080
-// Tests:  var app = ServerHost.Start();           // free loopback port, fresh data
+//         (`--data <folder>` reads the data from another folder of *.json)
+// Tests:  var app = ServerHost.Start();           // free loopback port, fresh data (data: another folder)
 //         string url = ServerHost.Url(app);       // e.g. "http://127.0.0.1:41234" (no trailing slash)
 //         Store data = ServerHost.Data(app);      // what the server holds now (copies), for assertions
 //         ServerHost.Stop(app);                   // or await app.DisposeAsync()
@@ -33,10 +34,13 @@ namespace Server
 {
     public static class ServerHost
     {
-        /// <summary>Starts the server on <paramref name="url"/> (port 0 = a free port) with fresh seed data; returns once it listens.</summary>
-        public static WebApplication Start(string url = "http://127.0.0.1:0")
+        /// <summary>
+        /// Starts the server on <paramref name="url"/> (port 0 = a free port) with fresh seed data, from the folder
+        /// <paramref name="data"/> when given; returns once it listens.
+        /// </summary>
+        public static WebApplication Start(string url = "http://127.0.0.1:0", string data = null)
         {
-            var app = Build(new[] { "--urls", url });
+            var app = Build(data == null ? new[] { "--urls", url } : new[] { "--urls", url, "--data", data });
             app.Start();
             return app;
         }
@@ -64,7 +68,7 @@ namespace Server
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
             builder.Logging.AddFilter("Server", LogLevel.Information);
             builder.Logging.AddFilter("Microsoft.Hosting.Lifetime", LogLevel.Information);
-            builder.Services.AddSingleton(Store.Load(Path.Combine(folder, "data")));
+            builder.Services.AddSingleton(Store.Load(builder.Configuration["data"] ?? Path.Combine(folder, "data")));
             var app = builder.Build();
             var store = app.Services.GetRequiredService<Store>();
             var log = app.Services.GetRequiredService<ILoggerFactory>().CreateLogger("Server");

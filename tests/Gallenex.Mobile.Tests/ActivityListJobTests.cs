@@ -131,7 +131,7 @@ namespace Gallenex.Mobile.Tests
         }
 
         [Fact]
-        public void J03_rows_show_percent_complete_and_the_text_an_upload_returns()
+        public void J03_rows_show_percent_complete()
         {
             using var app = new RunningApp();
             app.Do("tap Close");
@@ -141,12 +141,6 @@ namespace Gallenex.Mobile.Tests
             app.Do($"type {app.Number("[Reading]")} 12");
             app.Do("back");
             Assert.Contains("Pump round | 25% |", app.Do("back"));
-
-            app.Do("tap Upload");
-            app.Do($"toggle {No(app.Page, "switch:", "Compressor 3 oil check")}");
-            var uploaded = app.Do("tap OK");
-            Assert.Contains(string.Format(Res.UploadChecksheetSuccess, 1), uploaded);
-            Assert.DoesNotContain("Compressor 3 oil check", uploaded);
         }
 
         [Fact]

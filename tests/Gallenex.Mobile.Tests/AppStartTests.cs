@@ -1,3 +1,6 @@
+using System;
+using System.IO;
+using System.Text.Json.Nodes;
 using Xunit;
 
 namespace Gallenex.Mobile.Tests
@@ -20,6 +23,23 @@ namespace Gallenex.Mobile.Tests
             app.Do("tap Close");
             Assert.Contains("=== Sign in ===", app.Do("tap Log out"));
             Assert.Empty(app.Screen.Errors);
+        }
+
+        [Fact]
+        public void J01_a_server_listing_no_inspection_endpoints_is_refused_at_sign_in()
+        {
+            var data = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "gallenex-data-" + Guid.NewGuid().ToString("N"))).FullName;
+            var seed = Path.Combine(AppContext.BaseDirectory, "data");
+            foreach (var file in Directory.GetFiles(seed, "*.json"))
+                File.Copy(file, Path.Combine(data, Path.GetFileName(file)));
+            var service = JsonNode.Parse(File.ReadAllText(Path.Combine(seed, "service.json")));
+            service["SupportedFunctionality"]["MobileInspectionEndpoints"] = new JsonArray();
+            File.WriteAllText(Path.Combine(data, "service.json"), service.ToJsonString());
+            using var app = new RunningApp(signIn: false, serverData: data);
+            var refused = app.SignIn("ann", "ann123");
+            Assert.Contains("=== Sign in ===", refused);
+            Assert.Contains(Core.Resources.LoginHardwareEndpointsNotDefined, refused);
+            Directory.Delete(data, true);
         }
 
         [Fact]

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Gallenex.Mobile.Core.Database;
 using Gallenex.Mobile.Core.Interfaces;
@@ -33,20 +31,9 @@ namespace Gallenex.Mobile.Tests
             public override IEnumerable<Type> ModelTypes => base.ModelTypes.Append(typeof(CheckSheet));
         }
 
-        /// <summary>The app's repository rule: a server without inspection endpoints is refused.</summary>
-        sealed class InspectionsRepository : CoreDataRepository
-        {
-            public InspectionsRepository(IRestProvider rest) : base(rest, new EventTrace(), null, null) { }
-
-            protected override string RepositoryMidpoint => "inspections";
-
-            protected override bool VerifySupportedFunctionality(SupportedFunctionality functionality) =>
-                functionality?.MobileInspectionEndpoints?.Any() == true;
-        }
-
         SQLiteInstance Database() => new SQLiteInstance(new Tables(), Path.Combine(folder, "test.db3"));
 
-        static LoginProvider Login() => new LoginProvider(new InspectionsRepository(new RestProvider(new EventTrace())), null, new EventTrace());
+        static LoginProvider Login() => new LoginProvider(new Inspections.Services.DataRepository(new RestProvider(new EventTrace()), new EventTrace(), null, null), null, new EventTrace());
 
         static CheckSheet Sheet(DateTime? downloadedAt, params string[] readingNotes)
         {
@@ -137,27 +124,6 @@ namespace Gallenex.Mobile.Tests
                 var login = Login();
                 var failure = await login.LoginAsync(ServerHost.Url(server), "ann", "wrong");
                 Assert.Equal(LoginFailedReason.InvalidCredentials, failure?.Reason);
-                Assert.Null(await login.GetAndValidateLoginInfo());
-            }
-            finally
-            {
-                ServerHost.Stop(server);
-            }
-        }
-
-        [Fact]
-        public async Task A_server_listing_no_inspection_endpoints_is_refused()
-        {
-            var server = ServerHost.Start();
-            try
-            {
-                // The stand-in's data can only be changed from inside; its capabilities here list no endpoint.
-                var singles = (Dictionary<string, JsonObject>)typeof(Store).GetField("singles", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ServerHost.Data(server));
-                singles["SupportedFunctionality"]["MobileInspectionEndpoints"] = new JsonArray();
-
-                var login = Login();
-                var failure = await login.LoginAsync(ServerHost.Url(server), "ann", "ann123");
-                Assert.Equal(LoginFailedReason.HardwareEndpointsNotDefined, failure?.Reason);
                 Assert.Null(await login.GetAndValidateLoginInfo());
             }
             finally

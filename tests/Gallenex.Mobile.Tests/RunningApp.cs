@@ -18,7 +18,7 @@ namespace Gallenex.Mobile.Tests
     {
         readonly string device, previousDevice;
 
-        public RunningApp(bool signIn = true, string user = "ann", string password = "ann123", string managedConfiguration = null)
+        public RunningApp(bool signIn = true, string user = "ann", string password = "ann123", string managedConfiguration = null, string serverData = null)
         {
             device = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "gallenex-" + Guid.NewGuid().ToString("N"))).FullName;
             previousDevice = Environment.GetEnvironmentVariable(Xamarin.Essentials.FileSystem.DeviceFolderVariable);
@@ -28,7 +28,7 @@ namespace Gallenex.Mobile.Tests
             {
                 File.WriteAllText(Path.Combine(device, "managed_configuration.json"), managedConfiguration);
             }
-            Server = ServerHost.Start();
+            Server = ServerHost.Start(data: serverData);
             Screen = new DeviceScreen(TextReader.Null, new StringWriter());
             Page = Screen.Start(new MainActivity());
             if (signIn)
