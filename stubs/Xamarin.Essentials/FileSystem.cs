@@ -52,8 +52,6 @@ namespace Xamarin.Essentials
                 ?? (ContentTypes.TryGetValue(Path.GetExtension(fullPath), out var type) ? type : "application/octet-stream");
         }
 
-        public FileBase(FileBase file) : this(file.FullPath, file.ContentType) => fileName = file.fileName;
-
         public string FullPath { get; }
 
         public string ContentType { get; set; }
@@ -72,8 +70,6 @@ namespace Xamarin.Essentials
         public ReadOnlyFile(string fullPath) : base(fullPath) { }
 
         public ReadOnlyFile(string fullPath, string contentType) : base(fullPath, contentType) { }
-
-        public ReadOnlyFile(FileBase file) : base(file) { }
     }
 
     public class FileResult : FileBase
@@ -81,7 +77,5 @@ namespace Xamarin.Essentials
         public FileResult(string fullPath) : base(fullPath) { }
 
         public FileResult(string fullPath, string contentType) : base(fullPath, contentType) { }
-
-        public FileResult(FileBase file) : base(file) { }
     }
 }

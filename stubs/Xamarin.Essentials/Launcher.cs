@@ -7,16 +7,6 @@ namespace Xamarin.Essentials
 {
     public class OpenFileRequest
     {
-        public OpenFileRequest() { }
-
-        public OpenFileRequest(string title, ReadOnlyFile file)
-        {
-            Title = title;
-            File = file;
-        }
-
-        public OpenFileRequest(string title, FileBase file) : this(title, new ReadOnlyFile(file)) { }
-
         public string Title { get; set; }
 
         public ReadOnlyFile File { get; set; }
@@ -45,10 +35,6 @@ namespace Xamarin.Essentials
         /// <summary>Stand-in only: raised for every URI or file an app opens.</summary>
         public static event EventHandler<LauncherEventArgs> Opened;
 
-        public static Task<bool> CanOpenAsync(string uri) => CanOpenAsync(new Uri(uri));
-
-        public static Task<bool> CanOpenAsync(Uri uri) => Task.FromResult(uri != null && uri.IsAbsoluteUri);
-
         public static Task OpenAsync(string uri) => OpenAsync(new Uri(uri));
 
         public static Task OpenAsync(Uri uri)
@@ -76,17 +62,6 @@ namespace Xamarin.Essentials
 
             Opened?.Invoke(null, new LauncherEventArgs(request.File.FullPath, request.Title, true));
             return Task.CompletedTask;
-        }
-
-        public static async Task<bool> TryOpenAsync(string uri)
-        {
-            if (!await CanOpenAsync(uri))
-            {
-                return false;
-            }
-
-            await OpenAsync(uri);
-            return true;
         }
     }
 }

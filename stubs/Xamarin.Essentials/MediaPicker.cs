@@ -26,9 +26,6 @@ namespace Xamarin.Essentials
         /// </summary>
         public static Func<MediaPickerOptions, Task<string>> PickPhotoHandler { get; set; }
 
-        /// <summary>Stand-in only: raised with each photo the camera takes.</summary>
-        public static event EventHandler<FileResult> PhotoCaptured;
-
         public static async Task<FileResult> PickPhotoAsync(MediaPickerOptions options = null)
         {
             var handler = PickPhotoHandler;
@@ -83,9 +80,7 @@ namespace Xamarin.Essentials
                 }
             }
 
-            var result = new FileResult(path, "image/jpeg");
-            PhotoCaptured?.Invoke(null, result);
-            return Task.FromResult(result);
+            return Task.FromResult(new FileResult(path, "image/jpeg"));
         }
     }
 }

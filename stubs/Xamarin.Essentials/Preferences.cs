@@ -3,7 +3,6 @@
 // encrypted: this machine plays a phone, it is not one.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -77,9 +76,6 @@ namespace Xamarin.Essentials
     {
         static string FileOf(string sharedName) => KeyValueFile.PathFor(Path.Combine("shared_prefs", (string.IsNullOrEmpty(sharedName) ? "default" : sharedName) + ".txt"));
 
-        static T Read<T>(string key, T defaultValue, string sharedName, Func<string, T> parse)
-            => KeyValueFile.Read(FileOf(sharedName)).TryGetValue(key, out var text) ? parse(text) : defaultValue;
-
         // Setting null removes the key, as on Android.
         static void Put(string key, string text, string sharedName)
             => KeyValueFile.Change(FileOf(sharedName), pairs =>
@@ -94,51 +90,14 @@ namespace Xamarin.Essentials
                 }
             });
 
-        static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
-
-        public static bool ContainsKey(string key) => ContainsKey(key, null);
-
-        public static bool ContainsKey(string key, string sharedName) => KeyValueFile.Read(FileOf(sharedName)).ContainsKey(key);
-
-        public static void Remove(string key) => Remove(key, null);
-
-        public static void Remove(string key, string sharedName) => Put(key, null, sharedName);
-
-        public static void Clear() => Clear(null);
-
-        public static void Clear(string sharedName) => KeyValueFile.Change(FileOf(sharedName), pairs => pairs.Clear());
-
         public static string Get(string key, string defaultValue) => Get(key, defaultValue, null);
-        public static bool Get(string key, bool defaultValue) => Get(key, defaultValue, null);
-        public static int Get(string key, int defaultValue) => Get(key, defaultValue, null);
-        public static long Get(string key, long defaultValue) => Get(key, defaultValue, null);
-        public static double Get(string key, double defaultValue) => Get(key, defaultValue, null);
-        public static float Get(string key, float defaultValue) => Get(key, defaultValue, null);
-        public static DateTime Get(string key, DateTime defaultValue) => Get(key, defaultValue, null);
 
         public static void Set(string key, string value) => Set(key, value, null);
-        public static void Set(string key, bool value) => Set(key, value, null);
-        public static void Set(string key, int value) => Set(key, value, null);
-        public static void Set(string key, long value) => Set(key, value, null);
-        public static void Set(string key, double value) => Set(key, value, null);
-        public static void Set(string key, float value) => Set(key, value, null);
-        public static void Set(string key, DateTime value) => Set(key, value, null);
 
-        public static string Get(string key, string defaultValue, string sharedName) => Read(key, defaultValue, sharedName, t => t);
-        public static bool Get(string key, bool defaultValue, string sharedName) => Read(key, defaultValue, sharedName, bool.Parse);
-        public static int Get(string key, int defaultValue, string sharedName) => Read(key, defaultValue, sharedName, t => int.Parse(t, Inv));
-        public static long Get(string key, long defaultValue, string sharedName) => Read(key, defaultValue, sharedName, t => long.Parse(t, Inv));
-        public static double Get(string key, double defaultValue, string sharedName) => Read(key, defaultValue, sharedName, t => double.Parse(t, Inv));
-        public static float Get(string key, float defaultValue, string sharedName) => Read(key, defaultValue, sharedName, t => float.Parse(t, Inv));
-        public static DateTime Get(string key, DateTime defaultValue, string sharedName) => Read(key, defaultValue, sharedName, t => DateTime.FromBinary(long.Parse(t, Inv)));
+        public static string Get(string key, string defaultValue, string sharedName)
+            => KeyValueFile.Read(FileOf(sharedName)).TryGetValue(key, out var text) ? text : defaultValue;
 
         public static void Set(string key, string value, string sharedName) => Put(key, value, sharedName);
-        public static void Set(string key, bool value, string sharedName) => Put(key, value.ToString(), sharedName);
-        public static void Set(string key, int value, string sharedName) => Put(key, value.ToString(Inv), sharedName);
-        public static void Set(string key, long value, string sharedName) => Put(key, value.ToString(Inv), sharedName);
-        public static void Set(string key, double value, string sharedName) => Put(key, value.ToString("R", Inv), sharedName);
-        public static void Set(string key, float value, string sharedName) => Put(key, value.ToString("R", Inv), sharedName);
-        public static void Set(string key, DateTime value, string sharedName) => Put(key, value.ToBinary().ToString(Inv), sharedName);
     }
 
     public static class SecureStorage
@@ -165,7 +124,5 @@ namespace Xamarin.Essentials
             KeyValueFile.Change(File, pairs => removed = pairs.Remove(key));
             return removed;
         }
-
-        public static void RemoveAll() => KeyValueFile.Change(File, pairs => pairs.Clear());
     }
 }

@@ -19,41 +19,16 @@ namespace Android.OS
     {
         readonly Dictionary<string, object> values = new Dictionary<string, object>();
 
-        public Bundle() { }
-
-        public Bundle(Bundle bundle) => values = new Dictionary<string, object>(bundle.values);
-
-        public bool IsEmpty => values.Count == 0;
-        public int Size() => values.Count;
         public ICollection<string> KeySet() => values.Keys.ToList();
-        public bool ContainsKey(string key) => values.ContainsKey(key);
         public object Get(string key) => values.TryGetValue(key, out var value) ? value : null;
-        public void Remove(string key) => values.Remove(key);
-        public void Clear() => values.Clear();
 
         T Read<T>(string key, T defaultValue) => values.TryGetValue(key, out var value) && value is T typed ? typed : defaultValue;
 
         public string GetString(string key) => Read<string>(key, null);
-        public string GetString(string key, string defaultValue) => Read(key, defaultValue);
-        public bool GetBoolean(string key) => Read(key, false);
-        public bool GetBoolean(string key, bool defaultValue) => Read(key, defaultValue);
-        public int GetInt(string key) => Read(key, 0);
-        public int GetInt(string key, int defaultValue) => Read(key, defaultValue);
-        public long GetLong(string key) => Read(key, 0L);
-        public long GetLong(string key, long defaultValue) => Read(key, defaultValue);
-        public string[] GetStringArray(string key) => Read<string[]>(key, null);
-        public Bundle GetBundle(string key) => Read<Bundle>(key, null);
-        public byte[] GetByteArray(string key) => Read<byte[]>(key, null);
         public IParcelable GetParcelable(string key) => Read<IParcelable>(key, null);
         public IParcelable[] GetParcelableArray(string key) => Read<IParcelable[]>(key, null);
 
         public void PutString(string key, string value) => values[key] = value;
-        public void PutBoolean(string key, bool value) => values[key] = value;
-        public void PutInt(string key, int value) => values[key] = value;
-        public void PutLong(string key, long value) => values[key] = value;
-        public void PutStringArray(string key, string[] value) => values[key] = value;
-        public void PutBundle(string key, Bundle value) => values[key] = value;
-        public void PutByteArray(string key, byte[] value) => values[key] = value;
         public void PutParcelable(string key, IParcelable value) => values[key] = value;
         public void PutParcelableArray(string key, IParcelable[] value) => values[key] = value;
 
@@ -92,21 +67,9 @@ namespace Android.Net
 
         public static Uri Parse(string uriString) => new Uri(new System.Uri(uriString, UriKind.RelativeOrAbsolute));
 
-        public string Scheme => uri.IsAbsoluteUri ? uri.Scheme : null;
         public string Host => uri.IsAbsoluteUri ? uri.Host : null;
         public string Path => uri.IsAbsoluteUri ? System.Uri.UnescapeDataString(uri.AbsolutePath) : uri.OriginalString;
         public string Query => uri.IsAbsoluteUri && uri.Query.Length > 1 ? System.Uri.UnescapeDataString(uri.Query.Substring(1)) : null;
-        public string EncodedQuery => uri.IsAbsoluteUri && uri.Query.Length > 1 ? uri.Query.Substring(1) : null;
-        public IList<string> PathSegments => Path?.Split('/', StringSplitOptions.RemoveEmptyEntries) ?? new string[0];
-        public string LastPathSegment => PathSegments.LastOrDefault();
-
-        IEnumerable<(string key, string value)> Pairs => (EncodedQuery ?? string.Empty)
-            .Split('&', StringSplitOptions.RemoveEmptyEntries)
-            .Select(p => p.Split('=', 2))
-            .Select(p => (System.Uri.UnescapeDataString(p[0]), p.Length > 1 ? System.Uri.UnescapeDataString(p[1].Replace('+', ' ')) : string.Empty));
-
-        public ICollection<string> QueryParameterNames => Pairs.Select(p => p.key).Distinct().ToList();
-        public string GetQueryParameter(string key) => Pairs.Where(p => p.key == key).Select(p => p.value).FirstOrDefault();
         public override string ToString() => uri.OriginalString;
     }
 }
@@ -189,51 +152,20 @@ namespace Android.Content.Res
     }
 }
 
-namespace Android.Content.PM
-{
-    [Flags]
-    public enum ConfigChanges
-    {
-        Orientation = 0x80,
-        Keyboard = 0x10,
-        KeyboardHidden = 0x20,
-        ScreenLayout = 0x100,
-        UiMode = 0x200,
-        ScreenSize = 0x400,
-        SmallestScreenSize = 0x800,
-        Locale = 0x4,
-        LayoutDirection = 0x2000
-    }
-
-    public enum LaunchMode
-    {
-        Multiple = 0,
-        SingleTop = 1,
-        SingleTask = 2,
-        SingleInstance = 3
-    }
-}
-
 namespace Android.Content
 {
     public abstract class Context
     {
         public const string RestrictionsService = "restrictions";
-        public const string NfcService = "nfc";
 
         static readonly List<(Context context, BroadcastReceiver receiver, IntentFilter filter)> Receivers = new();
 
         public virtual Resources Resources => Resources.System;
 
-        public virtual Context ApplicationContext => this;
-
-        public virtual string PackageName => Xamarin.Essentials.AppInfo.PackageName;
-
-        /// <summary>"restrictions" gives the RestrictionsManager, "nfc" the NfcManager's adapter; others null.</summary>
+        /// <summary>"restrictions" gives the RestrictionsManager; others null.</summary>
         public virtual object GetSystemService(string name) => name switch
         {
             RestrictionsService => new RestrictionsManager(),
-            NfcService => Android.Nfc.NfcAdapter.GetDefaultAdapter(this),
             _ => null,
         };
 
@@ -293,14 +225,12 @@ namespace Android.Content
     public class IntentFilter
     {
         readonly List<string> actions = new List<string>();
-        readonly List<string> categories = new List<string>();
 
         public IntentFilter() { }
 
         public IntentFilter(string action) => AddAction(action);
 
         public void AddAction(string action) => actions.Add(action);
-        public void AddCategory(string category) => categories.Add(category);
         public bool HasAction(string action) => actions.Contains(action);
     }
 
@@ -312,37 +242,22 @@ namespace Android.Content
         public const string CategoryDefault = "android.intent.category.DEFAULT";
         public const string CategoryBrowsable = "android.intent.category.BROWSABLE";
 
-        public Intent() { }
-
         public Intent(string action) => Action = action;
 
         public Intent(string action, Android.Net.Uri uri) : this(action) => Data = uri;
 
         public string Action { get; set; }
         public Android.Net.Uri Data { get; set; }
-        public string DataString => Data?.ToString();
         public Bundle Extras { get; private set; }
-        public Intent SetAction(string action) { Action = action; return this; }
-        public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
 
         Bundle Put() => Extras ??= new Bundle();
-        public bool HasExtra(string name) => Extras?.ContainsKey(name) == true;
         public Intent PutExtra(string name, string value) { Put().PutString(name, value); return this; }
-        public Intent PutExtra(string name, bool value) { Put().PutBoolean(name, value); return this; }
-        public Intent PutExtra(string name, int value) { Put().PutInt(name, value); return this; }
-        public Intent PutExtra(string name, long value) { Put().PutLong(name, value); return this; }
         public Intent PutExtra(string name, IParcelable value) { Put().PutParcelable(name, value); return this; }
         public Intent PutExtra(string name, IParcelable[] value) { Put().PutParcelableArray(name, value); return this; }
-        public Intent PutExtra(string name, byte[] value) { Put().PutByteArray(name, value); return this; }
-        public Intent PutExtras(Bundle extras) { Extras = new Bundle(extras); return this; }
 
         public string GetStringExtra(string name) => Extras?.GetString(name);
-        public bool GetBooleanExtra(string name, bool defaultValue) => Extras?.GetBoolean(name, defaultValue) ?? defaultValue;
-        public int GetIntExtra(string name, int defaultValue) => Extras?.GetInt(name, defaultValue) ?? defaultValue;
-        public long GetLongExtra(string name, long defaultValue) => Extras?.GetLong(name, defaultValue) ?? defaultValue;
         public IParcelable GetParcelableExtra(string name) => Extras?.GetParcelable(name);
         public IParcelable[] GetParcelableArrayExtra(string name) => Extras?.GetParcelableArray(name);
-        public byte[] GetByteArrayExtra(string name) => Extras?.GetByteArray(name);
     }
 
     /// <summary>
@@ -368,9 +283,5 @@ namespace Android.Content
                 return Bundle.FromJson(json.RootElement);
             }
         }
-
-        public Bundle GetApplicationRestrictions() => ApplicationRestrictions;
-
-        public bool HasRestrictionsProvider => false;
     }
 }

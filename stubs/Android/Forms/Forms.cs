@@ -15,8 +15,6 @@ using Xamarin.Forms.Platform.Android;
 using AContext = Android.Content.Context;
 using Bundle = Android.OS.Bundle;
 
-[assembly: ExportImageSourceHandler(typeof(FontImageSource), typeof(FontImageSourceHandler))]
-
 namespace Xamarin.Forms
 {
     [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]

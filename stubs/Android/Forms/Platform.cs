@@ -291,30 +291,8 @@ namespace Xamarin.Forms.Platform.Android
         Task<ABitmap> LoadImageAsync(ImageSource imagesource, AContext context, CancellationToken cancelationToken = default);
     }
 
-    /// <summary>Draws a FontImageSource's glyph into a bitmap (size in dp, colour white when unset).</summary>
-    public sealed class FontImageSourceHandler : IImageSourceHandler
-    {
-        public Task<ABitmap> LoadImageAsync(ImageSource imagesource, AContext context, CancellationToken cancelationToken = default)
-        {
-            if (!(imagesource is FontImageSource font) || string.IsNullOrEmpty(font.Glyph))
-            {
-                return Task.FromResult<ABitmap>(null);
-            }
-
-            var paint = new global::Android.Graphics.Paint
-            {
-                TextSize = global::Android.Util.TypedValue.ApplyDimension(global::Android.Util.ComplexUnitType.Dip, (float)font.Size, context.Resources.DisplayMetrics),
-                Color = (font.Color != Color.Default ? font.Color : Color.White).ToAndroid(),
-                AntiAlias = true,
-            };
-            paint.SetTypeface(FontExtensions.ToTypeFace(font.FontFamily, FontAttributes.None));
-            var width = Math.Max(1, (int)(paint.MeasureText(font.Glyph) + .5f));
-            var baseline = (int)(-paint.Ascent() + .5f);
-            var bitmap = ABitmap.CreateBitmap(width, Math.Max(1, (int)(baseline + paint.Descent() + .5f)), ABitmap.Config.Argb8888);
-            new global::Android.Graphics.Canvas(bitmap).DrawText(font.Glyph, 0, baseline, paint);
-            return Task.FromResult(bitmap);
-        }
-    }
+    /// <summary>The platform's font image handler, which the head's FontImageSourceHandlerWrapper holds; the wrapper draws by itself.</summary>
+    public sealed class FontImageSourceHandler { }
 
     public static class ColorExtensions
     {

@@ -383,11 +383,10 @@ namespace Android
 
         void Nfc(string text)
         {
-            var tag = new Tag(Guid.NewGuid().ToByteArray().Take(7).ToArray(), new NdefMessage(NdefRecord.CreateTextRecord("en", text)));
+            var tag = new Tag(new NdefMessage(NdefRecord.CreateTextRecord("en", text)));
             tag.Written += t => Notice("nfc tag written: " + t.Message.Text);
             var intent = new Intent(NfcAdapter.ActionNdefDiscovered)
                 .PutExtra(NfcAdapter.ExtraTag, tag)
-                .PutExtra(NfcAdapter.ExtraId, tag.GetId())
                 .PutExtra(NfcAdapter.ExtraNdefMessages, new IParcelable[] { tag.Message });
             Activity.OnNewIntent(intent);
         }
