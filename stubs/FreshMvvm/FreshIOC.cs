@@ -10,7 +10,6 @@ namespace FreshMvvm
     public interface IRegisterOptions
     {
         IRegisterOptions AsSingleton();
-        IRegisterOptions AsMultiInstance();
     }
 
     public interface IFreshIOC
@@ -21,7 +20,6 @@ namespace FreshMvvm
         IRegisterOptions Register<T>(T instance) where T : class;
         IRegisterOptions Register<T>(T instance, string name) where T : class;
         IRegisterOptions Register<TInterface, TImplementation>() where TInterface : class where TImplementation : class, TInterface;
-        void Unregister<T>(string name = null) where T : class;
     }
 
     public static class FreshIOC
@@ -56,13 +54,6 @@ namespace FreshTinyIoC
                 Singleton = true;
                 return this;
             }
-
-            public IRegisterOptions AsMultiInstance()
-            {
-                Singleton = false;
-                HasInstance = false;
-                return this;
-            }
         }
 
         readonly Dictionary<(Type, string), Registration> registrations = new Dictionary<(Type, string), Registration>();
@@ -76,12 +67,6 @@ namespace FreshTinyIoC
 
         public IRegisterOptions Register<TInterface, TImplementation>() where TInterface : class where TImplementation : class, TInterface =>
             Add(typeof(TInterface), null, new Registration { Implementation = typeof(TImplementation), Singleton = typeof(TInterface).IsInterface || typeof(TInterface).IsAbstract });
-
-        public void Unregister<T>(string name = null) where T : class
-        {
-            lock (registrations)
-                registrations.Remove((typeof(T), name));
-        }
 
         public T Resolve<T>() where T : class => (T)Resolve(typeof(T));
 

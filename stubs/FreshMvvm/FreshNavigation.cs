@@ -60,21 +60,16 @@ namespace FreshMvvm
     public interface IPageModelCoreMethods
     {
         Task PushPageModel<T>(object data = null, bool modal = false, bool animate = true) where T : FreshBasePageModel;
-        Task PushPageModel(Type pageModelType, object data = null, bool modal = false, bool animate = true);
         Task PopPageModel(bool modal = false, bool animate = true);
         Task PopPageModel(object data, bool modal = false, bool animate = true);
-        Task PopToRoot(bool animate = true);
         Task DisplayAlert(string title, string message, string cancel);
         Task<bool> DisplayAlert(string title, string message, string accept, string cancel);
-        Task<string> DisplayActionSheet(string title, string cancel, string destruction, params string[] buttons);
     }
 
     public interface IFreshNavigationService
     {
-        string NavigationServiceName { get; }
         Task PushPage(Page page, FreshBasePageModel model, bool modal = false, bool animate = true);
         Task PopPage(bool modal = false, bool animate = true);
-        Task PopToRoot(bool animate = true);
     }
 
     public static class FreshPageModelResolver
@@ -114,12 +109,9 @@ namespace FreshMvvm
             currentPageModel = pageModel;
         }
 
-        public Task PushPageModel<T>(object data = null, bool modal = false, bool animate = true) where T : FreshBasePageModel =>
-            PushPageModel(typeof(T), data, modal, animate);
-
-        public Task PushPageModel(Type pageModelType, object data = null, bool modal = false, bool animate = true)
+        public Task PushPageModel<T>(object data = null, bool modal = false, bool animate = true) where T : FreshBasePageModel
         {
-            var pageModel = (FreshBasePageModel)FreshIOC.Container.Resolve(pageModelType);
+            var pageModel = FreshIOC.Container.Resolve<T>();
             var page = FreshPageModelResolver.ResolvePageModel(data, pageModel);
             pageModel.PreviousPageModel = currentPageModel;
             pageModel.CurrentNavigationServiceName = currentPageModel.CurrentNavigationServiceName;
@@ -135,15 +127,10 @@ namespace FreshMvvm
 
         public Task PopPageModel(bool modal = false, bool animate = true) => Navigation.PopPage(modal, animate);
 
-        public Task PopToRoot(bool animate = true) => Navigation.PopToRoot(animate);
-
         public Task DisplayAlert(string title, string message, string cancel) => currentPage.DisplayAlert(title, message, cancel);
 
         public Task<bool> DisplayAlert(string title, string message, string accept, string cancel) =>
             currentPage.DisplayAlert(title, message, accept, cancel);
-
-        public Task<string> DisplayActionSheet(string title, string cancel, string destruction, params string[] buttons) =>
-            currentPage.DisplayActionSheet(title, cancel, destruction, buttons);
 
         IFreshNavigationService Navigation =>
             FreshIOC.Container.Resolve<IFreshNavigationService>(currentPageModel.CurrentNavigationServiceName);
@@ -162,12 +149,9 @@ namespace FreshMvvm
         {
             var pageModel = (FreshBasePageModel)page.BindingContext;
             pageModel.CurrentNavigationServiceName = navigationPageName;
-            NavigationServiceName = navigationPageName;
             FreshIOC.Container.Register<IFreshNavigationService>(this, navigationPageName);
             Popped += (sender, e) => (e.Page.BindingContext as FreshBasePageModel)?.RaisePageWasPopped();
         }
-
-        public string NavigationServiceName { get; }
 
         public Task PushPage(Page page, FreshBasePageModel model, bool modal = false, bool animate = true) =>
             modal ? Navigation.PushModalAsync(page is NavigationPage || page is TabbedPage || page is FlyoutPage ? page : new NavigationPage(page), animate)
@@ -184,7 +168,5 @@ namespace FreshMvvm
             var inner = (popped as NavigationPage)?.Navigation.NavigationStack.LastOrDefault() ?? popped;
             (inner?.BindingContext as FreshBasePageModel)?.RaisePageWasPopped();
         }
-
-        public Task PopToRoot(bool animate = true) => Navigation.PopToRootAsync(animate);
     }
 }

@@ -1,5 +1,5 @@
 // Replacement for ProgressRing.Forms.Plugin (not served): ProgressRing, a progress bar drawn as a ring,
-// used by ProgressPage. It holds its progress (inherited) and ring colours and thickness.
+// used by ProgressPage. It holds its progress (inherited), ring colour and thickness.
 using Xamarin.Forms;
 
 namespace ProgressRingControl.Forms.Plugin
@@ -9,9 +9,6 @@ namespace ProgressRingControl.Forms.Plugin
         public static readonly BindableProperty RingProgressColorProperty =
             BindableProperty.Create(nameof(RingProgressColor), typeof(Color), typeof(ProgressRing), Color.Default);
 
-        public static readonly BindableProperty RingBaseColorProperty =
-            BindableProperty.Create(nameof(RingBaseColor), typeof(Color), typeof(ProgressRing), Color.Default);
-
         public static readonly BindableProperty RingThicknessProperty =
             BindableProperty.Create(nameof(RingThickness), typeof(double), typeof(ProgressRing), 5.0);
 
@@ -20,13 +17,6 @@ namespace ProgressRingControl.Forms.Plugin
         {
             get => (Color)GetValue(RingProgressColorProperty);
             set => SetValue(RingProgressColorProperty, value);
-        }
-
-        /// <summary>Colour of the unfilled part of the ring.</summary>
-        public Color RingBaseColor
-        {
-            get => (Color)GetValue(RingBaseColorProperty);
-            set => SetValue(RingBaseColorProperty, value);
         }
 
         public double RingThickness

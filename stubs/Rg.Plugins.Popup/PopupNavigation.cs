@@ -1,5 +1,5 @@
-// Replacement for Rg.Plugins.Popup 2.x (not served): the popup stack (PopupNavigation.Instance) and the
-// INavigation extensions. Pages are shown immediately; `animate` is accepted and ignored.
+// Replacement for Rg.Plugins.Popup 2.x (not served): the popup stack (PopupNavigation.Instance). Pages are
+// shown immediately; `animate` is accepted and ignored.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,8 +18,6 @@ namespace Rg.Plugins.Popup.Contracts
         Task PushAsync(PopupPage page, bool animate = true);
 
         Task PopAsync(bool animate = true);
-
-        Task PopAllAsync(bool animate = true);
 
         Task RemovePageAsync(PopupPage page, bool animate = true);
     }
@@ -83,19 +81,6 @@ namespace Rg.Plugins.Popup.Services
                 return RemovePageAsync(top, animate);
             }
 
-            public async Task PopAllAsync(bool animate = true)
-            {
-                if (PopupStack.Count == 0)
-                {
-                    throw new IndexOutOfRangeException("No Page in PopupStack");
-                }
-
-                while (PopupStack.Count > 0)
-                {
-                    await PopAsync(animate);
-                }
-            }
-
             /// <summary>Takes the page off the stack, raises its Disappearing and unparents it.</summary>
             public Task RemovePageAsync(PopupPage page, bool animate = true)
             {
@@ -126,15 +111,6 @@ namespace Rg.Plugins.Popup.Services
 
 namespace Rg.Plugins.Popup.Extensions
 {
-    using Rg.Plugins.Popup.Services;
-
-    /// <summary>Popup navigation reached from a page's <see cref="INavigation"/>.</summary>
-    public static class PopupNavigationExtensions
-    {
-        public static Task PushPopupAsync(this INavigation sender, PopupPage page, bool animate = true)
-            => PopupNavigation.Instance.PushAsync(page, animate);
-
-        public static Task PopPopupAsync(this INavigation sender, bool animate = true)
-            => PopupNavigation.Instance.PopAsync(animate);
-    }
+    /// <summary>Holds the namespace BaseMarkAvailabilityPageModel imports; nothing calls its INavigation extensions.</summary>
+    public static class PopupNavigationExtensions { }
 }

@@ -17,13 +17,6 @@ namespace SQLiteNetExtensions.Extensions
 {
     public static class ReadOperations
     {
-        public static T GetWithChildren<T>(this SQLiteConnection conn, object pk, bool recursive = false) where T : new()
-        {
-            var element = conn.Get<T>(pk);
-            conn.GetChildren(element, recursive);
-            return element;
-        }
-
         public static T FindWithChildren<T>(this SQLiteConnection conn, object pk, bool recursive = false) where T : new()
         {
             var element = conn.Find<T>(pk);
@@ -278,33 +271,12 @@ namespace SQLiteNetExtensionsAsync.Extensions
         public static Task<List<T>> GetAllWithChildrenAsync<T>(this SQLiteAsyncConnection conn, Expression<Func<T, bool>> filter = null, bool recursive = false) where T : new() =>
             Locked(conn, c => c.GetAllWithChildren(filter, recursive));
 
-        public static Task<T> FindWithChildrenAsync<T>(this SQLiteAsyncConnection conn, object pk, bool recursive = false) where T : new() =>
-            Locked(conn, c => c.FindWithChildren<T>(pk, recursive));
-
-        public static Task<object> FindWithChildrenAsync(this SQLiteAsyncConnection conn, object pk, Type type, bool recursive = false) =>
-            Locked(conn, c => c.FindWithChildren(pk, type, recursive));
-
-        public static Task GetChildrenAsync<T>(this SQLiteAsyncConnection conn, T element, bool recursive = false) =>
-            Locked(conn, c => { c.GetChildren(element, recursive); return true; });
-
-        internal static Task<TResult> Locked<TResult>(SQLiteAsyncConnection conn, Func<SQLiteConnection, TResult> operation) =>
+        static Task<TResult> Locked<TResult>(SQLiteAsyncConnection conn, Func<SQLiteConnection, TResult> operation) =>
             Task.Run(() =>
             {
                 var connection = conn.GetConnection();
                 using (connection.Lock())
                     return operation(connection);
             });
-    }
-
-    public static class WriteOperations
-    {
-        public static Task InsertOrReplaceWithChildrenAsync(this SQLiteAsyncConnection conn, object element, bool recursive = false) =>
-            ReadOperations.Locked(conn, c => { c.InsertOrReplaceWithChildren(element, recursive); return true; });
-
-        public static Task InsertOrReplaceAllWithChildrenAsync(this SQLiteAsyncConnection conn, System.Collections.IEnumerable elements, bool recursive = false) =>
-            ReadOperations.Locked(conn, c => { c.InsertOrReplaceAllWithChildren(elements, recursive); return true; });
-
-        public static Task UpdateWithChildrenAsync(this SQLiteAsyncConnection conn, object element) =>
-            ReadOperations.Locked(conn, c => { c.UpdateWithChildren(element); return true; });
     }
 }

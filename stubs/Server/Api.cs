@@ -63,9 +63,6 @@ namespace Server
                 if (!Lists.Contains(list)) { log.LogWarning("Unknown list: {List}", list); return Results.NotFound($"Unknown list {list}"); }
                 return Read(req, pc, () => Array(ListItems(s, list, pc)));
             });
-
-            // Not called by the app: the raw content of one set, for looking at what the server holds.
-            app.MapGet("/api/v1/standin/{set}", (HttpRequest req, string set) => Read(req, null, () => Array(s.Set(set).Values.Select(e => s.Render(e, 0)))));
         }
 
         static IEnumerable<JsonObject> OpenActivities(Store s, string pc) => s.Set("DataCollectionSets").Values

@@ -11,8 +11,8 @@
 //         ServerHost.Stop(app);                   // or await app.DisposeAsync()
 //
 // Sign-in: GET api/v1/authenticationsettings (no token) gives the authority (this server's base URL);
-// POST {authority}/connect/token with form fields username/password (grant_type=password) or a JSON body
-// {"UserName":..,"Password":..} checks them against the employees in data/service.json and answers
+// POST {authority}/connect/token with form fields username/password (grant_type=password) checks them
+// against the employees in data/service.json and answers
 // {"access_token":..,"token_type":"Bearer",..}; a wrong password gets 400 {"error":"invalid_grant"}.
 // Every other /api route needs "Authorization: Bearer <token>" (401 otherwise).
 using System;
@@ -112,19 +112,8 @@ namespace Server
 
         static async Task<IResult> Token(HttpRequest req, Store store)
         {
-            string user, password;
-            if (req.HasFormContentType)
-            {
-                var form = await req.ReadFormAsync();
-                user = form["username"];
-                password = form["password"];
-            }
-            else
-            {
-                var body = await ReadBody(req);
-                user = Store.Str(body?["UserName"]);
-                password = Store.Str(body?["Password"]);
-            }
+            var form = req.HasFormContentType ? await req.ReadFormAsync() : FormCollection.Empty;
+            string user = form["username"], password = form["password"];
             if (string.IsNullOrEmpty(user) || string.IsNullOrEmpty(password))
                 return Results.Json(new { error = "invalid_request", error_description = "User name and password are required." }, statusCode: 400);
             lock (store.Gate)

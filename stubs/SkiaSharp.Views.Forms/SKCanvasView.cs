@@ -1,5 +1,5 @@
 // Replacement for SkiaSharp.Views.Forms 2.88.x (not served): SKCanvasView, a Xamarin.Forms view that
-// paints on a real SkiaSharp raster surface of its own size and keeps the last picture for inspection.
+// paints on a real SkiaSharp raster surface of its own size.
 using System;
 using SkiaSharp;
 using Xamarin.Forms;
@@ -22,27 +22,16 @@ namespace SkiaSharp.Views.Forms
 
     /// <summary>
     /// A view drawn with SkiaSharp. One layout unit is one pixel here, so <see cref="CanvasSize"/> is the
-    /// laid-out Width and Height. Each <see cref="InvalidateSurface"/> paints a fresh surface and keeps
-    /// the result in <see cref="Snapshot"/>.
+    /// laid-out Width and Height. Each <see cref="InvalidateSurface"/> paints a fresh surface.
     /// </summary>
     public class SKCanvasView : View
     {
         private readonly object _gate = new object();
-        private SKImage _snapshot;
 
         public event EventHandler<SKPaintSurfaceEventArgs> PaintSurface;
 
         /// <summary>Size in pixels; at least 1 x 1 while the view has not been laid out.</summary>
         public SKSize CanvasSize => new SKSize(ToPixels(Width), ToPixels(Height));
-
-        /// <summary>The picture of the last paint, or null before the first one.</summary>
-        public SKImage Snapshot
-        {
-            get { lock (_gate) { return _snapshot; } }
-        }
-
-        /// <summary>Number of paints done so far.</summary>
-        public int PaintCount { get; private set; }
 
         /// <summary>Paints now if the view has a size; an unlaid view is painted when it gets one.</summary>
         public void InvalidateSurface()
@@ -61,8 +50,6 @@ namespace SkiaSharp.Views.Forms
                     surface.Canvas.Clear(SKColors.Transparent);
                     OnPaintSurface(new SKPaintSurfaceEventArgs(surface, info));
                     surface.Canvas.Flush();
-                    _snapshot = surface.Snapshot();
-                    PaintCount++;
                 }
             }
         }

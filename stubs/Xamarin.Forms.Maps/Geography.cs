@@ -23,10 +23,6 @@ namespace Xamarin.Forms.Maps
 
         public override int GetHashCode() => (Latitude, Longitude).GetHashCode();
 
-        public static bool operator ==(Position left, Position right) => left.Equals(right);
-
-        public static bool operator !=(Position left, Position right) => !left.Equals(right);
-
         public override string ToString() => $"{Latitude}, {Longitude}";
     }
 

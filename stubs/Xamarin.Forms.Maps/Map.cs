@@ -8,17 +8,12 @@ namespace Xamarin.Forms.Maps
 {
     public enum MapType
     {
-        Street,
-        Satellite,
-        Hybrid
+        Street
     }
 
     public enum PinType
     {
-        Generic,
-        Place,
-        SavedPin,
-        SearchResult
+        Place
     }
 
     public class PinClickedEventArgs : EventArgs
@@ -30,16 +25,13 @@ namespace Xamarin.Forms.Maps
     public class Pin : Element
     {
         public static readonly BindableProperty TypeProperty =
-            BindableProperty.Create(nameof(Type), typeof(PinType), typeof(Pin), PinType.Generic);
+            BindableProperty.Create(nameof(Type), typeof(PinType), typeof(Pin), PinType.Place);
 
         public static readonly BindableProperty PositionProperty =
             BindableProperty.Create(nameof(Position), typeof(Position), typeof(Pin), default(Position));
 
         public static readonly BindableProperty LabelProperty =
             BindableProperty.Create(nameof(Label), typeof(string), typeof(Pin), default(string));
-
-        public static readonly BindableProperty AddressProperty =
-            BindableProperty.Create(nameof(Address), typeof(string), typeof(Pin), default(string));
 
         public event EventHandler<PinClickedEventArgs> MarkerClicked;
 
@@ -59,12 +51,6 @@ namespace Xamarin.Forms.Maps
         {
             get => (string)GetValue(LabelProperty);
             set => SetValue(LabelProperty, value);
-        }
-
-        public string Address
-        {
-            get => (string)GetValue(AddressProperty);
-            set => SetValue(AddressProperty, value);
         }
 
         /// <summary>What the platform calls when the marker is tapped; returns HideInfoWindow.</summary>

@@ -166,7 +166,7 @@ namespace Gallenex.Mobile.Tests
             }
             db.InsertOrReplaceWithChildren(checksheet, recursive: true);
 
-            var back = db.GetWithChildren<CheckSheet>(checksheet.UniversalID, recursive: true);
+            var back = db.FindWithChildren<CheckSheet>(checksheet.UniversalID, recursive: true);
 
             Assert.Equal(2, back.Readings.Count);
             var second = back.Readings.Single(r => r.Sequence == 1);
@@ -178,7 +178,7 @@ namespace Gallenex.Mobile.Tests
 
             checksheet.Readings.RemoveAt(0);
             db.UpdateWithChildren(checksheet);
-            Assert.Single(db.GetWithChildren<CheckSheet>(checksheet.UniversalID).Readings);
+            Assert.Single(db.FindWithChildren<CheckSheet>(checksheet.UniversalID).Readings);
         }
     }
 }

@@ -58,8 +58,8 @@ namespace Gallenex.Mobile.Tests
             return Do("tap Sign in");
         }
 
-        /// <summary>What a new process would not have: the settings an earlier app in this process registered.</summary>
-        public static void ForgetEarlierApp() => FreshMvvm.FreshIOC.Container.Unregister<Inspections.Model.Settings>();
+        /// <summary>What a new process would not have: the settings an earlier app in this process registered (a new one each resolve, as unregistered).</summary>
+        public static void ForgetEarlierApp() => FreshMvvm.FreshIOC.Container.Register<Inspections.Model.Settings, Inspections.Model.Settings>();
 
         public void Dispose()
         {
