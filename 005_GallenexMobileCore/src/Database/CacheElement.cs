@@ -1,4 +1,3 @@
-using System;
 using SQLite;
 
 namespace Gallenex.Mobile.Core.Database
@@ -14,9 +13,5 @@ namespace Gallenex.Mobile.Core.Database
 
         /// <summary>The cached object, as Akavache serialised it (JSON.NET BSON, or JSON text).</summary>
         public byte[] Value { get; set; }
-
-        public DateTime Expiration { get; set; }
-
-        public DateTime CreatedAt { get; set; }
     }
 }

@@ -28,11 +28,6 @@ namespace Gallenex.Mobile.Core.Services
             DateTimeZoneHandling = DateTimeZoneHandling.Utc,
         };
 
-        private static readonly JsonSerializerSettings WriteSettings = new JsonSerializerSettings
-        {
-            DateTimeZoneHandling = DateTimeZoneHandling.Utc,
-        };
-
         private static readonly JsonSerializerSettings UploadSettings = new JsonSerializerSettings
         {
             DateTimeZoneHandling = DateTimeZoneHandling.Utc,
@@ -52,7 +47,7 @@ namespace Gallenex.Mobile.Core.Services
         {
             try
             {
-                return await SendAsync<T>(HttpMethod.Get, relativeUri, null, authenticated, WriteSettings).ConfigureAwait(false);
+                return await SendAsync<T>(HttpMethod.Get, relativeUri, null, authenticated, ReadSettings).ConfigureAwait(false);
             }
             catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException || e is JsonException)
             {
@@ -65,7 +60,7 @@ namespace Gallenex.Mobile.Core.Services
         {
             try
             {
-                return await SendAsync<T>(HttpMethod.Post, relativeUri, payload, authenticated, upload ? UploadSettings : WriteSettings).ConfigureAwait(false);
+                return await SendAsync<T>(HttpMethod.Post, relativeUri, payload, authenticated, upload ? UploadSettings : ReadSettings).ConfigureAwait(false);
             }
             catch (Exception e) when (!throwOnError && (e is HttpRequestException || e is TaskCanceledException || e is JsonException))
             {

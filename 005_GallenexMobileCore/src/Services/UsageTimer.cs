@@ -22,10 +22,6 @@ namespace Gallenex.Mobile.Core.Services
             this.sql = sql;
         }
 
-        public void Start() => running.Start();
-
-        public void Stop() => running.Stop();
-
         public async Task<double?> GetAccumulatedTimeAsync()
         {
             await gate.WaitAsync().ConfigureAwait(false);
@@ -58,10 +54,7 @@ namespace Gallenex.Mobile.Core.Services
 
         private async Task Store(double seconds)
         {
-            if (running.IsRunning)
-                running.Restart();
-            else
-                running.Reset();
+            running.Restart();
             await sql.DeleteAll<TimeCounter>().ConfigureAwait(false);
             await sql.Insert(new TimeCounter { TimeElapsed = seconds }).ConfigureAwait(false);
         }
