@@ -19,7 +19,7 @@ namespace Gallenex.Mobile.Core
     /// container (<see cref="SetupNavigationStack{TPageModel}"/>). Logout and the end of a session come back to
     /// the sign-in page (<see cref="ShowLogin"/>).
     /// </summary>
-    public abstract class CoreApp : Application
+    public abstract class CoreApp : Application, ICoreApp
     {
         private Func<Page> createRoot;
         private FreshNavigationContainer root;
