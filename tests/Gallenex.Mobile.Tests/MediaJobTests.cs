@@ -255,7 +255,7 @@ namespace Gallenex.Mobile.Tests
             app.Do("type 10 S-001");
             Assert.Contains(string.Format(R.IndicatorReadingBarcodeInvalid, "Bottle", "B-002"), app.Do("tap Ok"));
             app.Do("tap OK");
-            app.Do("type 6 B-001");
+            app.Do("scan B-001"); // the scanner still heard after the NFC page
             app.Do("type 10 S-9");
             Assert.Contains(string.Format(R.IndicatorReadingBarcodeInvalid, "Syringe", "S-9"), app.Do("tap Ok"));
             app.Do("tap OK");

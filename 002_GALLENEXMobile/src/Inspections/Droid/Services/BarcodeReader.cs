@@ -17,6 +17,7 @@ namespace Gallenex.Mobile.Inspections.Droid.Services
 
         private readonly Context context;
         private IBarcodeListener listener;
+        private bool released;
 
         public BarcodeReader(Context context)
         {
@@ -26,6 +27,11 @@ namespace Gallenex.Mobile.Inspections.Droid.Services
 
         public void RegisterBarcodeListener(IBarcodeListener barcodeListener)
         {
+            if (released)
+            {
+                context.RegisterReceiver(this, new IntentFilter(ScanAction));
+                released = false;
+            }
             listener = barcodeListener;
             foreach (var command in barcodeListener.ScanBarcodeCommands)
             {
@@ -49,7 +55,11 @@ namespace Gallenex.Mobile.Inspections.Droid.Services
             return Task.CompletedTask;
         }
 
-        public void Uninitialize() => context.UnregisterReceiver(this);
+        public void Uninitialize()
+        {
+            context.UnregisterReceiver(this);
+            released = true;
+        }
 
         public override async void OnReceive(Context context, Intent intent)
         {
