@@ -236,6 +236,7 @@ namespace Gallenex.Mobile.Tests
             using var image = SKBitmap.Decode(bytes);
             var centre = image.GetPixel(image.Width / 2, image.Height / 2);
             Assert.True(centre.Red > 200 && centre.Green < 80 && centre.Blue < 80, centre.ToString());
+            Assert.Contains($"(image {original})", app.Do("tap Cancel")); // the viewer's Cancel puts the original back under its name
             Assert.Empty(app.Screen.Errors);
         }
 

@@ -21,10 +21,10 @@ namespace Gallenex.Mobile.Core.Services
                 File.Delete(path);
         }
 
-        /// <summary>Writes the bytes to a new file named after <paramref name="name"/>; an existing file of that name gets a numbered sibling.</summary>
+        /// <summary>Writes the bytes to a new file named after the file-name part of <paramref name="name"/>; an existing file of that name gets a numbered sibling.</summary>
         public string GetNewFile(string name, byte[] contents)
         {
-            var fileName = SanitiseFileName(name);
+            var fileName = SanitiseFileName(Path.GetFileName(name));
             var path = Combine(AppDataDirectory, fileName);
             for (var i = 1; File.Exists(path); i++)
                 path = Combine(AppDataDirectory, $"{Path.GetFileNameWithoutExtension(fileName)} ({i}){Path.GetExtension(fileName)}");
