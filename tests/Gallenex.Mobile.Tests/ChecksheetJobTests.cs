@@ -75,6 +75,7 @@ namespace Gallenex.Mobile.Tests
             Assert.Contains(R.LimitExceededWarning, Type(app, "200"));
             page = Type(app, "80");
             Assert.DoesNotContain(R.LimitExceededWarning, page);
+            Assert.DoesNotContain("<icon f057>", page); // the emptied banner goes with its close icon
             Assert.Contains("Warm", page);
             Assert.Contains("switch: on", app.Do($"toggle {app.Number("switch:")}"));
 

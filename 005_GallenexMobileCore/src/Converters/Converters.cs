@@ -25,6 +25,14 @@ namespace Gallenex.Mobile.Core.Converters
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
     }
 
+    /// <summary>True when the value is a text that is neither null nor empty.</summary>
+    public class TextIsNotEmptyConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => !string.IsNullOrEmpty(value as string);
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
+    }
+
     /// <summary>True when the value is a collection with at least one element.</summary>
     public class ListIsNotEmptyConverter : IValueConverter
     {

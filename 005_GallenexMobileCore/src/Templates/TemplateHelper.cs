@@ -21,7 +21,7 @@ namespace Gallenex.Mobile.Core.Templates
         /// Fills <paramref name="layout"/> (the root of a page's control template) with the error banner, the
         /// notification banner and the presenter of the page's content, all bound to the page's binding context (a
         /// template's root does not inherit it). The banners show the page model's
-        /// ErrorMessage and NotificationMessage while they are set; their button clears them.
+        /// ErrorMessage and NotificationMessage while they hold text; their button clears them.
         /// </summary>
         public static void PopulateStackLayoutTemplate(StackLayout layout)
         {
@@ -36,7 +36,7 @@ namespace Gallenex.Mobile.Core.Templates
         {
             var classes = new List<string> { "Alert" };
             var banner = new StackLayout { StyleClass = classes, AutomationId = automationId };
-            banner.SetBinding(VisualElement.IsVisibleProperty, new Binding(messagePath, converter: new ValueIsNotNullConverter()) { FallbackValue = false });
+            banner.SetBinding(VisualElement.IsVisibleProperty, new Binding(messagePath, converter: new TextIsNotEmptyConverter()) { FallbackValue = false });
             if (backgroundKey != null)
                 banner.SetDynamicResource(VisualElement.BackgroundColorProperty, backgroundKey);
 
