@@ -135,7 +135,7 @@ namespace Gallenex.Mobile.Core
             ioc.Register<IRestProvider, RestProvider>().AsSingleton();
             ioc.Register<ILoginProvider, LoginProvider>().AsSingleton();
             ioc.Register<IServerFlags>(Stored<ServerFlags>() ?? new ServerFlags());
-            var settings = Stored<UserSettings>() ?? new UserSettings();
+            var settings = Service<IManagedConfigurationWrapper>()?.GetSettingsIndividually() ?? Stored<UserSettings>() ?? new UserSettings();
             ioc.Register<IUserSettings>(settings);
             SessionManager.Instance.SessionDuration = settings.SessionDuration > 0
                 ? TimeSpan.FromHours(settings.SessionDuration.Value) : SessionManager.DefaultSessionDuration;

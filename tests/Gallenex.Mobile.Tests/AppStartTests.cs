@@ -25,8 +25,14 @@ namespace Gallenex.Mobile.Tests
         [Fact]
         public void A7_managed_configuration_replaces_the_user_settings_on_the_first_load()
         {
-            using var app = new RunningApp(managedConfiguration: "{\"UserSettingsJson\": \"{\\\"DisableConnection\\\": true}\"}");
-            Assert.Contains(Inspections.Resources.NetworkConnectionDisabled, app.Page);
+            using (var app = new RunningApp(managedConfiguration: "{\"UserSettingsJson\": \"{\\\"DisableConnection\\\": true}\"}"))
+                Assert.Contains(Inspections.Resources.NetworkConnectionDisabled, app.Page);
+
+            using (var app = new RunningApp(managedConfiguration: "{\"ShowNFC\": false}")) // key by key
+            {
+                app.Do("tap Close");
+                Assert.Contains("toolbar: [Scan barcode] [Upload] ", app.Do("item 1")); // no [Scan NFC]
+            }
         }
     }
 }
