@@ -236,6 +236,7 @@ namespace Gallenex.Mobile.Tests
             using var image = SKBitmap.Decode(bytes);
             var centre = image.GetPixel(image.Width / 2, image.Height / 2);
             Assert.True(centre.Red > 200 && centre.Green < 80 && centre.Blue < 80, centre.ToString());
+            Assert.Contains($"(image {original})", app.Do("tap Cancel")); // the viewer's Cancel puts the original back under its name
             Assert.Empty(app.Screen.Errors);
         }
 
@@ -255,7 +256,7 @@ namespace Gallenex.Mobile.Tests
             app.Do("type 10 S-001");
             Assert.Contains(string.Format(R.IndicatorReadingBarcodeInvalid, "Bottle", "B-002"), app.Do("tap Ok"));
             app.Do("tap OK");
-            app.Do("type 6 B-001");
+            app.Do("scan B-001"); // the scanner still heard after the NFC page
             app.Do("type 10 S-9");
             Assert.Contains(string.Format(R.IndicatorReadingBarcodeInvalid, "Syringe", "S-9"), app.Do("tap Ok"));
             app.Do("tap OK");
