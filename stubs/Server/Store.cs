@@ -103,9 +103,11 @@ namespace Server
         JsonNode RenderValue(string key, JsonNode v, int depth, HashSet<string> path)
         {
             if (v is JsonArray list) return new JsonArray(list.Select(x => RenderValue(key, x, depth, path)).ToArray());
-            // A site is always nested (it has no references): a bare {"UniversalID"} would store a site without its name.
-            if ((depth > 0 || key == "Site") && v is JsonObject && Id(v) is string id && !NoExpand.Contains(key) && !path.Contains(id) && Find(id, out _) is JsonObject target)
-                return Render(target, Math.Max(depth - 1, 0), path);
+            // A site (it has no references) and an asset are always nested whole: a bare {"UniversalID"} would store a site
+            // without its name, an asset without its Indicators (which clears their link to it).
+            if (v is JsonObject && Id(v) is string id && !NoExpand.Contains(key) && !path.Contains(id) && Find(id, out var set) is JsonObject target
+                && (depth > 0 || key == "Site" || set == "Assets"))
+                return Render(target, Math.Max(depth - 1, set == "Assets" ? 1 : 0), path);
             return v?.DeepClone();
         }
 

@@ -154,6 +154,10 @@ namespace Gallenex.Mobile.Tests
         {
             using var app = new RunningApp();
             app.Do("tap Close");
+            app.Do("tap Route tablet 1");
+            app.Do("back");
+            Assert.Contains($"= {Res.PhotoSize_evLarge}", Line(app.Do("tap Settings"), "picker", Res.ScalePhotosToSize));   // the server's size
+            app.Do("tap Cancel");
             Assert.Contains("[Scan NFC]", app.Do("tap Route tablet 1"));
             Assert.Contains("nothing to pull down", app.Do("swipe down"));
 

@@ -151,7 +151,7 @@ namespace Gallenex.Mobile.Tests
         public void An_added_reading_needs_asset_indicator_and_value_and_joins_the_checksheet()
         {
             using var app = Open("Pump round");
-            app.Do("tap Add reading");
+            Assert.Contains("(C-1 - Cooling system / CP-3 - Compressor 3 / M-12 - Pump motor / P-12 - Cooling pump)", app.Do("tap Add reading"));
             Assert.Contains(R.AddIndicatorReadingMissingFieldError, app.Do("tap OK"));
             app.Do($"pick {app.Number("picker []")} P-12 - Cooling pump");
             app.Do($"pick {app.Number("(Bearing temp / Leak)")} Bearing temp");
