@@ -1,6 +1,6 @@
 // Stand-in for Xamarin.Essentials' Platform, AppInfo, DeviceInfo, VersionTracking and MainThread
-// (device build): this machine plays an Android 13 phone; the app is the assembly of the activity
-// given to Platform.Init; the main thread is the device screen's UI thread (through Xamarin.Forms'
+// (device build): this machine plays an Android 13 phone; the app is the activity given to Platform.Init
+// (named by its [Activity] label, versioned by its assembly); the main thread is the device screen's UI thread (through Xamarin.Forms'
 // Device, which Forms.Init points at it).
 using System;
 using System.Collections.Generic;
@@ -22,20 +22,15 @@ namespace Xamarin.Essentials
 
     public static class AppInfo
     {
-        static Assembly App => Platform.CurrentActivity?.GetType().Assembly ?? Assembly.GetEntryAssembly() ?? typeof(AppInfo).Assembly;
+        static Assembly App => Platform.CurrentActivity.GetType().Assembly;
 
         public static string PackageName => App.GetName().Name.ToLowerInvariant();
 
-        public static string Name => App.GetCustomAttribute<AssemblyTitleAttribute>()?.Title ?? App.GetName().Name;
+        /// <summary>The label of the activity's [Activity] attribute, which Android takes as the app's label.</summary>
+        public static string Name => Platform.CurrentActivity.GetType().GetCustomAttributes(false).Where(a => a.GetType().Name == "ActivityAttribute")
+            .Select(a => (string)a.GetType().GetProperty("Label").GetValue(a)).First();
 
-        public static Version Version
-        {
-            get
-            {
-                var version = App.GetName().Version;
-                return version == null || version == new Version(0, 0, 0, 0) ? new Version(1, 0, 0, 1) : version;
-            }
-        }
+        public static Version Version => App.GetName().Version;
 
         public static string VersionString => $"{Version.Major}.{Version.Minor}.{Math.Max(Version.Build, 0)}";
 

@@ -187,6 +187,13 @@ namespace Gallenex.Mobile.Tests
         [Fact]
         public void J23_release_notes_show_once_on_the_first_launch_of_a_build()
         {
+            // A device that ran this build before (the app's version, as the head has it) shows none.
+            using (var ran = new RunningApp(signIn: false))
+            {
+                Xamarin.Essentials.Preferences.Set("VersionTracking.Builds", AppVersion.Revision.ToString(CultureInfo.InvariantCulture), "xamarin.essentials.versiontracking");
+                Assert.DoesNotContain(Res.ReleaseNotesTitle, ran.SignIn("ann", "ann123"));
+            }
+
             using var app = new RunningApp();
             var notes = FreshIOC.Container.Resolve<IReleaseNotes>().GetReleaseNotes().Split('\n')[0].Trim();
             Assert.Contains(Res.ReleaseNotesTitle, app.Page);
@@ -195,6 +202,9 @@ namespace Gallenex.Mobile.Tests
             app.Do("tap Route tablet 1");
             Assert.DoesNotContain(Res.ReleaseNotesTitle, app.Do("back"));
         }
+
+        /// <summary>The app's version: its shared version file, compiled into the app's library.</summary>
+        static readonly Version AppVersion = typeof(Res).Assembly.GetName().Version;
 
         [Fact]
         public void J24_about_shows_user_and_versions_and_A2_back_closes_popups_then_pops_pages()
@@ -205,7 +215,8 @@ namespace Gallenex.Mobile.Tests
             var about = app.Do("tap About");
             Assert.Contains(string.Format(Core.Resources.AboutUser, "Ann Smith"), about);
             Assert.Contains(string.Format(Core.Resources.AboutServerVersion, app.Data.Single("SupportedFunctionality")["ServerVersion"]), about);
-            Assert.Contains(string.Format(Core.Resources.AboutVersion, Xamarin.Essentials.AppInfo.VersionString, Xamarin.Essentials.AppInfo.BuildString), about);
+            Assert.Matches(@"--- popup: About ---\n\s*\d+ Gallenex Mobile Inspections\n", about);
+            Assert.Contains(string.Format(Core.Resources.AboutVersion, AppVersion.ToString(3), AppVersion.Revision), about);
             var closed = app.Do("back");
             Assert.Contains("=== Route tablet 1 ===", closed);
             Assert.DoesNotContain("--- popup", closed);
