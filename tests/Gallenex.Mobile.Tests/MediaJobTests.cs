@@ -214,10 +214,11 @@ namespace Gallenex.Mobile.Tests
             Assert.Equal(original, Photo(app));
 
             app.Do("tap Edit photo");
-            app.Do("tap Brush options");
-            app.Do("slide 7 30");
-            app.Do("tap Save");
             app.Do("tap Pen");
+            app.Do("tap Brush options");
+            app.Do($"pick {app.Number("colour triangle")} Blue");
+            app.Do($"slide {app.Number("(1..60)")} 30");
+            app.Do("tap Save");
             app.Do("swipe right");
             app.Do("tap Undo");
             app.Do("tap Redo");
@@ -235,7 +236,7 @@ namespace Gallenex.Mobile.Tests
             Assert.Equal(new byte[] { 0xFF, 0xD8 }, bytes.Take(2));
             using var image = SKBitmap.Decode(bytes);
             var centre = image.GetPixel(image.Width / 2, image.Height / 2);
-            Assert.True(centre.Red > 200 && centre.Green < 80 && centre.Blue < 80, centre.ToString());
+            Assert.True(centre.Blue > 200 && centre.Red < 80 && centre.Green < 80, centre.ToString());
             Assert.Empty(app.Screen.Errors);
         }
 

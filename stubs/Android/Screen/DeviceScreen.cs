@@ -363,7 +363,7 @@ namespace Android
             loop.Invoke(() => Touch(verb, rest));
         }
 
-        const string Help = "commands: tap <n|text>, type <n> <text>, item <n>, pick <n> <option>, toggle <n>, slide <n> <value>, "
+        const string Help = "commands: tap <n|text>, type <n> <text>, item <n>, pick <n> <option|colour>, toggle <n>, slide <n> <value>, "
             + "tab <name>, swipe left|right|down, back, scan <code>, nfc <text>, offline, online, sleep, resume, wait <seconds>, quit";
 
         void Resume()

@@ -327,6 +327,9 @@ namespace Android
                     Emit($"picker [{picker.Title}] = {picker.Items.ElementAtOrDefault(picker.SelectedIndex)}"
                         + $"   ({string.Join(" / ", options)}{(picker.Items.Count > options.Count ? " / …" : string.Empty)})", picker.Title);
                     return;
+                case ColorPicker.ColorTriangle triangle:
+                    Emit($"colour triangle = {triangle.SelectedColor.ToHex()}");
+                    return;
                 case DatePicker date:
                     Emit($"date = {date.Date:yyyy-MM-dd}");
                     return;

@@ -285,6 +285,14 @@ namespace Android
 
         void Pick(Target target, string option)
         {
+            if (target.Element is ColorPicker.ColorTriangle triangle)
+            {
+                // The colour under the finger, named (Blue) or in hex (#RRGGBB, #AARRGGBB).
+                try { triangle.SelectedColor = (Color)new ColorTypeConverter().ConvertFromInvariantString(option); }
+                catch (InvalidOperationException) { Notice($"\"{option}\" is not a colour"); }
+                return;
+            }
+
             if (!(target.Element is Picker picker))
             {
                 Notice($"{target.Text} is not a picker");
