@@ -56,12 +56,12 @@ namespace Xamarin.Essentials
         public static DevicePlatform Platform => DevicePlatform.Android;
     }
 
-    /// <summary>Builds seen so far, kept in Preferences; read once per device folder.</summary>
+    /// <summary>Builds seen so far, kept in Preferences; read once per launch (the activity given to Platform.Init).</summary>
     public static class VersionTracking
     {
         const string SharedName = "xamarin.essentials.versiontracking";
         static readonly object Gate = new object();
-        static string root;
+        static object launch;
         static bool firstBuild;
 
         public static bool IsFirstLaunchForCurrentBuild
@@ -70,9 +70,9 @@ namespace Xamarin.Essentials
             {
                 lock (Gate)
                 {
-                    if (root != FileSystem.Root)
+                    if (launch != Platform.CurrentActivity)
                     {
-                        root = FileSystem.Root;
+                        launch = Platform.CurrentActivity;
                         var builds = (Preferences.Get("VersionTracking.Builds", null, SharedName) ?? string.Empty)
                             .Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries).ToList();
                         firstBuild = !builds.Contains(AppInfo.BuildString);

@@ -181,13 +181,6 @@ namespace Gallenex.Mobile.Tests
         [Fact]
         public void J23_release_notes_show_once_on_the_first_launch_of_a_build()
         {
-            // A device that ran this build before (the app's version, as the head has it) shows none.
-            using (var ran = new RunningApp(signIn: false))
-            {
-                Xamarin.Essentials.Preferences.Set("VersionTracking.Builds", AppVersion.Revision.ToString(CultureInfo.InvariantCulture), "xamarin.essentials.versiontracking");
-                Assert.DoesNotContain(Res.ReleaseNotesTitle, ran.SignIn("ann", "ann123"));
-            }
-
             using var app = new RunningApp();
             var notes = FreshIOC.Container.Resolve<IReleaseNotes>().GetReleaseNotes().Split('\n')[0].Trim();
             Assert.Contains(Res.ReleaseNotesTitle, app.Page);
@@ -195,6 +188,10 @@ namespace Gallenex.Mobile.Tests
             Assert.DoesNotContain(Res.ReleaseNotesTitle, app.Do("tap Close"));
             app.Do("tap Route tablet 1");
             Assert.DoesNotContain(Res.ReleaseNotesTitle, app.Do("back"));
+            // A second start of the app on the same device shows none.
+            using var again = Relaunch(app.Screen);
+            Assert.Contains("=== Route tablet 1 ===", again.LastScreen);
+            Assert.DoesNotContain(Res.ReleaseNotesTitle, again.LastScreen);
         }
 
         /// <summary>The app's version: its shared version file, compiled into the app's library.</summary>
@@ -297,9 +294,7 @@ namespace Gallenex.Mobile.Tests
             running.Stop();
             RunningApp.ForgetEarlierApp();
             var screen = new DeviceScreen(TextReader.Null, new StringWriter());
-            // In this process the build's first launch goes on, so its release notes show again: closed here.
-            if (screen.Start(new MainActivity(), link == null ? null : new Intent(Intent.ActionView, Android.Net.Uri.Parse(link))).Contains(Res.ReleaseNotesTitle))
-                screen.Do("tap Close");
+            screen.Start(new MainActivity(), link == null ? null : new Intent(Intent.ActionView, Android.Net.Uri.Parse(link)));
             return screen;
         }
 
