@@ -63,7 +63,7 @@ namespace Gallenex.Mobile.Tests
         }
 
         [Fact]
-        public void Readings_follow_the_selection_derive_their_state_and_are_kept_when_reopened()
+        public void Readings_follow_the_selection_derive_their_state_are_found_by_search_and_are_kept_when_reopened()
         {
             using var app = Open("Pump round");
             var page = app.Do("item 2");
@@ -85,6 +85,8 @@ namespace Gallenex.Mobile.Tests
             Assert.Contains("progress 25%", page);
             Assert.Contains("progress 50%", app.Do($"pick {app.Number("picker [] = ")} {R.LowerReadingReasonMeterRollOver}"));
             app.Do("back");
+            Assert.Contains("Run hours | M-12", app.Do($"type {app.Number("[Search readings]")} M-12"));
+            app.Do($"type {app.Number("[Search readings]")} ");
 
             page = app.Do("tap Default to normal");
             Assert.Matches(@"#2 Leak \| P-12 - Cooling pump \| 2 of 4 \| \S", page);

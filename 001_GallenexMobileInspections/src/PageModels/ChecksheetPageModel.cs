@@ -70,8 +70,8 @@ namespace Gallenex.Mobile.Inspections.PageModels {
 		private Action viewAppearingCompleteCallback;
 
 		/// <summary>
-		/// The numeric values are explicit; Unread is 0, so a freshly created page model starts
-		/// with the Unread filter until toggled.
+		/// The numeric values are explicit; a freshly created page model starts with All, the
+		/// unfiltered list, until toggled.
 		/// </summary>
 		public enum ReadStatus {
 			All = 2,
@@ -165,6 +165,7 @@ namespace Gallenex.Mobile.Inspections.PageModels {
 			BarcodeReader = barcodeReader;
 			ImageManager = imageManager;
 			File = file;
+			currentReadStatus = ReadStatus.All;
 			Readings = new ObservableRangeCollection<IndicatorReadingPageModel>();
 			ReadingsToShow = new ObservableRangeCollection<IndicatorReadingPageModel>();
 			WorkRequests = new ObservableRangeCollection<WorkRequestsPageModel>();
