@@ -79,7 +79,7 @@ namespace Gallenex.Mobile.Tests
         }
 
         [Fact]
-        public void Adding_points_refuses_duplicate_then_existing_then_blank_names()
+        public void Adding_points_refuses_duplicate_then_existing_then_blank_names_and_a_new_point_takes_its_state()
         {
             using var app = Reading(PumpRound, 4);
             app.Do("tap Add measurement point");
@@ -97,6 +97,8 @@ namespace Gallenex.Mobile.Tests
             var card = app.Do("tap Save");
             Assert.Contains("#4 Top | ", card);
             Assert.Contains("#5 Fan side | ", card);
+            app.Do($"tap {In(app, "Top", "<icon f078>")}");
+            Assert.Matches(@"#4 Top \|.* mm/s \| High \|", app.Do($"type {In(app, "Top", "[Reading]")} 9"));
         }
 
         [Fact]

@@ -206,6 +206,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
                 IndicatorReading = IndicatorReadingPageModel.Item,
                 UOMIdentifier = IndicatorReadingPageModel.Item.UOMIdentifier,
                 Mandatory = false,
+                Loading = false,
                 UniversalID = System.Guid.NewGuid(),
                 IsNew = true,
                 IsChanged = true
