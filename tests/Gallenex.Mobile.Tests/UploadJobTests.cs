@@ -116,6 +116,7 @@ namespace Gallenex.Mobile.Tests
             app.Do("tap Take photo");
             app.Do("back");
             Enter(app, "Run hours", "1300");
+            Enter(app, "Leak", "Oil spray", state: true); // a fluid sample state: no sample asked on a sheet built on the device
             Assert.Contains(R.UploadChecksheetIncompleteMessage, app.Do("tap Upload"));
             Assert.Contains(Success(1), app.Do("tap Yes"));
 
@@ -231,6 +232,7 @@ namespace Gallenex.Mobile.Tests
             Open(app, "Pump round");
             Enter(app, "Bearing temp", "60");
             Enter(app, "Run hours", "1300");
+            Enter(app, "Leak", "Oil spray", state: true);
             app.Do("back");
             Open(app, "Compressor 3 oil check");
             Enter(app, "Discharge pressure", "9");

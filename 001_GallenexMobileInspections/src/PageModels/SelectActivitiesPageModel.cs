@@ -301,7 +301,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
         {
             // The query is deferred, so HasInvalidFluidSample runs again over the readings for Any
             // and then for First.
-            var invalidFluidSampleReadings = cs?.Readings?.Where(HasInvalidFluidSample);
+            var invalidFluidSampleReadings = cs?.Readings?.Where(r => !cs.CreatedLocally && HasInvalidFluidSample(r));
             if (invalidFluidSampleReadings?.Any() == true)
             {
                 cs.SelectedReading = invalidFluidSampleReadings.First();
