@@ -57,11 +57,18 @@ namespace Gallenex.Mobile.Tests
         }
 
         [Fact]
-        public void J02_remembered_pc_reopens_after_a_new_login_and_J01_logout_warns_of_stored_readings()
+        public void J02_remembered_pc_reopens_after_a_new_login_and_J01_logout_warns_only_of_stored_readings()
         {
             using var app = new RunningApp();
             app.Do("tap Close");
             app.Do("tap Route tablet 1");
+            Assert.Contains("=== Sign in ===", app.Do("tap Log out"));
+            Assert.Contains("=== Route tablet 1 ===", app.SignIn("ann", "ann123"));
+            app.Do("tap Compressor 3 oil check");
+            app.Do("item 1");
+            app.Do("tap Take photo");
+            app.Do("back");
+            app.Do("back");
             Assert.Contains($"--- alert: {Core.Resources.LogoutUnsentDataTitle} ---", app.Do("tap Log out"));
             Assert.Contains("=== Route tablet 1 ===", app.Do($"tap {Core.Resources.LogoutCancel}"));
             app.Do("tap Log out");

@@ -109,7 +109,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
 
                     // Any note or photo reference counts as pending, even when no value was
                     // entered. Only IndicatorReading items are checked.
-                    if (checksheet.Readings.OfType<IndicatorReading>().Any(r => r.ReadingEntered || r.Notes != null || r.Photos != null))
+                    if (checksheet.Readings.OfType<IndicatorReading>().Any(r => r.ReadingEntered || r.Notes != null || r.Photos?.Count > 0))
                         dataNotUploaded = true;
                 }
             }
