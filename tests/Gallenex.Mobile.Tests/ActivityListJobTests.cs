@@ -252,7 +252,7 @@ namespace Gallenex.Mobile.Tests
         }
 
         [Fact]
-        public void L4_deep_links_at_launch_open_the_pc_list_the_pcs_activities_and_a_checksheet()
+        public void L4_deep_links_at_launch_open_the_pc_list_the_pcs_activities_and_a_checksheet_else_the_list()
         {
             using var app = new RunningApp();
             app.Do("tap Close");
@@ -263,6 +263,8 @@ namespace Gallenex.Mobile.Tests
             using var checksheet = Relaunch(activity, $"gallenex://checksheet?computer={Pc1}&activity={WorkOrderActivity}");
             Assert.Contains("=== Compressor 3 oil check ===", checksheet.LastScreen);
             Assert.Contains("=== Route tablet 1 ===", checksheet.Do("back"));
+            using var unknown = Relaunch(checksheet, $"gallenex://checksheet?computer={Pc1}&activity=60000000-0000-0000-0000-0000000000ff");
+            Assert.Contains("Pump round |", unknown.LastScreen);
         }
 
         [Fact]

@@ -978,6 +978,7 @@ select d.UniversalID
             }
             else
             {
+                var linked = false;
                 await WrapInIsBusy(async () =>
                 {
                     await _dcsLock.WaitAsync().ConfigureAwait(false);
@@ -995,6 +996,7 @@ select d.UniversalID
 
                         if (GetActivity != null)
                         {
+                            linked = true;
                             var info = new ChecksheetInformation(GetActivity, CurrentMobileComputer);
 
                             if (!UserSettings.UseSingleScreen)
@@ -1006,6 +1008,11 @@ select d.UniversalID
                                 await PushPageModel<SinglePageChecksheetPageModel, ChecksheetInformation>(info);
                             }
                         }
+                        else
+                        {
+                            Platform.LinkLocation = null;
+                            Platform.LinkQueries?.Clear();
+                        }
                     }
                     finally
                     {
@@ -1013,7 +1020,7 @@ select d.UniversalID
                     }
                 });
 
-                return true;
+                return linked;
             }
 
             return false;
