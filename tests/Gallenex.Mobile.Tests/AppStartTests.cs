@@ -27,6 +27,7 @@ namespace Gallenex.Mobile.Tests
         {
             using var app = new RunningApp(managedConfiguration: "{\"UserSettingsJson\": \"{\\\"DisableConnection\\\": true}\"}");
             Assert.Contains(Inspections.Resources.NetworkConnectionDisabled, app.Page);
+            Assert.Contains(Inspections.Resources.NoWorkFound, app.Page);
         }
     }
 }

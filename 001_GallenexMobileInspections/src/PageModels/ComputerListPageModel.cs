@@ -170,6 +170,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
                 // Basic settings management
                 await SetUserSettingsToDatabaseSettings();
             }
+            Connectivity.AllowConnectivity = !UserSettings.DisableConnection;
             // EnablePullToRefresh is computed from UserSettings, which may have been replaced
             // above, so bindings must be told to re-read it.
             OnPropertyChanged(nameof(EnablePullToRefresh));
@@ -189,7 +190,6 @@ namespace Gallenex.Mobile.Inspections.PageModels
             if (databaseSettings != null)
             {
                 CopyUserSettings(databaseSettings, UserSettings, Settings?.InspectionPhotoMaxSize);
-                Connectivity.AllowConnectivity = !UserSettings.DisableConnection;
             }
         }
 
