@@ -57,11 +57,18 @@ namespace Gallenex.Mobile.Tests
         }
 
         [Fact]
-        public void J02_remembered_pc_reopens_after_a_new_login_and_J01_logout_warns_of_stored_readings()
+        public void J02_remembered_pc_reopens_after_a_new_login_and_J01_logout_warns_only_of_stored_readings()
         {
             using var app = new RunningApp();
             app.Do("tap Close");
             app.Do("tap Route tablet 1");
+            Assert.Contains("=== Sign in ===", app.Do("tap Log out"));
+            Assert.Contains("=== Route tablet 1 ===", app.SignIn("ann", "ann123"));
+            app.Do("tap Compressor 3 oil check");
+            app.Do("item 1");
+            app.Do("tap Take photo");
+            app.Do("back");
+            app.Do("back");
             Assert.Contains($"--- alert: {Core.Resources.LogoutUnsentDataTitle} ---", app.Do("tap Log out"));
             Assert.Contains("=== Route tablet 1 ===", app.Do($"tap {Core.Resources.LogoutCancel}"));
             app.Do("tap Log out");
@@ -251,7 +258,7 @@ namespace Gallenex.Mobile.Tests
         }
 
         [Fact]
-        public void L4_deep_links_at_launch_open_the_pc_list_the_pcs_activities_and_a_checksheet()
+        public void L4_deep_links_at_launch_open_the_pc_list_the_pcs_activities_and_a_checksheet_else_the_list()
         {
             using var app = new RunningApp();
             app.Do("tap Close");
@@ -262,6 +269,8 @@ namespace Gallenex.Mobile.Tests
             using var checksheet = Relaunch(activity, $"gallenex://checksheet?computer={Pc1}&activity={WorkOrderActivity}");
             Assert.Contains("=== Compressor 3 oil check ===", checksheet.LastScreen);
             Assert.Contains("=== Route tablet 1 ===", checksheet.Do("back"));
+            using var unknown = Relaunch(checksheet, $"gallenex://checksheet?computer={Pc1}&activity=60000000-0000-0000-0000-0000000000ff");
+            Assert.Contains("Pump round |", unknown.LastScreen);
         }
 
         [Fact]

@@ -46,7 +46,10 @@ namespace Gallenex.Mobile.Tests
         public void A7_managed_configuration_replaces_the_user_settings_on_the_first_load()
         {
             using (var app = new RunningApp(managedConfiguration: "{\"UserSettingsJson\": \"{\\\"DisableConnection\\\": true}\"}"))
+            {
                 Assert.Contains(Inspections.Resources.NetworkConnectionDisabled, app.Page);
+                Assert.Contains(Inspections.Resources.NoWorkFound, app.Page);
+            }
 
             using (var app = new RunningApp(managedConfiguration: "{\"ShowNFC\": false}")) // key by key
             {

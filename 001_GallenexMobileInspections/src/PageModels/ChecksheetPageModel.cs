@@ -70,8 +70,8 @@ namespace Gallenex.Mobile.Inspections.PageModels {
 		private Action viewAppearingCompleteCallback;
 
 		/// <summary>
-		/// The numeric values are explicit; Unread is 0, so a freshly created page model starts
-		/// with the Unread filter until toggled.
+		/// The numeric values are explicit; a freshly created page model starts with All, the
+		/// unfiltered list, until toggled.
 		/// </summary>
 		public enum ReadStatus {
 			All = 2,
@@ -165,6 +165,7 @@ namespace Gallenex.Mobile.Inspections.PageModels {
 			BarcodeReader = barcodeReader;
 			ImageManager = imageManager;
 			File = file;
+			currentReadStatus = ReadStatus.All;
 			Readings = new ObservableRangeCollection<IndicatorReadingPageModel>();
 			ReadingsToShow = new ObservableRangeCollection<IndicatorReadingPageModel>();
 			WorkRequests = new ObservableRangeCollection<WorkRequestsPageModel>();
@@ -358,7 +359,7 @@ namespace Gallenex.Mobile.Inspections.PageModels {
 
 			// Unlike the other checks, in split-screen mode this one sets no error message; it
 			// only selects the reading.
-			var fluidSampleNotFullyEntered = Checksheet.Readings?.Where(r => r.CurrentState?.IncludeFluidSampleInformation == true && r.IndicatorToRead?.SupportsFluidSample == true && !FluidSamplePageModel.ValidateSavedBardCodes(out _, out _, CurrentSettings, r));
+			var fluidSampleNotFullyEntered = Checksheet.Readings?.Where(r => r.CurrentState?.IncludeFluidSampleInformation == true && r.IndicatorToRead?.SupportsFluidSample == true && !Checksheet.CreatedLocally && !FluidSamplePageModel.ValidateSavedBardCodes(out _, out _, CurrentSettings, r));
 			var fluidSampleNotFullyEnteredList = fluidSampleNotFullyEntered?.ToList();
 			if (fluidSampleNotFullyEnteredList?.Any() ?? false) {
 				Checksheet.SelectedReading = fluidSampleNotFullyEnteredList.First();
