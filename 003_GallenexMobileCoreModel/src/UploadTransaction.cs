@@ -317,7 +317,7 @@ namespace Gallenex.Mobile.Core.Model
         /// <summary>
         /// The id of the <see cref="Employee"/> associated with the transaction
         /// </summary>
-        [ForeignKey(typeof(Site))]
+        [ForeignKey(typeof(Employee))]
         [EditorBrowsable(EditorBrowsableState.Never)]
         public Guid? ActionTakenByEmployeeId
         {

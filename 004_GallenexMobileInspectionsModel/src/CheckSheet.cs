@@ -46,7 +46,7 @@ namespace Gallenex.Mobile.Inspections.Model
                 // This is the exact negation of the CompletedReadings test, except that
                 // asset-unavailable readings are left out. An unavailable reading that also meets
                 // the completion test appears in both CompletedReadings and
-                // AssetUnavailableReadings, so the percentage can exceed 100.
+                // AssetUnavailableReadings, and is counted once in the percentage.
                 return Readings.Where(reading => !(reading.AssetUnavailable == true) && (!reading.ReadingEntered || !reading.ReasonForLowerReadingValid || (reading.CurrentState?.CollectorsNoteMandatory == true && string.IsNullOrWhiteSpace(reading.Notes))));
             }
         }
@@ -91,9 +91,9 @@ namespace Gallenex.Mobile.Inspections.Model
             }
 
             var completed = CompletedReadings.Count();
-            var assetUnavailable = AssetUnavailableReadings.Count();
+            var assetUnavailable = AssetUnavailableReadings.Count() - CompletedReadings.Count(reading => reading.AssetUnavailable == true);
             // Integer division truncates, so asset-unavailable readings count as done alongside
-            // completed ones. Example: 3 completed and 1 unavailable of 7 readings gives (4 * 100)
+            // completed ones, a reading that is both only once. Example: 3 completed and 1 unavailable of 7 readings gives (4 * 100)
             // / 7 = 57.
             var calculatePercentComplete = ((completed + assetUnavailable) * 100) / readingsCount;
             // Truncation can reach 0 while some work is done, such as 1 of 150 readings giving 100

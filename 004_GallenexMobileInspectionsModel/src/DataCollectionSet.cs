@@ -259,7 +259,7 @@ namespace Gallenex.Mobile.Inspections.Model
 		}
 
 		private Guid? _AssignedComputerId;
-		[ForeignKey(typeof (WorkOrderTask))]
+		[ForeignKey(typeof (MobilePC))]
 		[System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
 		public Guid? AssignedComputerId
 		{

@@ -44,11 +44,11 @@ namespace Gallenex.Mobile.Inspections.Model
 		}
 
 		/// <summary>
-		/// Cascade read, insert and delete: loading, inserting or deleting the favourite with
-		/// relationships does the same to the favourited set.
+		/// Cascade read and insert: loading or inserting the favourite with relationships does the
+		/// same to the favourited set; deleting it leaves the set, which the favourite only points at.
 		/// </summary>
 		[JsonProperty( NullValueHandling = NullValueHandling.Ignore )]
-		[ReferencesOne( "DataCollectionSetFavoritedId", null, CascadeOperations = CascadeOperation.CascadeRead | CascadeOperation.CascadeInsert | CascadeOperation.CascadeDelete )]
+		[ReferencesOne( "DataCollectionSetFavoritedId", null, CascadeOperations = CascadeOperation.CascadeRead | CascadeOperation.CascadeInsert )]
 		public DataCollectionSet DataCollectionSetFavorited
 		{
 			get { return mDataCollectionSetFavorited; }
@@ -88,10 +88,10 @@ namespace Gallenex.Mobile.Inspections.Model
 
 		/// <summary>
 		/// Same cascades as DataCollectionSetFavorited, so deleting a favourite with relationships
-		/// also deletes the referenced MobilePC row.
+		/// leaves the referenced MobilePC row.
 		/// </summary>
 		[JsonProperty( NullValueHandling = NullValueHandling.Ignore )]
-		[ReferencesOne( "MobilePCFavoritedId", null, CascadeOperations = CascadeOperation.CascadeRead | CascadeOperation.CascadeInsert | CascadeOperation.CascadeDelete )]
+		[ReferencesOne( "MobilePCFavoritedId", null, CascadeOperations = CascadeOperation.CascadeRead | CascadeOperation.CascadeInsert )]
 		public MobilePC MobilePCFavorited
 		{
 			get { return mMobilePCFavorited; }

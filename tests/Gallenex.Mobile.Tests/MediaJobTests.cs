@@ -76,6 +76,12 @@ namespace Gallenex.Mobile.Tests
             app.Do("item 4");
             app.Do($"type {In(app, "Non-drive end", "[Reading]")} 3");
             Assert.Contains("progress 25%", app.Do("back"));
+
+            app.Do("item 4"); // marked unavailable with its points entered, it still counts once
+            app.Do($"tap {Gallenex.Mobile.Core.Resources.IndicatorMarkUnavailable}");
+            app.Do($"toggle {app.Number("switch:")}");
+            app.Do("tap OK");
+            Assert.Contains("progress 25%", app.Do("back"));
         }
 
         [Fact]

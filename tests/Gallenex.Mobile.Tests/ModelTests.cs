@@ -126,6 +126,8 @@ namespace Gallenex.Mobile.Tests
             Assert.Equal(57, checksheet.CalculatePercentComplete());
             Assert.Equal(0, new CheckSheet { Readings = new List<IndicatorReading>() }.CalculatePercentComplete());
             Assert.Equal(1, new CheckSheet { Readings = Enumerable.Range(0, 150).Select(i => new IndicatorReading { AssetUnavailable = i == 0 }).ToList() }.CalculatePercentComplete());
+            // a reading both entered and unavailable counts once
+            Assert.Equal(100, new CheckSheet { Readings = new List<IndicatorReading> { new IndicatorReading { CurrentState = new IndicatorState(), AssetUnavailable = true }, new IndicatorReading { AssetUnavailable = true } } }.CalculatePercentComplete());
         }
 
         [Fact]

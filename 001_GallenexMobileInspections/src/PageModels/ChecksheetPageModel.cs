@@ -427,7 +427,7 @@ namespace Gallenex.Mobile.Inspections.PageModels {
 		/// Readings marked asset-unavailable count as entered; e.g. 8 completed plus 2 unavailable
 		/// of 10 is complete.
 		/// </summary>
-		public bool AllReadingsEntered => Checksheet.CompletedReadings.Count() + Checksheet.AssetUnavailableReadings.Count() == Checksheet.Readings.Count;
+		public bool AllReadingsEntered => !Checksheet.IncompleteReadings.Any();
 
 		public Type DetailPageModelType => typeof(IndicatorDetailPageModel);
 		public IndicatorDetailInformation GetDetailPageInitializeData(string errorMessage) {
