@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Gallenex.Mobile.Core.Interfaces;
 using SkiaSharp;
+using SkiaSharp.Views.Forms;
 using Xamarin.Forms;
 using Xunit;
 using R = Gallenex.Mobile.Inspections.Resources;
@@ -216,13 +219,20 @@ namespace Gallenex.Mobile.Tests
             Assert.Equal(original, Photo(app));
 
             app.Do("tap Edit photo");
+            var editor = app.Screen.OnUiThread(() => app.Screen.Application.MainPage.Navigation.NavigationStack.Last());
+            var changed = new List<string>();
+            var paintedOffThread = false;
+            ((INotifyPropertyChanged)editor.BindingContext).PropertyChanged += (_, e) => changed.Add(e.PropertyName);
+            editor.FindByName<SKCanvasView>("CanvasView").PaintSurface += (_, _) => paintedOffThread |= Device.IsInvokeRequired;
             app.Do("tap Pen");
             app.Do("tap Brush options");
             app.Do($"pick {app.Number("colour triangle")} Blue");
             app.Do($"slide {app.Number("(1..60)")} 30");
             app.Do("tap Save");
             app.Do("swipe right");
+            Assert.Contains("UndoEnabled", changed); // the undo and redo states follow each edit
             app.Do("tap Undo");
+            Assert.Contains("RedoEnabled", changed);
             app.Do("tap Redo");
             app.Do("tap Text");
             app.Do("tap 1");
@@ -230,6 +240,7 @@ namespace Gallenex.Mobile.Tests
             app.Do("tap 6");
             app.Do("type 3 Leak");
             app.Do("tap OK");
+            Assert.False(paintedOffThread); // the text is drawn and the canvas painted on the UI thread
             app.Do("tap OK");
 
             var edited = Photo(app);

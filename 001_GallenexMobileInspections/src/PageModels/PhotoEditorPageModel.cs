@@ -333,6 +333,8 @@ namespace Gallenex.Mobile.Inspections.PageModels
         public void UndoAction()
         {
             this.Editor.UndoAction();
+            this.OnPropertyChanged(nameof(this.UndoEnabled));
+            this.OnPropertyChanged(nameof(this.RedoEnabled));
         }
 
         /// <summary>
@@ -341,6 +343,8 @@ namespace Gallenex.Mobile.Inspections.PageModels
         public void RedoAction()
         {
             this.Editor.RedoAction();
+            this.OnPropertyChanged(nameof(this.UndoEnabled));
+            this.OnPropertyChanged(nameof(this.RedoEnabled));
         }
 
         /// <summary>
@@ -466,10 +470,10 @@ namespace Gallenex.Mobile.Inspections.PageModels
             var newX = newPoint.X;
             var newY = newPoint.Y;
 
-            // Runs the drawing off the calling thread once the user confirms the text.
+            // Runs the drawing on the main thread, as touches do, once the user confirms the text.
             async System.Threading.Tasks.Task saveAction(string text)
             {
-                await System.Threading.Tasks.Task.Run(() =>
+                await Device.InvokeOnMainThreadAsync(() =>
                 {
                     this.DrawText(canvasView, text, newX, newY);
                 });
@@ -498,6 +502,8 @@ namespace Gallenex.Mobile.Inspections.PageModels
             if (!string.IsNullOrWhiteSpace(text))
             {
                 this.Editor.DrawText(text, x, y);
+                this.OnPropertyChanged(nameof(this.UndoEnabled));
+                this.OnPropertyChanged(nameof(this.RedoEnabled));
                 canvasView.InvalidateSurface();
             }
         }
@@ -538,6 +544,8 @@ namespace Gallenex.Mobile.Inspections.PageModels
                     // Commits the whole stroke at once, so the stroke counts as one drawing
                     // operation.
                     this.Editor.DrawPath(this.CurrentPath);
+                    this.OnPropertyChanged(nameof(this.UndoEnabled));
+                    this.OnPropertyChanged(nameof(this.RedoEnabled));
                     canvasView.InvalidateSurface();
                     break;
                 case TouchActionType.Entered:
