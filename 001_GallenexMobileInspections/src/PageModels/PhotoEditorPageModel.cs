@@ -568,10 +568,12 @@ namespace Gallenex.Mobile.Inspections.PageModels
         /// <returns>A new converted point.</returns>
         private SKPoint ToImageCoords(ICanvasView canvasView, TouchTrackingPoint p)
         {
+            // The touch and the view's position in the touched parent are both in view units, so
+            // the position comes off first.
             // Converts view units to canvas pixels, because the canvas pixel size can differ from
             // the view size on high-density screens.
-            var xInView = (float)(canvasView.CanvasSize.Width * p.X / canvasView.Width) - (float)canvasView.X;
-            var yInView = (float)(canvasView.CanvasSize.Height * p.Y / canvasView.Height) - (float)canvasView.Y;
+            var xInView = (float)(canvasView.CanvasSize.Width * (p.X - canvasView.X) / canvasView.Width);
+            var yInView = (float)(canvasView.CanvasSize.Height * (p.Y - canvasView.Y) / canvasView.Height);
             // Reverses the centring and scaling done while painting; it relies on ImageScale set
             // by the last paint and is undefined while that is zero.
             var xInImage = (xInView - ((canvasView.CanvasSize.Width - (this.ImageScale * this.Editor.PhotoWithTemp.Width)) / 2f)) / this.ImageScale;
