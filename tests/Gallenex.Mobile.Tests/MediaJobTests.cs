@@ -255,6 +255,20 @@ namespace Gallenex.Mobile.Tests
         }
 
         [Fact]
+        public void A_redo_leaves_out_a_preview_line_that_no_stroke_committed()
+        {
+            using var photo = new SKBitmap(40, 20);
+            photo.Erase(SKColors.White);
+            var editor = new Inspections.Services.PhotoEditor(photo);
+            editor.DrawPath(new SKPath());
+            editor.UndoAction();
+            editor.DrawTemporaryLine(0, 10, 40, 10); // the preview of a stroke the platform cancelled
+            editor.RedoAction();
+            editor.DrawPath(new SKPath());
+            Assert.Equal(SKColors.White, editor.PhotoWithTemp.GetPixel(20, 10));
+        }
+
+        [Fact]
         public void A_fluid_sample_takes_typed_scanned_and_nfc_codes_and_is_saved()
         {
             using var app = Reading(WorkOrder, 2); // Oil condition; the state Milky asks for a fluid sample

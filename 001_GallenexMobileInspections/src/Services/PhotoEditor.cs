@@ -114,8 +114,10 @@ namespace Gallenex.Mobile.Inspections.Services
             {
                 Operations.Add(UndoneOperations.LastOrDefault() ?? throw new InvalidOperationException("no action to redo"));
                 UndoneOperations.RemoveAt(UndoneOperations.Count - 1);
-                // Draws onto the current displayed image without rebuilding, so any temporary
-                // lines still on it are kept in the committed copy.
+                // Starts from the committed image, so temporary lines are dropped, and draws the
+                // redone operation onto it without replaying the others.
+                PhotoWithTemp = PhotoWithoutTemp.Copy();
+                Canvas = new SKCanvas(PhotoWithTemp);
                 Operations.LastOrDefault()?.Invoke(Canvas);
                 PhotoWithoutTemp = PhotoWithTemp.Copy();
             }
