@@ -52,7 +52,7 @@ namespace Gallenex.Mobile.Inspections.Services
         {
             // Clones so the brush paint is not changed; the preview is drawn fully opaque, so a
             // half-transparent highlighter preview shows solid.
-            var paint = Brush.LinePaint.Clone();
+            using var paint = Brush.LinePaint.Clone();
             paint.ColorF = paint.ColorF.WithAlpha(1.0f);
             // Not recorded, so the next recorded action, undo or redo discards it.
             Canvas.DrawLine(x1, y1, x2, y2, paint);
@@ -84,9 +84,12 @@ namespace Gallenex.Mobile.Inspections.Services
         /// </summary>
         private void PerformRecordedAction(Action<SKCanvas> action)
         {
+            Canvas.Dispose();
+            PhotoWithTemp.Dispose();
             PhotoWithTemp = PhotoWithoutTemp.Copy();
             Canvas = new SKCanvas(PhotoWithTemp);
             action(Canvas);
+            PhotoWithoutTemp.Dispose();
             PhotoWithoutTemp = PhotoWithTemp.Copy();
             Operations.Add(action);
             // A new action ends the redo chain, as in most undo stacks.
@@ -99,11 +102,14 @@ namespace Gallenex.Mobile.Inspections.Services
             {
                 // Rebuilds from the original and replays every remaining operation, so undo cost
                 // grows with the length of the history.
+                Canvas.Dispose();
+                PhotoWithTemp.Dispose();
                 PhotoWithTemp = OriginalPhoto.Copy();
                 Canvas = new SKCanvas(PhotoWithTemp);
                 UndoneOperations.Add(Operations.LastOrDefault() ?? throw new InvalidOperationException("no action to undo"));
                 Operations.RemoveAt(Operations.Count - 1);
                 Operations.ForEach(operation => { operation(Canvas); });
+                PhotoWithoutTemp.Dispose();
                 PhotoWithoutTemp = PhotoWithTemp.Copy();
             }
         }
@@ -116,9 +122,12 @@ namespace Gallenex.Mobile.Inspections.Services
                 UndoneOperations.RemoveAt(UndoneOperations.Count - 1);
                 // Starts from the committed image, so temporary lines are dropped, and draws the
                 // redone operation onto it without replaying the others.
+                Canvas.Dispose();
+                PhotoWithTemp.Dispose();
                 PhotoWithTemp = PhotoWithoutTemp.Copy();
                 Canvas = new SKCanvas(PhotoWithTemp);
                 Operations.LastOrDefault()?.Invoke(Canvas);
+                PhotoWithoutTemp.Dispose();
                 PhotoWithoutTemp = PhotoWithTemp.Copy();
             }
         }
