@@ -21,7 +21,7 @@ namespace Gallenex.Mobile.Inspections.Services
                 using (SKBitmap original = SKBitmap.Decode(mStream))
                 {
                     // Width and height swap, so a 400 by 300 photo becomes 300 by 400.
-                    SKBitmap rotated = new SKBitmap(original.Height, original.Width, false); //Reverse sizes
+                    using SKBitmap rotated = new SKBitmap(original.Height, original.Width, false); //Reverse sizes
                     using (SKCanvas canvas = new SKCanvas(rotated))
                     {
                         // Rotating 90 degrees about the origin moves the image to negative x;
@@ -32,8 +32,9 @@ namespace Gallenex.Mobile.Inspections.Services
                         canvas.DrawBitmap(original, 0, 0);
                     }
                     using (SKImage image = SKImage.FromBitmap(rotated))
+                    using (SKData data = image.Encode())
                     {
-                        result = image.Encode().ToArray();
+                        result = data.ToArray();
                     }
                 }
             }
