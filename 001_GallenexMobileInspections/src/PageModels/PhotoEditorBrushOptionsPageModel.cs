@@ -209,9 +209,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
             : base(loginProvider, db, trace, usageTimer, platform, userSettings, ioc)
         {
             this.CloseCommand = this.AddCommand(this.Close, nameof(this.CloseCommand));
-            // Registered under the close command's name, not the save command's, so both commands
-            // share that key.
-            this.SaveCommand = this.AddCommand(this.Save, nameof(this.CloseCommand));
+            this.SaveCommand = this.AddCommand(this.Save, nameof(this.SaveCommand));
         }
 
         /// <inheritdoc/>

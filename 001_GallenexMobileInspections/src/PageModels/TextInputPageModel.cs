@@ -164,8 +164,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
             : base(loginProvider, db, trace, usageTimer, platform, userSettings, ioc)
         {
             ClosePopupCommand = AddCommand(Close, nameof(ClosePopupCommand));
-            // The save command is registered under the name ClosePopupCommand.
-            SaveCommand = AddCommand(Save, nameof(ClosePopupCommand));
+            SaveCommand = AddCommand(Save, nameof(SaveCommand));
         }
 
         /// <summary>
