@@ -227,6 +227,9 @@ namespace Gallenex.Mobile.Inspections.PageModels
             }
             catch (Exception ex)
             {
+                // When the move went through and the save failed, the file goes back to the old path.
+                if (!System.IO.File.Exists(oldPath) && System.IO.File.Exists(ImagePageModel.Item.FileName))
+                    System.IO.File.Move(ImagePageModel.Item.FileName, oldPath);
                 ImagePageModel.Item.FileName = oldPath;
                 string message;
                 switch (ex)
