@@ -333,6 +333,8 @@ namespace Gallenex.Mobile.Inspections.PageModels
         public void UndoAction()
         {
             this.Editor.UndoAction();
+            this.OnPropertyChanged(nameof(this.UndoEnabled));
+            this.OnPropertyChanged(nameof(this.RedoEnabled));
         }
 
         /// <summary>
@@ -341,6 +343,8 @@ namespace Gallenex.Mobile.Inspections.PageModels
         public void RedoAction()
         {
             this.Editor.RedoAction();
+            this.OnPropertyChanged(nameof(this.UndoEnabled));
+            this.OnPropertyChanged(nameof(this.RedoEnabled));
         }
 
         /// <summary>
@@ -391,7 +395,8 @@ namespace Gallenex.Mobile.Inspections.PageModels
         {
             // Saves the image including the temporary layer as JPEG at quality 95, replacing the
             // original bytes on the model.
-            var data = this.Editor.PhotoWithTemp.Encode(SKEncodedImageFormat.Jpeg, 95).ToArray();
+            using var encoded = this.Editor.PhotoWithTemp.Encode(SKEncodedImageFormat.Jpeg, 95);
+            var data = encoded.ToArray();
             this.OriginalImage.Photo = data;
             // Returns the changed image to the caller, while cancel returns false instead.
             await this.PopPageModel(this.OriginalImage);
@@ -466,10 +471,10 @@ namespace Gallenex.Mobile.Inspections.PageModels
             var newX = newPoint.X;
             var newY = newPoint.Y;
 
-            // Runs the drawing off the calling thread once the user confirms the text.
+            // Runs the drawing on the main thread, as touches do, once the user confirms the text.
             async System.Threading.Tasks.Task saveAction(string text)
             {
-                await System.Threading.Tasks.Task.Run(() =>
+                await Device.InvokeOnMainThreadAsync(() =>
                 {
                     this.DrawText(canvasView, text, newX, newY);
                 });
@@ -498,6 +503,8 @@ namespace Gallenex.Mobile.Inspections.PageModels
             if (!string.IsNullOrWhiteSpace(text))
             {
                 this.Editor.DrawText(text, x, y);
+                this.OnPropertyChanged(nameof(this.UndoEnabled));
+                this.OnPropertyChanged(nameof(this.RedoEnabled));
                 canvasView.InvalidateSurface();
             }
         }
@@ -538,6 +545,8 @@ namespace Gallenex.Mobile.Inspections.PageModels
                     // Commits the whole stroke at once, so the stroke counts as one drawing
                     // operation.
                     this.Editor.DrawPath(this.CurrentPath);
+                    this.OnPropertyChanged(nameof(this.UndoEnabled));
+                    this.OnPropertyChanged(nameof(this.RedoEnabled));
                     canvasView.InvalidateSurface();
                     break;
                 case TouchActionType.Entered:
@@ -560,10 +569,12 @@ namespace Gallenex.Mobile.Inspections.PageModels
         /// <returns>A new converted point.</returns>
         private SKPoint ToImageCoords(ICanvasView canvasView, TouchTrackingPoint p)
         {
+            // The touch and the view's position in the touched parent are both in view units, so
+            // the position comes off first.
             // Converts view units to canvas pixels, because the canvas pixel size can differ from
             // the view size on high-density screens.
-            var xInView = (float)(canvasView.CanvasSize.Width * p.X / canvasView.Width) - (float)canvasView.X;
-            var yInView = (float)(canvasView.CanvasSize.Height * p.Y / canvasView.Height) - (float)canvasView.Y;
+            var xInView = (float)(canvasView.CanvasSize.Width * (p.X - canvasView.X) / canvasView.Width);
+            var yInView = (float)(canvasView.CanvasSize.Height * (p.Y - canvasView.Y) / canvasView.Height);
             // Reverses the centring and scaling done while painting; it relies on ImageScale set
             // by the last paint and is undefined while that is zero.
             var xInImage = (xInView - ((canvasView.CanvasSize.Width - (this.ImageScale * this.Editor.PhotoWithTemp.Width)) / 2f)) / this.ImageScale;
