@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
@@ -21,9 +22,21 @@ namespace Gallenex.Mobile.Tests
         /// <summary>The app on a fresh device, showing Ann's activity list on Route tablet 1.</summary>
         sealed class Phone : IDisposable
         {
-            public Phone()
+            /// <param name="file">The seed data file that <paramref name="edit"/> changes before the server reads the data.</param>
+            public Phone(string file = null, Action<JsonNode> edit = null)
             {
-                App = new RunningApp();
+                string data = null;
+                if (file != null)
+                {
+                    data = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "gallenex-data-" + Guid.NewGuid().ToString("N"))).FullName;
+                    foreach (var seed in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "data"), "*.json"))
+                        File.Copy(seed, Path.Combine(data, Path.GetFileName(seed)));
+                    var json = JsonNode.Parse(File.ReadAllText(Path.Combine(data, file)));
+                    edit(json);
+                    File.WriteAllText(Path.Combine(data, file), json.ToJsonString());
+                }
+                App = new RunningApp(serverData: data);
+                if (data != null) Directory.Delete(data, true);
                 App.Do("tap Close");
                 App.Do("item 1");
             }
@@ -103,6 +116,23 @@ namespace Gallenex.Mobile.Tests
             var list = app.Do("tap Yes");
             Assert.DoesNotContain("Noisy fan", list);
             Assert.Contains("Oil leak at compressor 3 inlet", list);
+        }
+
+        [Fact]
+        public void J14_a_request_on_a_site_without_work_requests_is_deleted()
+        {
+            using var phone = new Phone("service.json", d => d["Sites"][0]["SupportsWorkRequest"] = false);
+            var app = phone.App;
+            Open(app, "Compressor 3 oil check");
+            app.Do("tab Work requests");
+            app.Do("tap Work request");
+            app.Do($"type {app.Number("[Enter a title]")} Noisy fan");
+            app.Do($"type {app.Number("[Enter a description]")} The fan bearing rattles.");
+            app.Do("tap OK");
+            app.Do($"item {app.Number("Noisy fan")}");
+            app.Do("tap Delete");
+            Assert.DoesNotContain("Noisy fan", app.Do("tap Yes"));
+            Assert.Empty(app.Screen.Errors);
         }
 
         [Fact]

@@ -329,7 +329,9 @@ namespace Gallenex.Mobile.Inspections.PageModels
             // Nothing is deleted unless the user confirms.
             if (!await DisplayAlert(Resources.DeleteWorkRequestWarning, Resources.DeleteWorkRequestMessage,
                 Resources.DeleteWorkRequestYes, Resources.DeleteWorkRequestNo)) return;
-            if (IsWorkRequest)
+            // The item is removed from the table it was stored in: OK wraps it in a RequestForWork
+            // only for sites that support requests for work.
+            if (!(Item is RequestForWork))
                 await SQL.DeleteItemAndTransactionsAsync(Item, Checksheet.UniversalID,
                     CurrentSettings?.CurrentEmployee);
             else
