@@ -306,6 +306,22 @@ namespace Gallenex.Mobile.Tests
         }
 
         [Fact]
+        public void J17_an_activity_of_an_unsupported_kind_fails_the_upload_of_several()
+        {
+            using var phone = new Phone("work.json", d => d["DataCollectionSets"].AsArray().Add(JsonNode.Parse(
+                "{\"UniversalID\": \"60000000-0000-0000-0000-000000000009\", \"Title\": \"Stock count\", \"Type\": 10, \"Status\": 15, \"SourceDocumentType\": 50, \"PercentComplete\": 0, "
+                + "\"AssignedEmployee\": {\"UniversalID\": \"12000000-0000-0000-0000-000000000001\"}, \"AssignedComputer\": {\"UniversalID\": \"20000000-0000-0000-0000-000000000001\"}}")));
+            var app = phone.App;
+            app.Do("tap Upload");
+            Toggle(app, "Stock count");
+            Toggle(app, "Compressor 3 oil check");
+            var page = app.Do("tap OK");
+            Assert.Contains(R.InvalidSourceTypeDocument, page);
+            Assert.DoesNotContain(Success(2), page);
+            Assert.True(Completed(app, WorkOrder));
+        }
+
+        [Fact]
         public void J18_a_cleared_downloaded_checksheet_sends_nothing()
         {
             using var phone = new Phone();

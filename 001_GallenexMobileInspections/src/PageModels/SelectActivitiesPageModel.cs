@@ -91,8 +91,10 @@ namespace Gallenex.Mobile.Inspections.PageModels
                     ErrorMessage = Resources.InvalidSourceTypeDocument;
                 }
 
+                // An item without a task is not uploaded, so the run is not reported as a success.
                 if (task == null)
                 {
+                    allUploaded = false;
                     continue;
                 }
 
