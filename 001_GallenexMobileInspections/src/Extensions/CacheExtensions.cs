@@ -86,12 +86,15 @@ namespace Gallenex.Mobile.Inspections.Extensions
 					catch (SerializationException ser)
 					{
 						trace.TrackException(ser);
+						// Thrown on like the other failures here: the checksheet is then not saved
+						// below, so its readings stay changed and the next save makes their
+						// transactions.
+						throw;
 					}
 					finally
 					{
 						// This restore runs whether serialization succeeds or throws, so the
-						// in-memory checksheet always gets its full set back before it is saved
-						// below.
+						// in-memory checksheet always gets its full set back.
 						checksheet.CollectedForDataCollectionSet = cacheDcs;
 					}
 				}
@@ -266,7 +269,7 @@ namespace Gallenex.Mobile.Inspections.Extensions
 			var changedItems = new List<Persistent>();
 
 			var filteredCheckSheetReadings = checkSheet?.Readings.Where(r => r.Photos != null && r.Photos.Count > 0).Select(r => new ReadingWrapper(r));
-			var multiPointReadings = checkSheet?.Readings.Where(x => x.IndicatorToRead.HasMultipleMeasurementPoints == true).SelectMany(y => y.MeasurementPointReadings.Where(z => z.Photos.Count > 0).Select(mpr => new ReadingWrapper(y, mpr)));
+			var multiPointReadings = checkSheet?.Readings.Where(x => x.IndicatorToRead.HasMultipleMeasurementPoints == true).SelectMany(y => y.MeasurementPointReadings.Where(z => z.Photos != null && z.Photos.Count > 0).Select(mpr => new ReadingWrapper(y, mpr)));
 
 			if (filteredCheckSheetReadings != null && multiPointReadings != null)
 				foreach (var reading in filteredCheckSheetReadings.Union(multiPointReadings).ToList())
