@@ -166,10 +166,10 @@ namespace Gallenex.Mobile.Inspections.Interfaces
                 // group.
                 nonPhotoUTs = (photoUTs?.Count > 0 ? batchedUTs.Except(photoUTs) : batchedUTs)?.ToList();
 
-                // One step is for the main group and one for each photo batch. For example, 3
-                // photos give TotalUploads 4 and a step of 0.25. With batches of 2, only 2 photo
-                // steps are added, so progress ends at 0.75.
-                TotalUploads = 1 + photoUTs.Count; //1 for dta
+                // One step is for the main group and one for each photo batch, sized as in
+                // UploadPhotos. For example, 3 photos in batches of 2 give TotalUploads 3 and a
+                // step of 1/3.
+                TotalUploads = 1 + Math.Ceiling(photoUTs.Count / (photoSize == MaximumPhotoSize.evOriginalSize ? 1.0 : 2.0)); //1 for dta
                 PercentIncrease = 1.0 / TotalUploads;
 
                 wr.UploadTransactions = nonPhotoUTs.ToList();
@@ -307,9 +307,10 @@ namespace Gallenex.Mobile.Inspections.Interfaces
             // readings of multi-point indicators.
             var readings = checkSheet?.Readings?.Where(r => { return r.Photos != null && r.Photos.Count > 0; })?.Select(r => { return new ReadingWrapper(r); });
             readings = readings?.Union(checkSheet?.Readings?.Where(x => { return x?.IndicatorToRead?.HasMultipleMeasurementPoints == true; })?.SelectMany(
-                y => y.MeasurementPointReadings?.Where(z => z.Photos.Count > 0)?.Select(mpr => new ReadingWrapper(y, mpr))));
+                y => y.MeasurementPointReadings?.Where(z => z.Photos != null && z.Photos.Count > 0)?.Select(mpr => new ReadingWrapper(y, mpr)) ?? Enumerable.Empty<ReadingWrapper>()));
 
-            foreach(var indicatorReadingPair in readings)
+            // With no readings the chain above is null and there is nothing to post.
+            foreach(var indicatorReadingPair in readings ?? Enumerable.Empty<ReadingWrapper>())
             {
                 foreach(var image in indicatorReadingPair.Photos)
                 {
@@ -349,6 +350,7 @@ namespace Gallenex.Mobile.Inspections.Interfaces
                     image.ForAsset = null;
                     image.ForMeasurementPoint = null;
                     image.ForMeasurementPointReading = null;
+                    image.ForSite = null;
                     image.Photo = null;
 
 
