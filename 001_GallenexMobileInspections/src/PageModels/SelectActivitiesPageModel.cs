@@ -214,10 +214,9 @@ namespace Gallenex.Mobile.Inspections.PageModels
         {
             if (cs?.Readings?.Any(r => !r.ReasonForLowerReadingValid) == true)
             {
-                // Picks the first reading that is either lacking a valid lower-reading reason or
-                // over its limit; at least one such reading is known to exist, so First does not
-                // throw.
-                cs.SelectedReading = cs.Readings.First(r => !r.ReasonForLowerReadingValid || r.LimitExceeded == true);
+                // Picks the first reading lacking a valid lower-reading reason, the one the error
+                // is about; at least one such reading is known to exist, so First does not throw.
+                cs.SelectedReading = cs.Readings.First(r => !r.ReasonForLowerReadingValid);
 
                 // Pops this page first so the checksheet editor replaces it rather than stacking
                 // on top.
@@ -249,8 +248,8 @@ namespace Gallenex.Mobile.Inspections.PageModels
         {
             if (cs?.Readings?.Any(r => r.LimitExceeded == true) == true)
             {
-                // Uses the same combined predicate as the lower-reason check, so a reading with an
-                // invalid lower reason is selected ahead of a later one that exceeds its limit.
+                // The combined predicate selects a reading with an invalid lower reason ahead of a
+                // later one that exceeds its limit.
                 cs.SelectedReading = cs.Readings.First(r => !r.ReasonForLowerReadingValid || r.LimitExceeded == true);
                 await PopPageModel();
                 if (UserSettings.UseSingleScreen)
