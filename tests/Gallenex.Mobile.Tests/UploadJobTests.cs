@@ -136,6 +136,20 @@ namespace Gallenex.Mobile.Tests
         }
 
         [Fact]
+        public void J14_a_new_request_goes_on_the_asset_picked_for_it()
+        {
+            using var phone = new Phone("plant.json", d => d["Indicators"][6]["ParentAsset"]["UniversalID"] = "30000000-0000-0000-0000-000000000003");
+            var app = phone.App;
+            Open(app, "Compressor 3 oil check");
+            app.Do("tab Work requests");
+            app.Do("tap Work request");
+            app.Do($"pick {app.Number("picker")} C-1 - Cooling system");
+            app.Do($"type {app.Number("[Enter a title]")} Noisy fan");
+            app.Do($"type {app.Number("[Enter a description]")} The fan bearing rattles.");
+            Assert.Contains("Noisy fan | C-1 - Cooling system | Ann Smith", app.Do("tap OK"));
+        }
+
+        [Fact]
         public void J16_a_locally_built_route_checksheet_goes_up_as_a_mobile_activity_with_its_photo()
         {
             using var phone = new Phone();

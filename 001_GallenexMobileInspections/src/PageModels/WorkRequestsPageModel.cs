@@ -297,6 +297,8 @@ namespace Gallenex.Mobile.Inspections.PageModels
                 // The request takes the site of the chosen asset, and that site also decides which
                 // branch below is taken.
                 Item.Site = SelectedAsset.Site;
+                // A new request goes on the asset picked last; an existing one keeps its asset.
+                if (!ExistingWorkRequest) Item.AssetToWorkOn = SelectedAsset;
 
                 // Sites that support request-for-work get the item wrapped in a RequestForWork,
                 // which is then stored and saved. All other sites store and save the WorkRequest
