@@ -297,6 +297,8 @@ namespace Gallenex.Mobile.Inspections.PageModels
                 // The request takes the site of the chosen asset, and that site also decides which
                 // branch below is taken.
                 Item.Site = SelectedAsset.Site;
+                // A new request goes on the asset picked last; an existing one keeps its asset.
+                if (!ExistingWorkRequest) Item.AssetToWorkOn = SelectedAsset;
 
                 // Sites that support request-for-work get the item wrapped in a RequestForWork,
                 // which is then stored and saved. All other sites store and save the WorkRequest
@@ -329,7 +331,9 @@ namespace Gallenex.Mobile.Inspections.PageModels
             // Nothing is deleted unless the user confirms.
             if (!await DisplayAlert(Resources.DeleteWorkRequestWarning, Resources.DeleteWorkRequestMessage,
                 Resources.DeleteWorkRequestYes, Resources.DeleteWorkRequestNo)) return;
-            if (IsWorkRequest)
+            // The item is removed from the table it was stored in: OK wraps it in a RequestForWork
+            // only for sites that support requests for work.
+            if (!(Item is RequestForWork))
                 await SQL.DeleteItemAndTransactionsAsync(Item, Checksheet.UniversalID,
                     CurrentSettings?.CurrentEmployee);
             else
