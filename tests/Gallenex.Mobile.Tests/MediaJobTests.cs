@@ -34,7 +34,7 @@ namespace Gallenex.Mobile.Tests
         }
 
         /// <summary>The number of the element shown as <paramref name="element"/> on the first line holding <paramref name="line"/>.</summary>
-        static string In(RunningApp app, string line, string element) =>
+        internal static string In(RunningApp app, string line, string element) =>
             Regex.Match(app.Page.Split('\n').First(l => l.Contains(line)), @"(\d+) " + Regex.Escape(element)).Groups[1].Value;
 
         static string Photo(RunningApp app) => Regex.Match(app.Page, @"\(image ([^)]+)\)").Groups[1].Value;

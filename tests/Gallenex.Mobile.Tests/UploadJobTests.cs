@@ -223,6 +223,15 @@ namespace Gallenex.Mobile.Tests
             Assert.Contains(R.UploadChecksheetIncompleteMessage, app.Do("tap Upload"));
             Assert.Contains("=== Compressor 3 oil check ===", app.Do("tap No"));
             Assert.False(Completed(app, WorkOrder));
+            app.Do($"item {app.Number("Compressor vibration")}"); // points entered, then marked unavailable: it counts once
+            app.Do($"tap {MediaJobTests.In(app, "Inlet", "<icon f078>")}");
+            app.Do($"type {MediaJobTests.In(app, "Inlet", "[Reading]")} 2");
+            app.Do($"tap {Gallenex.Mobile.Core.Resources.IndicatorMarkUnavailable}");
+            app.Do($"toggle {app.Number("switch:")}");
+            app.Do("tap OK");
+            app.Do("back");
+            Assert.Contains(R.UploadChecksheetIncompleteMessage, app.Do("tap Upload"));
+            app.Do("tap No");
 
             app.Do("back");
             Open(app, "Pump round");
