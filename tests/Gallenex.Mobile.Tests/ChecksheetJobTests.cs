@@ -157,6 +157,8 @@ namespace Gallenex.Mobile.Tests
             Assert.Contains("(C-1 - Cooling system / CP-3 - Compressor 3 / M-12 - Pump motor / P-12 - Cooling pump)", app.Do("tap Add reading"));
             Assert.Contains(R.AddIndicatorReadingMissingFieldError, app.Do("tap OK"));
             app.Do($"pick {app.Number("picker []")} P-12 - Cooling pump");
+            app.Do("sleep"); // appearing again lists each asset once and keeps the pick
+            Assert.Contains("= P-12 - Cooling pump   (C-1 - Cooling system / CP-3 - Compressor 3 / M-12 - Pump motor / P-12 - Cooling pump)", app.Do("resume"));
             app.Do($"pick {app.Number("(Bearing temp / Leak)")} Bearing temp");
             Assert.Contains(R.AddIndicatorReadingMissingFieldError, app.Do("tap OK"));
 

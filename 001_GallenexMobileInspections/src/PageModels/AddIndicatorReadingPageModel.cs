@@ -326,9 +326,10 @@ namespace Gallenex.Mobile.Inspections.PageModels
 						// therefore yields a non-empty indicator list.
 						var combine = assets.Where(x => x?.Site?.UniversalID == site.UniversalID && x.Indicators.Any(y => y.HasMultipleMeasurementPoints != true)).OrderBy(x => x.NumberAndTitle).ToList();
 
-						// Assets is only ever added to, so each call appends the filtered list
-						// again.
-						Assets.AddRange(combine);
+						// Assets is filled on the first appearance only, so a later appearance
+						// keeps the list and the picked asset instead of listing each asset again.
+						if (Assets.Count == 0)
+							Assets.AddRange(combine);
 					}
 				});
 			}
