@@ -133,8 +133,9 @@ namespace Gallenex.Mobile.Inspections.PageModels
             }
             
             // Names are compared with ordinary string equality against the selected reading's
-            // points, so a difference in case is not a clash.
-            if (IndicatorReadingPageModel.CurrentCheckSheet.SelectedReading.MeasurementPointReadings.Any(x=> MeasurementPointReadings.Any(y=> x.MeasurementPointName == y.MeasurementPointName)))
+            // points, so a difference in case is not a clash. A reading with no point list has
+            // nothing to clash with.
+            if (IndicatorReadingPageModel.CurrentCheckSheet.SelectedReading.MeasurementPointReadings?.Any(x=> MeasurementPointReadings.Any(y=> x.MeasurementPointName == y.MeasurementPointName)) == true)
             {
                 Trace.TrackEvent<AddMeasurementPointPageModel>("Cannot add measurement point with the same name as an existing measurement point");
                 await DisplayAlert(Resources.AddMeasurementPointTitle, Resources.AddMeasurementPointExisting, Resources.AddMeasurementPointOk);
@@ -164,7 +165,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
                 mpr.Sequence = sequence;
                 // Flagging the item as changed lets the save treat this reading as modified.
                 IndicatorReadingPageModel.Item.IsChanged = true;
-                IndicatorReadingPageModel.Item.MeasurementPointReadings.Add(mpr);
+                (IndicatorReadingPageModel.Item.MeasurementPointReadings ??= new List<MeasurementPointReading>()).Add(mpr);
                 
                 // ReliableSequence goes on the wrapping page model, not on the
                 // MeasurementPointReading itself. The reading and this page model list each get
