@@ -907,7 +907,10 @@ namespace Gallenex.Mobile.Inspections.PageModels
 
             // The setters called above can mark the reading changed; resetting here means opening
             // the page alone does not count as an edit.
-            Item.IsChanged = false;
+            if (Item != null)
+            {
+                Item.IsChanged = false;
+            }
         }
 
         private void SetupPreviousReadings()
