@@ -145,10 +145,9 @@ namespace Gallenex.Mobile.Inspections.PageModels
                 switch (AppliesTo.AppliesTo)
                 {
                     case IndicatorReading.UnavailableAppliesTo.AllIndicatorsForThisAsset:
-                        // Compares ParentAsset by reference, not by UniversalID, unlike the
-                        // selected-assets case.
+                        // Compares ParentAsset by UniversalID, as the selected-assets case does.
                         readings = CheckSheet?
-                            .Readings.Where(reading => reading?.IndicatorToRead?.ParentAsset == Reading?.IndicatorToRead?.ParentAsset);
+                            .Readings.Where(reading => reading?.IndicatorToRead?.ParentAsset?.UniversalID == Reading?.IndicatorToRead?.ParentAsset?.UniversalID);
 
                         Trace.TrackEvent<BaseMarkAvailabilityPageModel>("Asset availability changed for all indicators on this asset");
                         
