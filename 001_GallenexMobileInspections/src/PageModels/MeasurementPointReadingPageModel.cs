@@ -235,8 +235,8 @@ namespace Gallenex.Mobile.Inspections.PageModels
 		private MeasurementPointReading _item;
 		/// <summary>
 		/// Replacing the reading re-raises every property derived from it, because the view binds
-		/// to those wrappers and not to Item. Event handlers attached in the constructor stay on
-		/// the first reading.
+		/// to those wrappers and not to Item. Event handlers attached in the constructor move from
+		/// the replaced reading to the new one.
 		/// </summary>
 		public MeasurementPointReading Item
 		{
@@ -246,6 +246,13 @@ namespace Gallenex.Mobile.Inspections.PageModels
 				if (Equals(_item, value))
 				{
 					return;
+				}
+				if (_item != null && value != null)
+				{
+					_item.PropertyChanged -= OnItemPropertyChanged;
+					_item.Photos.CollectionChanged -= CollectionChanged;
+					value.PropertyChanged += OnItemPropertyChanged;
+					value.Photos.CollectionChanged += CollectionChanged;
 				}
 				_item = value;
 				OnPropertyChanged(nameof(CurrentState));
