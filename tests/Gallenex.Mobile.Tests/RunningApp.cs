@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Android;
 using Gallenex.Mobile.Core.Services;
@@ -16,10 +18,21 @@ namespace Gallenex.Mobile.Tests
     /// </summary>
     public sealed class RunningApp : IDisposable
     {
-        readonly string device, previousDevice;
+        readonly string device, previousDevice, editedData;
 
-        public RunningApp(bool signIn = true, string user = "ann", string password = "ann123", string managedConfiguration = null, string serverData = null)
+        /// <param name="editData">Changes the server's seed data, given as its files' JSON by name ("service", "work", "plant").</param>
+        public RunningApp(bool signIn = true, string user = "ann", string password = "ann123", string managedConfiguration = null, string serverData = null,
+            Action<Dictionary<string, JsonNode>> editData = null)
         {
+            if (editData != null)
+            {
+                serverData = editedData = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "gallenex-data-" + Guid.NewGuid().ToString("N"))).FullName;
+                var files = Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "data"), "*.json")
+                    .ToDictionary(Path.GetFileNameWithoutExtension, f => JsonNode.Parse(File.ReadAllText(f)));
+                editData(files);
+                foreach (var (name, json) in files)
+                    File.WriteAllText(Path.Combine(editedData, name + ".json"), json.ToJsonString());
+            }
             device = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "gallenex-" + Guid.NewGuid().ToString("N"))).FullName;
             previousDevice = Environment.GetEnvironmentVariable(Xamarin.Essentials.FileSystem.DeviceFolderVariable);
             Environment.SetEnvironmentVariable(Xamarin.Essentials.FileSystem.DeviceFolderVariable, device);
@@ -68,6 +81,7 @@ namespace Gallenex.Mobile.Tests
             ServerHost.Stop(Server);
             Environment.SetEnvironmentVariable(Xamarin.Essentials.FileSystem.DeviceFolderVariable, previousDevice);
             Directory.Delete(device, true);
+            if (editedData != null) Directory.Delete(editedData, true);
         }
     }
 }
