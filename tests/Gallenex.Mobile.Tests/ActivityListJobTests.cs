@@ -38,11 +38,16 @@ namespace Gallenex.Mobile.Tests
             app.Do("offline");
             Assert.Contains(Res.NoWorkFound, app.SignIn("ann", "ann123"));
             app.Do("tap Close");
+            Assert.Contains(string.Format(Core.Resources.AboutUser, "ann"), app.Do("tap About"));
+            app.Do("back");
             Assert.Contains(Res.NoWorkFound, app.Do("tap Refresh"));
             app.Do("online");
             Assert.Contains("Route tablet 1", app.Do("tap Refresh"));
 
             var search = app.Number("[Search computers]");
+            var shown = app.Screen.OnUiThread(() => ((Inspections.PageModels.ComputerListPageModel)((Xamarin.Forms.NavigationPage)app.Screen.Application.MainPage).CurrentPage.BindingContext).ComputersToShow);
+            var offUiThread = false;
+            shown.CollectionChanged += (s, e) => offUiThread |= Xamarin.Forms.Device.IsInvokeRequired;
             var found = app.Do($"type {search} bob");
             Assert.DoesNotContain("Route tablet 1", found);
             Assert.Contains("Route tablet 2", found);
@@ -54,6 +59,7 @@ namespace Gallenex.Mobile.Tests
             Assert.Matches(@"#1\*? Route tablet 2", favourite);
             Assert.Contains("=== Route tablet 2 ===", app.Do("tap Route tablet 2"));
             Assert.Empty(app.Screen.Errors);
+            Assert.False(offUiThread);   // the bound list changes on the UI thread only
         }
 
         [Fact]

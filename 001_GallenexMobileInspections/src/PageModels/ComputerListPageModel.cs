@@ -143,8 +143,9 @@ namespace Gallenex.Mobile.Inspections.PageModels
             InitialLoad = true;
             ManagedConfigurationWrapper = mcw;
             Title = Resources.AppName;
-            // Typing is debounced by 250 ms, and Search runs off the UI thread.
-            Searcher = new DelayedIncrementalSearcher(250, async () => { await Task.Run(Search); });
+            // Typing is debounced by 250 ms, and Search runs on the UI thread, where the lists it
+            // changes are bound.
+            Searcher = new DelayedIncrementalSearcher(250, async () => { await Platform.InvokeOnMainThreadAsync(Search); });
 
         }
         public async Task AssignUserSettings()
@@ -324,7 +325,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
 
         #endregion
 
-        public override async Task AboutCommandAsync(string user) => await base.AboutCommandAsync(Settings.CurrentEmployee.EmployeeName);
+        public override async Task AboutCommandAsync(string user) => await base.AboutCommandAsync(Settings?.CurrentEmployee?.EmployeeName);
 
         private async Task ItemClicked(MobilePCPageModel mobile)
         {
