@@ -29,7 +29,7 @@ namespace Gallenex.Mobile.Tests
     public sealed class ActivityListJobTests
     {
         const string Pc1 = "20000000-0000-0000-0000-000000000001", Pc2 = "20000000-0000-0000-0000-000000000002";
-        const string WorkOrderActivity = "60000000-0000-0000-0000-000000000002";
+        const string WorkOrderActivity = "60000000-0000-0000-0000-000000000002", ScanRound = "60000000-0000-0000-0000-000000000003";
 
         [Fact]
         public void J02_pcs_empty_offline_then_refreshed_searched_favourited_and_picked()
@@ -60,6 +60,27 @@ namespace Gallenex.Mobile.Tests
             Assert.Contains("=== Route tablet 2 ===", app.Do("tap Route tablet 2"));
             Assert.Empty(app.Screen.Errors);
             Assert.False(offUiThread);   // the bound list changes on the UI thread only
+        }
+
+        [Fact]
+        public void J02_J03_L4_a_site_without_a_name_and_an_activity_of_a_type_unknown_to_the_app()
+        {
+            using var app = new RunningApp(editData: data =>
+            {
+                data["service"]["Sites"][0].AsObject().Remove("SiteName");
+                data["work"]["DataCollectionSets"][2]["SourceDocumentType"] = 20;
+            });
+            app.Do("tap Close");
+            var search = app.Number("[Search computers]");
+            var found = app.Do($"type {search} bob");
+            Assert.DoesNotContain("Route tablet 1", found);
+            Assert.Contains("Route tablet 2", found);
+            app.Do($"type {search} ");
+            Assert.Contains("Pump round (scan to read) |", app.Do("tap Route tablet 2"));
+            using var indicator = Relaunch(app.Screen, $"gallenex://indicator?computer={Pc2}&activity={ScanRound}&indicator=40000000-0000-0000-0000-000000000001");
+            Assert.Contains(Res.InvalidSourceTypeDocument, indicator.LastScreen);
+            Assert.Contains("=== Route tablet 2 ===", indicator.Do("back"));
+            Assert.Empty(app.Screen.Errors.Concat(indicator.Errors));
         }
 
         [Fact]

@@ -103,12 +103,12 @@ namespace Gallenex.Mobile.Inspections.Converters
             }
 
             // Document types not in the table get a red icon built on each call from the static
-            // UserSettings, which is never filled from the container here.
+            // UserSettings, or else from the container, as the table is.
             return new FontImageSource
             {
                 FontFamily = "FontAwesomeSolid",
                 Glyph = "\uf46c",
-                Color = UserSettings.CurrentTheme.BodyRedIconColour
+                Color = (UserSettings ?? FreshTinyIoC.FreshTinyIoCContainer.Current.Resolve<IUserSettings>()).CurrentTheme.BodyRedIconColour
             };
         }
 

@@ -470,14 +470,14 @@ namespace Gallenex.Mobile.Inspections.PageModels {
 					// The link's indicator ID is matched by UniversalID; if nothing matches, the
 					// previous selection is kept.
 					Guid GuidToMatch = Platform.GetLinkGuid("indicator");
-					IndicatorReading indicatorReading = Checksheet.Readings.FirstOrDefault(x => x.IndicatorToRead.UniversalID == GuidToMatch);
+					IndicatorReading indicatorReading = Checksheet?.Readings.FirstOrDefault(x => x.IndicatorToRead.UniversalID == GuidToMatch);
 					if (indicatorReading != null) {
 						Checksheet.SelectedReading = indicatorReading;
 					}
 
 					// In single-screen mode the link is left in place and handled by the detail
-					// page, so it is not cleared here.
-					if (UserSettings.UseSingleScreen) {
+					// page, so it is not cleared here; without a checksheet there is no detail page.
+					if (UserSettings.UseSingleScreen && Checksheet != null) {
 						IndicatorDetailInformation data = GetDetailPageInitializeData(string.Empty);
 						await PushPageModel<IndicatorDetailPageModel, IndicatorDetailInformation>(data);
 						return;

@@ -376,7 +376,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
                     if (mpc?.Item?.MaintenanceGroupName?.Contains(SearchText, StringComparison.CurrentCultureIgnoreCase) == true) return true;
                     if (mpc?.Item?.ComputerName?.Contains(SearchText, StringComparison.CurrentCultureIgnoreCase) == true) return true;
                     if (mpc?.Item?.EmployeeName?.Contains(SearchText, StringComparison.CurrentCultureIgnoreCase) == true) return true;
-                    if (mpc?.Item?.Site?.SiteName.Contains(SearchText, StringComparison.CurrentCultureIgnoreCase) == true) return true;
+                    if (mpc?.Item?.Site?.SiteName?.Contains(SearchText, StringComparison.CurrentCultureIgnoreCase) == true) return true;
 
                     return false;
                 }
