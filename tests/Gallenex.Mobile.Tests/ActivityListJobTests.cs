@@ -84,6 +84,26 @@ namespace Gallenex.Mobile.Tests
         }
 
         [Fact]
+        public void J03_L4_a_pc_without_settings_and_task_readings_without_an_indicator()
+        {
+            using var app = new RunningApp(editData: data =>
+            {
+                data["service"]["Settings"].AsArray().RemoveAt(2);   // Route tablet 2's
+                data["work"]["StandardTaskIndicators"][3].AsObject().Remove("IndicatorToRead");
+                data["work"]["WorkOrderTaskIndicators"][3].AsObject().Remove("IndicatorToRead");
+            });
+            app.Do("tap Close");
+            Assert.Contains("Compressor 3 oil check | 0% | CS-1001 |", app.Do("tap Route tablet 1"));   // the downloads went through
+            Assert.Contains("4 of 4", app.Do("tap Pump round"));
+            using var checksheet = Relaunch(app.Screen, $"gallenex://checksheet?computer={Pc2}&activity={ScanRound}");
+            Assert.Contains("=== Route tablet 2 ===", checksheet.LastScreen);
+            Assert.Contains(string.Format(Core.Resources.AboutUser, "ann"), checksheet.Do("tap About"));
+            checksheet.Do("back");
+            Assert.Contains("=== Gallenex Mobile Inspections ===", checksheet.Do("back"));
+            Assert.Empty(app.Screen.Errors.Concat(checksheet.Errors));
+        }
+
+        [Fact]
         public void J02_remembered_pc_reopens_after_a_new_login_and_J01_logout_warns_only_of_stored_readings()
         {
             using var app = new RunningApp();

@@ -600,8 +600,8 @@ namespace Gallenex.Mobile.Inspections.PageModels
         public override async Task AboutCommandAsync(string user)
         {
             // The user argument is ignored; the name of the current employee from Settings is
-            // passed instead, which requires Settings to be loaded.
-            await base.AboutCommandAsync(Settings.CurrentEmployee.EmployeeName);
+            // passed instead, and without Settings the About page shows the signed-in user.
+            await base.AboutCommandAsync(Settings?.CurrentEmployee?.EmployeeName);
         }
 
         /// <summary>
@@ -992,7 +992,7 @@ select d.UniversalID
 
                         var GuidToMatch = Platform.GetLinkGuid("activity");
 
-                        var GetActivity = dcs.FirstOrDefault(x => x.UniversalID == GuidToMatch);
+                        var GetActivity = dcs?.FirstOrDefault(x => x.UniversalID == GuidToMatch);
 
                         if (GetActivity != null)
                         {

@@ -62,7 +62,7 @@ namespace Gallenex.Mobile.Inspections.PageModels {
                 task = await repository.GetDataCollectionSetContent<WorkOrderTask>(dcs, mobile);
 				if (task != null) {
 					await SQL.InsertOrReplaceWithChildren(task);
-                    List<IndicatorReading> previousReadings = task.WorkOrderTaskIndicators?.Where(x => x.IndicatorToRead.PreviousReadings != null).SelectMany(x => x.IndicatorToRead?.PreviousReadings)?.ToList();
+                    List<IndicatorReading> previousReadings = task.WorkOrderTaskIndicators?.Where(x => x.IndicatorToRead?.PreviousReadings != null).SelectMany(x => x.IndicatorToRead?.PreviousReadings)?.ToList();
                     await ChecksheetPageModel.AssignPreviousReadings(SQL, previousReadings);
                     await SQL.RemoveExpired<WorkOrderTask>();
 				}
@@ -81,7 +81,7 @@ namespace Gallenex.Mobile.Inspections.PageModels {
                 task = await repository.GetDataCollectionSetContent<StandardTask>(dcs, mobile);
 				if (task != null) {
 					await SQL.InsertOrReplaceWithChildren(task);
-                    List<IndicatorReading> previousReadings = task.StandardTaskIndicators?.Where(x => x.IndicatorToRead.PreviousReadings != null).SelectMany(x => x.IndicatorToRead?.PreviousReadings)?.ToList();
+                    List<IndicatorReading> previousReadings = task.StandardTaskIndicators?.Where(x => x.IndicatorToRead?.PreviousReadings != null).SelectMany(x => x.IndicatorToRead?.PreviousReadings)?.ToList();
                     await ChecksheetPageModel.AssignPreviousReadings(SQL, previousReadings);
                     await SQL.RemoveExpired<StandardTask>();
 				}

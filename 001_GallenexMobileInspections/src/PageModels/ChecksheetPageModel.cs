@@ -559,7 +559,7 @@ namespace Gallenex.Mobile.Inspections.PageModels {
 		    if (Checksheet == null) { return; }
 
 		    Trace.TrackEvent<ChecksheetPageModel>("Assigning MMP");
-		    IEnumerable<IndicatorReading> readingsWithMpr = Checksheet.Readings.Where(x => x.IndicatorToRead.HasMultipleMeasurementPoints == true && x.MeasurementPointReadings.Any(y => y.MeasurementPointName == null));
+		    IEnumerable<IndicatorReading> readingsWithMpr = Checksheet.Readings.Where(x => x.IndicatorToRead?.HasMultipleMeasurementPoints == true && x.MeasurementPointReadings.Any(y => y.MeasurementPointName == null));
 		    foreach (IndicatorReading ir in readingsWithMpr) {
 		        // The counter advances only for generated names, so generated points are numbered
 		        // consecutively regardless of stored ones.
