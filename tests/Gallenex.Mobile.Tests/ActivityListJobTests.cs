@@ -318,6 +318,9 @@ namespace Gallenex.Mobile.Tests
             Assert.Contains("=== Route tablet 1 ===", checksheet.Do("back"));
             using var unknown = Relaunch(checksheet, $"gallenex://checksheet?computer={Pc1}&activity=60000000-0000-0000-0000-0000000000ff");
             Assert.Contains("Pump round |", unknown.LastScreen);
+            using var unknownPc = Relaunch(unknown, $"gallenex://checksheet?computer=20000000-0000-0000-0000-0000000000ff&activity={WorkOrderActivity}");
+            Assert.DoesNotContain("=== Compressor 3 oil check ===", unknownPc.LastScreen);
+            Assert.Null(FreshIOC.Container.Resolve<IPlatform>().LinkLocation);   // cleared, so no later page acts on it
         }
 
         [Fact]

@@ -235,6 +235,12 @@ namespace Gallenex.Mobile.Inspections.PageModels
                     await SQL.Update(pc);
                     await PushPageModel<ActivityListPageModel, ActivityListInformation>(new ActivityListInformation(pc, false));
                 }
+                else if (data != null)
+                {
+                    // A link to a computer that is not listed is cleared, so no later page acts on it.
+                    Platform.LinkLocation = null;
+                    Platform.LinkQueries?.Clear();
+                }
             });
         }
 
