@@ -808,7 +808,7 @@ namespace Gallenex.Mobile.Inspections.PageModels {
 			        doc.DocumentLocalPath = file.Combine(file.AppDataDirectory, fileName);
 			        if (!file.Exists(doc.DocumentLocalPath)) {
 				        try {
-					        HttpClient client = new HttpClient(new HttpClientHandler {
+					        using HttpClient client = new HttpClient(new HttpClientHandler {
 						        AllowAutoRedirect = false
 					        });
 					        // Redirects are disabled on this client, so a redirecting URL throws
