@@ -29,7 +29,7 @@ namespace Gallenex.Mobile.Tests
     public sealed class ActivityListJobTests
     {
         const string Pc1 = "20000000-0000-0000-0000-000000000001", Pc2 = "20000000-0000-0000-0000-000000000002";
-        const string WorkOrderActivity = "60000000-0000-0000-0000-000000000002";
+        const string WorkOrderActivity = "60000000-0000-0000-0000-000000000002", ScanRound = "60000000-0000-0000-0000-000000000003";
 
         [Fact]
         public void J02_pcs_empty_offline_then_refreshed_searched_favourited_and_picked()
@@ -38,11 +38,16 @@ namespace Gallenex.Mobile.Tests
             app.Do("offline");
             Assert.Contains(Res.NoWorkFound, app.SignIn("ann", "ann123"));
             app.Do("tap Close");
+            Assert.Contains(string.Format(Core.Resources.AboutUser, "ann"), app.Do("tap About"));
+            app.Do("back");
             Assert.Contains(Res.NoWorkFound, app.Do("tap Refresh"));
             app.Do("online");
             Assert.Contains("Route tablet 1", app.Do("tap Refresh"));
 
             var search = app.Number("[Search computers]");
+            var shown = app.Screen.OnUiThread(() => ((Inspections.PageModels.ComputerListPageModel)((Xamarin.Forms.NavigationPage)app.Screen.Application.MainPage).CurrentPage.BindingContext).ComputersToShow);
+            var offUiThread = false;
+            shown.CollectionChanged += (s, e) => offUiThread |= Xamarin.Forms.Device.IsInvokeRequired;
             var found = app.Do($"type {search} bob");
             Assert.DoesNotContain("Route tablet 1", found);
             Assert.Contains("Route tablet 2", found);
@@ -54,6 +59,48 @@ namespace Gallenex.Mobile.Tests
             Assert.Matches(@"#1\*? Route tablet 2", favourite);
             Assert.Contains("=== Route tablet 2 ===", app.Do("tap Route tablet 2"));
             Assert.Empty(app.Screen.Errors);
+            Assert.False(offUiThread);   // the bound list changes on the UI thread only
+        }
+
+        [Fact]
+        public void J02_J03_L4_a_site_without_a_name_and_an_activity_of_a_type_unknown_to_the_app()
+        {
+            using var app = new RunningApp(editData: data =>
+            {
+                data["service"]["Sites"][0].AsObject().Remove("SiteName");
+                data["work"]["DataCollectionSets"][2]["SourceDocumentType"] = 20;
+            });
+            app.Do("tap Close");
+            var search = app.Number("[Search computers]");
+            var found = app.Do($"type {search} bob");
+            Assert.DoesNotContain("Route tablet 1", found);
+            Assert.Contains("Route tablet 2", found);
+            app.Do($"type {search} ");
+            Assert.Contains("Pump round (scan to read) |", app.Do("tap Route tablet 2"));
+            using var indicator = Relaunch(app.Screen, $"gallenex://indicator?computer={Pc2}&activity={ScanRound}&indicator=40000000-0000-0000-0000-000000000001");
+            Assert.Contains(Res.InvalidSourceTypeDocument, indicator.LastScreen);
+            Assert.Contains("=== Route tablet 2 ===", indicator.Do("back"));
+            Assert.Empty(app.Screen.Errors.Concat(indicator.Errors));
+        }
+
+        [Fact]
+        public void J03_L4_a_pc_without_settings_and_task_readings_without_an_indicator()
+        {
+            using var app = new RunningApp(editData: data =>
+            {
+                data["service"]["Settings"].AsArray().RemoveAt(2);   // Route tablet 2's
+                data["work"]["StandardTaskIndicators"][3].AsObject().Remove("IndicatorToRead");
+                data["work"]["WorkOrderTaskIndicators"][3].AsObject().Remove("IndicatorToRead");
+            });
+            app.Do("tap Close");
+            Assert.Contains("Compressor 3 oil check | 0% | CS-1001 |", app.Do("tap Route tablet 1"));   // the downloads went through
+            Assert.Contains("4 of 4", app.Do("tap Pump round"));
+            using var checksheet = Relaunch(app.Screen, $"gallenex://checksheet?computer={Pc2}&activity={ScanRound}");
+            Assert.Contains("=== Route tablet 2 ===", checksheet.LastScreen);
+            Assert.Contains(string.Format(Core.Resources.AboutUser, "ann"), checksheet.Do("tap About"));
+            checksheet.Do("back");
+            Assert.Contains("=== Gallenex Mobile Inspections ===", checksheet.Do("back"));
+            Assert.Empty(app.Screen.Errors.Concat(checksheet.Errors));
         }
 
         [Fact]
@@ -271,6 +318,9 @@ namespace Gallenex.Mobile.Tests
             Assert.Contains("=== Route tablet 1 ===", checksheet.Do("back"));
             using var unknown = Relaunch(checksheet, $"gallenex://checksheet?computer={Pc1}&activity=60000000-0000-0000-0000-0000000000ff");
             Assert.Contains("Pump round |", unknown.LastScreen);
+            using var unknownPc = Relaunch(unknown, $"gallenex://checksheet?computer=20000000-0000-0000-0000-0000000000ff&activity={WorkOrderActivity}");
+            Assert.DoesNotContain("=== Compressor 3 oil check ===", unknownPc.LastScreen);
+            Assert.Null(FreshIOC.Container.Resolve<IPlatform>().LinkLocation);   // cleared, so no later page acts on it
         }
 
         [Fact]

@@ -470,14 +470,14 @@ namespace Gallenex.Mobile.Inspections.PageModels {
 					// The link's indicator ID is matched by UniversalID; if nothing matches, the
 					// previous selection is kept.
 					Guid GuidToMatch = Platform.GetLinkGuid("indicator");
-					IndicatorReading indicatorReading = Checksheet.Readings.FirstOrDefault(x => x.IndicatorToRead.UniversalID == GuidToMatch);
+					IndicatorReading indicatorReading = Checksheet?.Readings.FirstOrDefault(x => x.IndicatorToRead.UniversalID == GuidToMatch);
 					if (indicatorReading != null) {
 						Checksheet.SelectedReading = indicatorReading;
 					}
 
 					// In single-screen mode the link is left in place and handled by the detail
-					// page, so it is not cleared here.
-					if (UserSettings.UseSingleScreen) {
+					// page, so it is not cleared here; without a checksheet there is no detail page.
+					if (UserSettings.UseSingleScreen && Checksheet != null) {
 						IndicatorDetailInformation data = GetDetailPageInitializeData(string.Empty);
 						await PushPageModel<IndicatorDetailPageModel, IndicatorDetailInformation>(data);
 						return;
@@ -559,7 +559,7 @@ namespace Gallenex.Mobile.Inspections.PageModels {
 		    if (Checksheet == null) { return; }
 
 		    Trace.TrackEvent<ChecksheetPageModel>("Assigning MMP");
-		    IEnumerable<IndicatorReading> readingsWithMpr = Checksheet.Readings.Where(x => x.IndicatorToRead.HasMultipleMeasurementPoints == true && x.MeasurementPointReadings.Any(y => y.MeasurementPointName == null));
+		    IEnumerable<IndicatorReading> readingsWithMpr = Checksheet.Readings.Where(x => x.IndicatorToRead?.HasMultipleMeasurementPoints == true && x.MeasurementPointReadings.Any(y => y.MeasurementPointName == null));
 		    foreach (IndicatorReading ir in readingsWithMpr) {
 		        // The counter advances only for generated names, so generated points are numbered
 		        // consecutively regardless of stored ones.
@@ -808,7 +808,7 @@ namespace Gallenex.Mobile.Inspections.PageModels {
 			        doc.DocumentLocalPath = file.Combine(file.AppDataDirectory, fileName);
 			        if (!file.Exists(doc.DocumentLocalPath)) {
 				        try {
-					        HttpClient client = new HttpClient(new HttpClientHandler {
+					        using HttpClient client = new HttpClient(new HttpClientHandler {
 						        AllowAutoRedirect = false
 					        });
 					        // Redirects are disabled on this client, so a redirecting URL throws

@@ -143,8 +143,9 @@ namespace Gallenex.Mobile.Inspections.PageModels
             InitialLoad = true;
             ManagedConfigurationWrapper = mcw;
             Title = Resources.AppName;
-            // Typing is debounced by 250 ms, and Search runs off the UI thread.
-            Searcher = new DelayedIncrementalSearcher(250, async () => { await Task.Run(Search); });
+            // Typing is debounced by 250 ms, and Search runs on the UI thread, where the lists it
+            // changes are bound.
+            Searcher = new DelayedIncrementalSearcher(250, async () => { await Platform.InvokeOnMainThreadAsync(Search); });
 
         }
         public async Task AssignUserSettings()
@@ -233,6 +234,12 @@ namespace Gallenex.Mobile.Inspections.PageModels
                     pc.Selected = true;
                     await SQL.Update(pc);
                     await PushPageModel<ActivityListPageModel, ActivityListInformation>(new ActivityListInformation(pc, false));
+                }
+                else if (data != null)
+                {
+                    // A link to a computer that is not listed is cleared, so no later page acts on it.
+                    Platform.LinkLocation = null;
+                    Platform.LinkQueries?.Clear();
                 }
             });
         }
@@ -324,7 +331,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
 
         #endregion
 
-        public override async Task AboutCommandAsync(string user) => await base.AboutCommandAsync(Settings.CurrentEmployee.EmployeeName);
+        public override async Task AboutCommandAsync(string user) => await base.AboutCommandAsync(Settings?.CurrentEmployee?.EmployeeName);
 
         private async Task ItemClicked(MobilePCPageModel mobile)
         {
@@ -375,7 +382,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
                     if (mpc?.Item?.MaintenanceGroupName?.Contains(SearchText, StringComparison.CurrentCultureIgnoreCase) == true) return true;
                     if (mpc?.Item?.ComputerName?.Contains(SearchText, StringComparison.CurrentCultureIgnoreCase) == true) return true;
                     if (mpc?.Item?.EmployeeName?.Contains(SearchText, StringComparison.CurrentCultureIgnoreCase) == true) return true;
-                    if (mpc?.Item?.Site?.SiteName.Contains(SearchText, StringComparison.CurrentCultureIgnoreCase) == true) return true;
+                    if (mpc?.Item?.Site?.SiteName?.Contains(SearchText, StringComparison.CurrentCultureIgnoreCase) == true) return true;
 
                     return false;
                 }
