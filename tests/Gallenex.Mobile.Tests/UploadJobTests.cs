@@ -1,5 +1,5 @@
 using System;
-using System.IO;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
@@ -22,21 +22,9 @@ namespace Gallenex.Mobile.Tests
         /// <summary>The app on a fresh device, showing Ann's activity list on Route tablet 1.</summary>
         sealed class Phone : IDisposable
         {
-            /// <param name="file">The seed data file that <paramref name="edit"/> changes before the server reads the data.</param>
-            public Phone(string file = null, Action<JsonNode> edit = null)
+            public Phone(Action<Dictionary<string, JsonNode>> editData = null)
             {
-                string data = null;
-                if (file != null)
-                {
-                    data = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "gallenex-data-" + Guid.NewGuid().ToString("N"))).FullName;
-                    foreach (var seed in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "data"), "*.json"))
-                        File.Copy(seed, Path.Combine(data, Path.GetFileName(seed)));
-                    var json = JsonNode.Parse(File.ReadAllText(Path.Combine(data, file)));
-                    edit(json);
-                    File.WriteAllText(Path.Combine(data, file), json.ToJsonString());
-                }
-                App = new RunningApp(serverData: data);
-                if (data != null) Directory.Delete(data, true);
+                App = new RunningApp(editData: editData);
                 App.Do("tap Close");
                 App.Do("item 1");
             }
@@ -121,7 +109,7 @@ namespace Gallenex.Mobile.Tests
         [Fact]
         public void J14_a_request_on_a_site_without_work_requests_is_deleted()
         {
-            using var phone = new Phone("service.json", d => d["Sites"][0]["SupportsWorkRequest"] = false);
+            using var phone = new Phone(d => d["service"]["Sites"][0]["SupportsWorkRequest"] = false);
             var app = phone.App;
             Open(app, "Compressor 3 oil check");
             app.Do("tab Work requests");
@@ -138,7 +126,7 @@ namespace Gallenex.Mobile.Tests
         [Fact]
         public void J14_a_new_request_goes_on_the_asset_picked_for_it()
         {
-            using var phone = new Phone("plant.json", d => d["Indicators"][6]["ParentAsset"]["UniversalID"] = "30000000-0000-0000-0000-000000000003");
+            using var phone = new Phone(d => d["plant"]["Indicators"][6]["ParentAsset"]["UniversalID"] = "30000000-0000-0000-0000-000000000003");
             var app = phone.App;
             Open(app, "Compressor 3 oil check");
             app.Do("tab Work requests");
@@ -331,7 +319,7 @@ namespace Gallenex.Mobile.Tests
         [Fact]
         public void J17_an_activity_of_an_unsupported_kind_fails_the_upload_of_several()
         {
-            using var phone = new Phone("work.json", d => d["DataCollectionSets"].AsArray().Add(JsonNode.Parse(
+            using var phone = new Phone(d => d["work"]["DataCollectionSets"].AsArray().Add(JsonNode.Parse(
                 "{\"UniversalID\": \"60000000-0000-0000-0000-000000000009\", \"Title\": \"Stock count\", \"Type\": 10, \"Status\": 15, \"SourceDocumentType\": 50, \"PercentComplete\": 0, "
                 + "\"AssignedEmployee\": {\"UniversalID\": \"12000000-0000-0000-0000-000000000001\"}, \"AssignedComputer\": {\"UniversalID\": \"20000000-0000-0000-0000-000000000001\"}}")));
             var app = phone.App;
