@@ -9,18 +9,17 @@ namespace GALLENEX.Mobile.Common.Droid.Startup
 {
     public static class MainActivityExtensions
     {
-        public static void Init(this FormsAppCompatActivity extends, Bundle bundle)
+        public static void Init(this FormsAppCompatActivity activity, Bundle bundle)
         {
-            string[] flags = { "CarouselView_Experimental", "Expander_Experimental" };
             // Flags must be set before Forms.Init, so they come first; the carousel renderer
             // relies on the experimental CarouselView being enabled.
-            Forms.SetFlags(flags);
-            Popup.Init(extends);
-            Xamarin.Essentials.Platform.Init(extends, bundle);
-            Forms.Init(extends, bundle);
+            Forms.SetFlags("CarouselView_Experimental", "Expander_Experimental");
+            Popup.Init(activity);
+            Xamarin.Essentials.Platform.Init(activity, bundle);
+            Forms.Init(activity, bundle);
         }
 
-        public static void HandleBackPressed(this FormsAppCompatActivity extends, Action backPressedHandler)
+        public static void HandleBackPressed(this FormsAppCompatActivity activity, Action backPressedHandler)
         {
             Popup.SendBackPressed(backPressedHandler);
         }
