@@ -25,7 +25,7 @@ namespace Gallenex.Mobile.Core.Model.Json
 		{           
 			// The as cast yields null for a null token, hence the guard before resetting flags.
 			T data = base.ReadJson(reader, objectType, existingValue, serializer) as T;
-            if ((Persistent)data != null)
+            if (data != null)
             {
                 data.Loading = false;
                 // Clears changes flagged by setters during population, so a freshly read object
