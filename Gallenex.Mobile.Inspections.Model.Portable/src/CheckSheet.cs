@@ -582,7 +582,7 @@ namespace Gallenex.Mobile.Inspections.Model
             {
                 // This gives a fresh wrapper over DateCreated on each read, and null when no date
                 // is set.
-                return !DateCreated.HasValue ? (UtcDateTime)null : new UtcDateTime(DateCreated.Value);
+                return !DateCreated.HasValue ? null : new UtcDateTime(DateCreated.Value);
             }
             set
             {

@@ -17,9 +17,9 @@ namespace Gallenex.Mobile.Inspections.Model
         public IndicatorReadingRef() { }
         public IndicatorReadingRef(Gallenex.Mobile.Inspections.Model.IndicatorReading ir) : base(ir) { }
         /// <summary>
-        /// The cast selects the base constructor taking a nullable Guid instead of the one taking
+        /// The Guid selects the base constructor taking a nullable Guid instead of the one taking
         /// an entity.
         /// </summary>
-        public IndicatorReadingRef(System.Guid universalID) : base((System.Guid?)universalID) { }
+        public IndicatorReadingRef(System.Guid universalID) : base(universalID) { }
     }
 }

@@ -17,8 +17,8 @@ namespace Gallenex.Mobile.Inspections.Model
         public MeasurementPointReadingRef() { }
         public MeasurementPointReadingRef(Gallenex.Mobile.Inspections.Model.MeasurementPointReading mpr) : base(mpr) { }
         /// <summary>
-        /// The nullable cast routes to the identifier constructor of the base reference.
+        /// The Guid, made nullable, routes to the identifier constructor of the base reference.
         /// </summary>
-        public MeasurementPointReadingRef(System.Guid universalID) : base((System.Guid?)universalID) { }
+        public MeasurementPointReadingRef(System.Guid universalID) : base(universalID) { }
     }
 }

@@ -15,8 +15,8 @@ namespace Gallenex.Mobile.Inspections.Model
         public MeasurementPointRef() { }
         public MeasurementPointRef(Gallenex.Mobile.Inspections.Model.MeasurementPoint cs) : base(cs) { }
         /// <summary>
-        /// The cast to a nullable Guid picks the base constructor that takes an identifier.
+        /// The Guid converts to a nullable Guid, which picks the base constructor taking an identifier.
         /// </summary>
-        public MeasurementPointRef(System.Guid universalID) : base((System.Guid?)universalID) { }
+        public MeasurementPointRef(System.Guid universalID) : base(universalID) { }
     }
 }
