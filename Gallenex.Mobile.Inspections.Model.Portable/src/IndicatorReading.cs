@@ -524,11 +524,10 @@ namespace Gallenex.Mobile.Inspections.Model
             MeasurementPoint mp = null, bool generated = false
             )
         {
-            var id = Guid.NewGuid();
             var mpr =
                 new MeasurementPointReading
                 {
-                    UniversalID = id,
+                    UniversalID = Guid.NewGuid(),
                     IndicatorReading = new IndicatorReadingRef(this),
                     Checksheet = checksheet,
                     MeasurementPoint = mp,
@@ -559,8 +558,7 @@ namespace Gallenex.Mobile.Inspections.Model
                 DateAndTimeCollected = DateTime.UtcNow;
                 // The collector is resolved from the FreshMvvm container at entry time. A missing
                 // Settings leaves CollectedBy null while the timestamp is still set.
-                var settings = FreshIOC.Container.Resolve<Settings>();
-                CollectedBy = settings?.CurrentEmployee;
+                CollectedBy = FreshIOC.Container.Resolve<Settings>()?.CurrentEmployee;
             }
             else
             {

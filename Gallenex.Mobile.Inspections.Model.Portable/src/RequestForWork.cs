@@ -16,11 +16,9 @@ namespace Gallenex.Mobile.Inspections.Model
         /// </summary>
         public RequestForWork(WorkRequest workRequest) : this()
         {
-            var type = workRequest.GetType();
-
             // A read-only property on the source type would throw here, because SetValue needs a
             // setter.
-            foreach (var propInfo in type.GetProperties())
+            foreach (var propInfo in workRequest.GetType().GetProperties())
                 propInfo.SetValue(this, propInfo.GetValue(workRequest, null), null);
         }
 

@@ -47,14 +47,12 @@ namespace Gallenex.Mobile.Inspections.Model
                 return null;
             }
 
-            var idForReading = Guid.NewGuid();
-
             // The standard task and work order task are copied as new stubs that carry only
             // UniversalID, not the parent's objects. DataEntryAllowed takes barcodeScannedDefault.
             var returnValue = new IndicatorReading
                                                          {
                                                              UniversalID =
-                                                                 idForReading,
+                                                                 Guid.NewGuid(),
                                                              IndicatorToRead =
                                                                  this
                                                                  .IndicatorToRead,
