@@ -95,14 +95,14 @@ namespace Gallenex.Mobile.Inspections.Model
             // Integer division truncates, so asset-unavailable readings count as done alongside
             // completed ones, a reading that is both only once. Example: 3 completed and 1 unavailable of 7 readings gives (4 * 100)
             // / 7 = 57.
-            var calculatePercentComplete = ((completed + assetUnavailable) * 100) / readingsCount;
+            var percentComplete = ((completed + assetUnavailable) * 100) / readingsCount;
             // Truncation can reach 0 while some work is done, such as 1 of 150 readings giving 100
             // / 150 = 0. Returning 1 keeps any progress distinguishable from none.
-            if (calculatePercentComplete == 0 && (completed > 0 || assetUnavailable > 0))
+            if (percentComplete == 0 && (completed > 0 || assetUnavailable > 0))
             {
                 return 1;
             }
-            return calculatePercentComplete;
+            return percentComplete;
         }
 
         private int? _minPercent;

@@ -27,7 +27,7 @@ namespace Gallenex.Mobile.Inspections.Model
 		}
 
 		public DataCollectionSetRef() { }
-		public DataCollectionSetRef( DataCollectionSet i ) : base( i ) { }
+		public DataCollectionSetRef( DataCollectionSet dcs ) : base( dcs ) { }
 		public DataCollectionSetRef( Guid universalID ) : base( universalID ) { }
 	}
 }

@@ -13,7 +13,7 @@ namespace Gallenex.Mobile.Inspections.Model
         /// </summary>
         public static implicit operator Gallenex.Mobile.Inspections.Model.MeasurementPointRef(System.Guid from) { return new Gallenex.Mobile.Inspections.Model.MeasurementPointRef(from); }
         public MeasurementPointRef() { }
-        public MeasurementPointRef(Gallenex.Mobile.Inspections.Model.MeasurementPoint cs) : base(cs) { }
+        public MeasurementPointRef(Gallenex.Mobile.Inspections.Model.MeasurementPoint mp) : base(mp) { }
         /// <summary>
         /// The Guid converts to a nullable Guid, which picks the base constructor taking an identifier.
         /// </summary>
