@@ -302,7 +302,7 @@ namespace Gallenex.Mobile.Inspections.Model
 		{
 			get
 			{
-				// Both StandardJob and TaskOrderTask sources keep their task in
+				// Both StandardJob and StandardTask sources keep their task in
 				// AssignedStandardTask. Any other source type has no task, so this returns null.
 				switch (SourceDocumentType)
 				{
