@@ -297,10 +297,10 @@ namespace Gallenex.Mobile.Inspections.Extensions
 				return;
 			}
 
-			using (var x = file.OpenRead(toPost.FileName))
+			using (var stream = file.OpenRead(toPost.FileName))
 			{
-				toPost.Photo = new byte[x.Length];
-				x.Read(toPost.Photo, 0, toPost.Photo.Length);
+				toPost.Photo = new byte[stream.Length];
+				stream.Read(toPost.Photo, 0, toPost.Photo.Length);
 			}
 
 			// A null size is stored back as 0 before the comparison. Only Original skips resizing.
@@ -393,35 +393,35 @@ namespace Gallenex.Mobile.Inspections.Extensions
 				isLandscape = true;
 			}
 
-			int maxHeight = 0;
 			int maxWidth = 0;
+			int maxHeight = 0;
 
 			if (maximumPhotoSize != null)
 				switch (maximumPhotoSize)
 				{
 					case SettingsBase.MaximumPhotoSize.evSmaller:
-						maxWidth = isLandscape ? 480 : 640;
-						maxHeight = isLandscape ? 640 : 480;
+						maxHeight = isLandscape ? 480 : 640;
+						maxWidth = isLandscape ? 640 : 480;
 						break;
 					case SettingsBase.MaximumPhotoSize.evSmall:
-						maxWidth = isLandscape ? 600 : 800;
-						maxHeight = isLandscape ? 800 : 600;
+						maxHeight = isLandscape ? 600 : 800;
+						maxWidth = isLandscape ? 800 : 600;
 						break;
 					case SettingsBase.MaximumPhotoSize.evMedium:
-						maxWidth = isLandscape ? 768 : 1024;
-						maxHeight = isLandscape ? 1024 : 768;
+						maxHeight = isLandscape ? 768 : 1024;
+						maxWidth = isLandscape ? 1024 : 768;
 						break;
 					case SettingsBase.MaximumPhotoSize.evLarge:
-						maxWidth = isLandscape ? 1024 : 1280;
-						maxHeight = isLandscape ? 1280 : 1024;
+						maxHeight = isLandscape ? 1024 : 1280;
+						maxWidth = isLandscape ? 1280 : 1024;
 						break;
 					case SettingsBase.MaximumPhotoSize.evLarger:
-						maxWidth = isLandscape ? 1080 : 1920;
-						maxHeight = isLandscape ? 1920 : 1080;
+						maxHeight = isLandscape ? 1080 : 1920;
+						maxWidth = isLandscape ? 1920 : 1080;
 						break;
 				}
 
-			Size newSize = ScaleImage(size, maxHeight, maxWidth);
+			Size newSize = ScaleImage(size, maxWidth, maxHeight);
 			// The resize runs only when the image would shrink. Smaller images are returned
 			// unchanged.
 			if ((size.Height > newSize.Height) || (size.Width > newSize.Width))
@@ -605,12 +605,12 @@ namespace Gallenex.Mobile.Inspections.Extensions
 				return;
 			}
 
-			var reader = new DataContractSerializer(typeToModify);
+			var serializer = new DataContractSerializer(typeToModify);
 			Persistent modifiedObjectCopy;
 			using (var sr = new StringReader(trans.XML))
 			using (var xmlReader = new XmlTextReader(sr) { DtdProcessing = DtdProcessing.Prohibit })
 			{
-				modifiedObjectCopy = reader.ReadObject(xmlReader) as Persistent;
+				modifiedObjectCopy = serializer.ReadObject(xmlReader) as Persistent;
 			}
 
 			// Objects no longer in the database are skipped silently.
@@ -796,9 +796,9 @@ namespace Gallenex.Mobile.Inspections.Extensions
 					var renameElement =
 						document.Descendants().FirstOrDefault(element => element.Name == "DotNetFluidSampleInfo");
 					renameElement.SetAttributeValue("Action", "AddOrUpdate");
-					foreach (var b in descendants)
+					foreach (var descendant in descendants)
 					{
-						renameElement.Add(b);
+						renameElement.Add(descendant);
 					}
 				}
 			}

@@ -138,7 +138,7 @@ namespace Gallenex.Mobile.Inspections.Interfaces
             batchedUTs = batchedUTs?.Union(failed)?.ToList();
 
 
-            UploadTransactionGroup wr = new UploadTransactionGroup()
+            UploadTransactionGroup transactionGroup = new UploadTransactionGroup()
             {
                 ForChecksheet = cs.UniversalID,
                 ForDataCollectionSet = dcs.UniversalID,
@@ -172,7 +172,7 @@ namespace Gallenex.Mobile.Inspections.Interfaces
                 TotalUploads = 1 + Math.Ceiling(photoUTs.Count / (photoSize == MaximumPhotoSize.evOriginalSize ? 1.0 : 2.0)); //1 for dta
                 PercentIncrease = 1.0 / TotalUploads;
 
-                wr.UploadTransactions = nonPhotoUTs.ToList();
+                transactionGroup.UploadTransactions = nonPhotoUTs.ToList();
             }
 
             if(!partial)
@@ -187,7 +187,7 @@ namespace Gallenex.Mobile.Inspections.Interfaces
                     mReadings.SynchronizationHistoryId = historyId;
                     mReadings.XML = string.Empty;
                     mReadings.MethodName = "Process";
-                    wr.UploadTransactions.Add(mReadings);
+                    transactionGroup.UploadTransactions.Add(mReadings);
                 }
 
                 dcs.TimesUploaded = dcs.TimesUploaded + 1;
@@ -201,7 +201,7 @@ namespace Gallenex.Mobile.Inspections.Interfaces
                 // The set itself is sent in the same group as the readings.
                 var transaction = dcs.CreateUploadTransaction(cs.UniversalID.Value, thisInterface.CurrentSettings?.CurrentEmployee, mobile);
                 transaction.SynchronizationHistoryId = historyId;
-                wr.UploadTransactions.Add(transaction);
+                transactionGroup.UploadTransactions.Add(transaction);
 
                 if(cs.ProcessReadings != false)
                 {
@@ -210,7 +210,7 @@ namespace Gallenex.Mobile.Inspections.Interfaces
                     mActivity.SynchronizationHistoryId = historyId;
                     mActivity.MethodName = "mProcessActivity";
                     mActivity.XML = string.Empty;
-                    wr.UploadTransactions.Add(mActivity);
+                    transactionGroup.UploadTransactions.Add(mActivity);
                 }
 
                 // Work orders also get an "mClose" call, so completing the sheet closes the order
@@ -222,14 +222,14 @@ namespace Gallenex.Mobile.Inspections.Interfaces
                     mActivity.MethodName = "mClose";
                     mActivity.SynchronizationHistoryId = historyId;
                     mActivity.XML = string.Empty;
-                    wr.UploadTransactions.Add(mActivity);
+                    transactionGroup.UploadTransactions.Add(mActivity);
                 }
             }
 
 
             // Nullable so that the null result of a post can be folded in as a failure.
             bool? overallResult = true;
-            var result = await thisInterface.Repository.PostUploadTransactions(wr, mobile);
+            var result = await thisInterface.Repository.PostUploadTransactions(transactionGroup, mobile);
             // The main group counts as one progress step whether it succeeded or not.
             thisInterface.ProgressModel?.Progress += PercentIncrease;
             overallResult &= (result == true);
@@ -242,10 +242,10 @@ namespace Gallenex.Mobile.Inspections.Interfaces
                 // The list returned here holds the photo transactions the server accepted, and
                 // those are the ones removed locally. Photo failures do not change the overall
                 // result.
-                var failureTransactions = await UploadPhotos(thisInterface, dcs, cs, mobile, historyId, photoUTs, trace, photoSize);
+                var acceptedPhotoTransactions = await UploadPhotos(thisInterface, dcs, cs, mobile, historyId, photoUTs, trace, photoSize);
 
-                if(failureTransactions.Any())
-                    await thisInterface.SQL.RemoveAll(failureTransactions);
+                if(acceptedPhotoTransactions.Any())
+                    await thisInterface.SQL.RemoveAll(acceptedPhotoTransactions);
 
 
                 if(!partial)

@@ -17,7 +17,7 @@ namespace Gallenex.Mobile.Inspections.Services
 {
     public class CacheTransfer : CoreCacheTransfer
     {
-        public CacheTransfer(ISQLiteInstance sql, ISecure secureStrorage, IServerFlags serverFlags, IEventTrace trace) : base(sql, secureStrorage, serverFlags, trace)
+        public CacheTransfer(ISQLiteInstance sql, ISecure secureStorage, IServerFlags serverFlags, IEventTrace trace) : base(sql, secureStorage, serverFlags, trace)
         {
         }
 
@@ -142,9 +142,9 @@ namespace Gallenex.Mobile.Inspections.Services
                     // Checksheets coming from the cache are flagged as created on this device.
                     checkSheet.CreatedLocally = true;
                 }
-                else if (persistentResult is MobilePC employee)
+                else if (persistentResult is MobilePC mobilePC)
                 {
-                    employee.Selected = true;
+                    mobilePC.Selected = true;
                 }
                 await SQL.InsertOrReplaceWithChildren(result);
             }

@@ -14,10 +14,10 @@ namespace Gallenex.Mobile.Inspections.Services
 
             // Matches on the name ending because manifest names carry a namespace prefix; throws
             // if there is no match or more than one match.
-            var resourcename = assembly.GetManifestResourceNames()
+            var fullResourceName = assembly.GetManifestResourceNames()
                 .Single(x => x.EndsWith(resourceName, StringComparison.CurrentCultureIgnoreCase));
 
-            using (Stream stream = assembly.GetManifestResourceStream(resourcename))
+            using (Stream stream = assembly.GetManifestResourceStream(fullResourceName))
             using (StreamReader reader = new StreamReader(stream))
             {
                 // Reads the whole text at once.
