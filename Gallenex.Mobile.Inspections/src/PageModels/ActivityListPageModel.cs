@@ -990,14 +990,14 @@ select d.UniversalID
                         // looked up in fresh data.
                         var dcs = await GetData(true, TimeSpan.FromSeconds(1));
 
-                        var GuidToMatch = Platform.GetLinkGuid("activity");
+                        var guidToMatch = Platform.GetLinkGuid("activity");
 
-                        var GetActivity = dcs?.FirstOrDefault(x => x.UniversalID == GuidToMatch);
+                        var activity = dcs?.FirstOrDefault(x => x.UniversalID == guidToMatch);
 
-                        if (GetActivity != null)
+                        if (activity != null)
                         {
                             linked = true;
-                            var info = new ChecksheetInformation(GetActivity, CurrentMobileComputer);
+                            var info = new ChecksheetInformation(activity, CurrentMobileComputer);
 
                             if (!UserSettings.UseSingleScreen)
                             {
@@ -1160,12 +1160,12 @@ select d.UniversalID
                         IList<CheckSheet> checksheetList = await SQL.GetPersistentTable<CheckSheet>(x => x.CreatedLocally, false);
                         foreach (var activity in newActivities)
                         {
-                            var matchingCid =
+                            var matchingChecksheet =
                                 checksheetList.FirstOrDefault(x => x.CollectedForDataCollectionSetId == activity.UniversalID);
 
-                            if (matchingCid != null)
+                            if (matchingChecksheet != null)
                             {
-                                activity.LocalChecksheet = matchingCid;
+                                activity.LocalChecksheet = matchingChecksheet;
                             }
 
                             activity.AssignedComputer = CurrentMobileComputer;

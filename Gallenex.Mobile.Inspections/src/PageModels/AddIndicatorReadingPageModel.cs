@@ -324,12 +324,12 @@ namespace Gallenex.Mobile.Inspections.PageModels
 						// Only assets at the checklist's site that own at least one single-point
 						// indicator are listed, ordered by number and title. Selecting any of them
 						// therefore yields a non-empty indicator list.
-						var combine = assets.Where(x => x?.Site?.UniversalID == site.UniversalID && x.Indicators.Any(y => y.HasMultipleMeasurementPoints != true)).OrderBy(x => x.NumberAndTitle).ToList();
+						var siteAssets = assets.Where(x => x?.Site?.UniversalID == site.UniversalID && x.Indicators.Any(y => y.HasMultipleMeasurementPoints != true)).OrderBy(x => x.NumberAndTitle).ToList();
 
 						// Assets is filled on the first appearance only, so a later appearance
 						// keeps the list and the picked asset instead of listing each asset again.
 						if (Assets.Count == 0)
-							Assets.AddRange(combine);
+							Assets.AddRange(siteAssets);
 					}
 				});
 			}

@@ -52,8 +52,8 @@ namespace Gallenex.Mobile.Inspections.PageModels {
 			}
 
 			var documentPageModelsList = new List<ChecksheetDocumentPageModel>();
-			foreach (ChecksheetDocument cso in documentList) {
-				ChecksheetDocumentPageModel r = new ChecksheetDocumentPageModel(cso, UserSettings);
+			foreach (ChecksheetDocument document in documentList) {
+				ChecksheetDocumentPageModel r = new ChecksheetDocumentPageModel(document, UserSettings);
 				documentPageModelsList.Add(r);
 			}
 			
@@ -95,9 +95,9 @@ namespace Gallenex.Mobile.Inspections.PageModels {
 		    int sequence = 0;
 			// Shown in Sequence order; ReliableSequence gives consecutive positions 0, 1, 2 even
 			// when Sequence has gaps.
-			foreach (IndicatorReading cs in checksheet.Readings.OrderBy(x => x.Sequence)) {
+			foreach (IndicatorReading reading in checksheet.Readings.OrderBy(x => x.Sequence)) {
 				var r = new IndicatorReadingPageModel(loginProvider, db, trace, usageTimer, platform, userSettings, serverFlags, ioc, media, permissions, scanBarcodeCommand, getNFCData, imageManager, file, settings);
-				var data = new IndicatorReadingInformation(cs, checksheet, coreMethods, parentCoreMethods);
+				var data = new IndicatorReadingInformation(reading, checksheet, coreMethods, parentCoreMethods);
 				r.Initialize(data);
 			    r.ReliableSequence = sequence++;
 				readingPageModels.Add(r);
@@ -112,9 +112,9 @@ namespace Gallenex.Mobile.Inspections.PageModels {
 
 	    public static List<WorkRequestsPageModel> InitializeWorkRequestsPageModels(CheckSheet checksheet, ILoginProvider loginProvider, ISQLiteInstance db, IEventTrace trace, IUsageTimer usageTimer, IPlatform platform, IUserSettings userSettings, IServerFlags serverFlags, IIOC ioc, IMedia media, IPermissionChecker permissions, Settings currentSettings, MobilePC computer, IList<WorkRequest> workRequestList, IImageManager imageManager, IFile file) {
 	        var workRequests = new List<WorkRequestsPageModel>();
-	        foreach (WorkRequest cso in workRequestList) {
+	        foreach (WorkRequest workRequest in workRequestList) {
 	            var r = new WorkRequestsPageModel(loginProvider, db, trace, usageTimer, platform, userSettings, serverFlags, ioc, currentSettings, media, permissions, imageManager, file);
-	            var data = new WorkRequestInformation(checksheet, computer, cso, false);
+	            var data = new WorkRequestInformation(checksheet, computer, workRequest, false);
 	            r.Initialize(data);
 	            workRequests.Add(r);
 	        }

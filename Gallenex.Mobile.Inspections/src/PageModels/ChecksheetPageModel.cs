@@ -469,8 +469,8 @@ namespace Gallenex.Mobile.Inspections.PageModels {
 
 					// The link's indicator ID is matched by UniversalID; if nothing matches, the
 					// previous selection is kept.
-					Guid GuidToMatch = Platform.GetLinkGuid("indicator");
-					IndicatorReading indicatorReading = Checksheet?.Readings.FirstOrDefault(x => x.IndicatorToRead.UniversalID == GuidToMatch);
+					Guid guidToMatch = Platform.GetLinkGuid("indicator");
+					IndicatorReading indicatorReading = Checksheet?.Readings.FirstOrDefault(x => x.IndicatorToRead.UniversalID == guidToMatch);
 					if (indicatorReading != null) {
 						Checksheet.SelectedReading = indicatorReading;
 					}
@@ -565,11 +565,11 @@ namespace Gallenex.Mobile.Inspections.PageModels {
 		        // consecutively regardless of stored ones.
 		        int counter = 0;
 		        foreach (MeasurementPointReading mpr in ir.MeasurementPointReadings) {
-			        MeasurementPoint mediaPoint = await SQL.Find<MeasurementPoint>(mpr.MeasurementPointId ?? mpr.MeasurementPoint?.UniversalID);
+			        MeasurementPoint measurementPoint = await SQL.Find<MeasurementPoint>(mpr.MeasurementPointId ?? mpr.MeasurementPoint?.UniversalID);
 		            mpr.UOMIdentifier = ir.UOMIdentifier ?? ir?.IndicatorToRead?.UOMIdentifier;
-		            if (mediaPoint != null) {
-			            mpr.MeasurementPointName = mediaPoint.MeasurementPointName;
-			            mpr.Mandatory = mediaPoint.Mandatory;
+		            if (measurementPoint != null) {
+			            mpr.MeasurementPointName = measurementPoint.MeasurementPointName;
+			            mpr.Mandatory = measurementPoint.Mandatory;
 		            } else if (string.IsNullOrEmpty(mpr.MeasurementPointName) && ir.IndicatorToRead.MeasurementPointsExpected?.CompareTo(0) > 0) {
 		                mpr.MeasurementPointName = IndicatorReading.GenerateMeasurementPointName(createMeasurementPointName, counter, ir.MeasurementPointReadings);
 		                mpr.Generated = true;
@@ -720,22 +720,22 @@ namespace Gallenex.Mobile.Inspections.PageModels {
 			}
 			if (serverFlags.SupportsFluidSamples) {
 				taskList.Add(async (computer) => {
-					IList<FluidSampleInfo> siteSampleInfo = await repository.GetList<FluidSampleInfo>(computer);
-					await sql.InsertOrReplaceAllWithReferencesOne(siteSampleInfo);
+					IList<FluidSampleInfo> fluidSampleInfos = await repository.GetList<FluidSampleInfo>(computer);
+					await sql.InsertOrReplaceAllWithReferencesOne(fluidSampleInfos);
 				});
 				taskList.Add(async (computer) => {
 					IList<FluidSampleBottleLabel> fluidSampleBottleLabels = await repository.GetList<FluidSampleBottleLabel>(computer);
 					await sql.InsertOrReplaceAllWithReferencesOne(fluidSampleBottleLabels);
 				});
 				taskList.Add(async (computer) => {
-					IList<FluidSampleSyringeLabel> fluidSampleBottleLabels = await repository.GetList<FluidSampleSyringeLabel>(computer);
-					await sql.InsertOrReplaceAllWithReferencesOne(fluidSampleBottleLabels);
+					IList<FluidSampleSyringeLabel> fluidSampleSyringeLabels = await repository.GetList<FluidSampleSyringeLabel>(computer);
+					await sql.InsertOrReplaceAllWithReferencesOne(fluidSampleSyringeLabels);
 				});
 			}
 			if (serverFlags.SupportsMultipleMeasurementPoints) {
 				taskList.Add(async (computer) => {
-					IList<MeasurementPoint> mediaPoints = await repository.GetList<MeasurementPoint>(computer);
-					await sql.InsertOrReplaceAllWithReferencesOne(mediaPoints);
+					IList<MeasurementPoint> measurementPoints = await repository.GetList<MeasurementPoint>(computer);
+					await sql.InsertOrReplaceAllWithReferencesOne(measurementPoints);
 				});
 				taskList.Add(async (computer) => {
 					IList<MeasurementPointReading> measurementPointReadings = await repository.GetList<MeasurementPointReading>(computer);
@@ -813,8 +813,8 @@ namespace Gallenex.Mobile.Inspections.PageModels {
 					        });
 					        // Redirects are disabled on this client, so a redirecting URL throws
 					        // and takes the failure path.
-					        byte[] cop = await client.GetByteArrayAsync(doc.DocumentRemotePath);
-					        System.IO.File.WriteAllBytes(doc.DocumentLocalPath, cop);
+					        byte[] content = await client.GetByteArrayAsync(doc.DocumentRemotePath);
+					        System.IO.File.WriteAllBytes(doc.DocumentLocalPath, content);
 				        } catch (Exception e) {
 					        doc.DocumentLocalPath = null;
 					        trace.TrackException(e);

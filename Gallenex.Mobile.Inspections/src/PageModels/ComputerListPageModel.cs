@@ -223,8 +223,8 @@ namespace Gallenex.Mobile.Inspections.PageModels
                 // The one-second window forces a server fetch, so a computer that was only
                 // recently assigned can still be matched by its link GUID.
                 var data = await GetData(true, TimeSpan.FromSeconds(1));
-                var GuidToMatch = Platform.GetLinkGuid("computer");
-                var pc = data?.FirstOrDefault(x => x.UniversalID == GuidToMatch);
+                var guidToMatch = Platform.GetLinkGuid("computer");
+                var pc = data?.FirstOrDefault(x => x.UniversalID == guidToMatch);
 
                 if (pc != null)
                 {

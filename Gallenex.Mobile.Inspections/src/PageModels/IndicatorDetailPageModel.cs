@@ -389,13 +389,13 @@ namespace Gallenex.Mobile.Inspections.PageModels
 
         protected async Task EditNFCAsync()
         {
-            NfcWritePageModelData nfcWritePageModel = new NfcWritePageModelData
+            NfcWritePageModelData nfcWriteData = new NfcWritePageModelData
             {
                 Payload = this.Checksheet?.SelectedReading?.IndicatorToRead?.ParentAsset?.BarCode?.BarCodeString,
                 PostProcessFxn = this.OnNFCWrite
             };
 
-            await this.PushPageModel<NfcWritePageModel, NfcWritePageModelData>(nfcWritePageModel, false, true);
+            await this.PushPageModel<NfcWritePageModel, NfcWritePageModelData>(nfcWriteData, false, true);
         }
 
         protected async Task PushPhotoList()
@@ -948,9 +948,9 @@ namespace Gallenex.Mobile.Inspections.PageModels
                 });
 
             // Pushed pages receive the data wrapped together with this page model as their caller.
-            var data2 = new BasePageModelData<TI>(data, this);
+            var pageData = new BasePageModelData<TI>(data, this);
 
-            return ((IBarcodeListener)this).CoreMethods.PushPageModel<T>(data2, modal, animate);
+            return ((IBarcodeListener)this).CoreMethods.PushPageModel<T>(pageData, modal, animate);
         }
 
         /// <summary>

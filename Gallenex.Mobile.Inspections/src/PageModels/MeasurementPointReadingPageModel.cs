@@ -452,23 +452,23 @@ namespace Gallenex.Mobile.Inspections.PageModels
 
 		public int? Sequence => Item.Sequence;
 
-		int? mrs;
+		int? _reliableSequence;
 		/// <summary>
 		/// Position of this point in the parent's list of points; it is renumbered when a sibling
 		/// is removed and is used to key the expanded or collapsed layout.
 		/// </summary>
 		public int? ReliableSequence
 		{
-			get => mrs;
+			get => _reliableSequence;
 		    // ReSharper disable once PropertyChangedEventWithoutPropertySpecifiedAnywhere
 			set
 			{
-				if (Nullable.Equals(mrs, value))
+				if (Nullable.Equals(_reliableSequence, value))
 				{
 					return;
 				}
 
-				mrs = value;
+				_reliableSequence = value;
 				OnPropertyChanged(nameof(Expanded));
 				OnPropertyChanged(nameof(ReliableSequence));
 			}
@@ -691,12 +691,12 @@ namespace Gallenex.Mobile.Inspections.PageModels
 		{
 			// Existing names are passed on, presumably so the text input can reject a duplicate
 			// name.
-			var List = Parent.CurrentCheckSheet.SelectedReading.MeasurementPointReadings.Select(x => x.MeasurementPointName);
+			var takenNames = Parent.CurrentCheckSheet.SelectedReading.MeasurementPointReadings.Select(x => x.MeasurementPointName);
 			var information = TextInputInformation.EditNameInformation(Item.MeasurementPointName, async name =>
 				{
 					await Task.Run(() => Item.MeasurementPointName = name);
 				},
-			List);
+			takenNames);
 
 			await PushPopupPageModel<TextInputPageModel, TextInputInformation>(information);
 		}
@@ -736,10 +736,10 @@ namespace Gallenex.Mobile.Inspections.PageModels
 				{
 					// Sibling ReliableSequence values above the removed one shift down by one,
 					// e.g. removing 2 from 1,2,3,4 gives 1,2,3, so layout keys stay contiguous.
-					var removeduuid = Parent.MeasurementPointReadings.FirstOrDefault(x => x.UniversalID == UniversalID).ReliableSequence;
+					var removedSequence = Parent.MeasurementPointReadings.FirstOrDefault(x => x.UniversalID == UniversalID).ReliableSequence;
 					for (var i = 0; i < Parent.MeasurementPointReadings.Count; i++)
 					{
-						if (Parent.MeasurementPointReadings[i].ReliableSequence > removeduuid)
+						if (Parent.MeasurementPointReadings[i].ReliableSequence > removedSequence)
 						{
 							var mpr = Parent.MeasurementPointReadings[i];
 							mpr.ReliableSequence = mpr.ReliableSequence - 1;

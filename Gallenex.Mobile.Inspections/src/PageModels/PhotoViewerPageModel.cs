@@ -158,10 +158,10 @@ namespace Gallenex.Mobile.Inspections.PageModels
             if (ImagePageModel.Item.IsNew)
             {
                 var idStr = ImagePageModel.Item.UniversalID.ToString();
-                var uploadedPhoto = await SQL.GetPersistentTable<UploadTransaction>(x => x.ClassName == "InspectionPhoto" && x.UniversalIDOfTheInstance == idStr, true);
-                var uploadedPhotosReal = (uploadedPhoto).FirstOrDefault();
-                if (uploadedPhotosReal != null)
-                    await SQL.Remove<UploadTransaction>(uploadedPhotosReal.UniversalID);
+                var photoTransactions = await SQL.GetPersistentTable<UploadTransaction>(x => x.ClassName == "InspectionPhoto" && x.UniversalIDOfTheInstance == idStr, true);
+                var photoTransaction = (photoTransactions).FirstOrDefault();
+                if (photoTransaction != null)
+                    await SQL.Remove<UploadTransaction>(photoTransaction.UniversalID);
             }
 
 

@@ -76,7 +76,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
             }
 
             var allUploaded = true;
-            var errorDisplayed = false;
+            var minimumPercentageNotMet = false;
             var totalCount = ItemsToSelect.Count(item => item.Selected);
             var checkSheetNumber = 0;
             foreach (var item in ItemsToSelect.Where(item => item.Selected))
@@ -105,7 +105,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
                 if ((item?.Item?.PercentComplete == null) ||
                     (item.Item.PercentComplete < minimumPercentageOfReadings))
                 {
-                    errorDisplayed = true;
+                    minimumPercentageNotMet = true;
                     continue;
                 }
 
@@ -152,9 +152,9 @@ namespace Gallenex.Mobile.Inspections.PageModels
                 ProgressModel.NumberOfChecksheets = totalCount;
                 ProgressModel.UploadedChecksheets = checkSheetNumber;
                 // A null checksheet counts as not uploaded, without posting.
-                var updatedChecksheet = checkSheet != null && await this.PostChecksheetAsync(item.Item, checkSheet, CurrentMobileComputer, CurrentSettings?.InspectionPhotoMaxSize, Trace);
+                var checksheetUploaded = checkSheet != null && await this.PostChecksheetAsync(item.Item, checkSheet, CurrentMobileComputer, CurrentSettings?.InspectionPhotoMaxSize, Trace);
                 await IOC.PopPopup();
-                if (updatedChecksheet)
+                if (checksheetUploaded)
                 {
                     // Only items that posted are deselected, so a retry resends just the failures.
                     item.Selected = false;
@@ -162,12 +162,12 @@ namespace Gallenex.Mobile.Inspections.PageModels
 
                 // One failed post makes the overall result false, and the success message is then
                 // not shown.
-                allUploaded &= updatedChecksheet;
+                allUploaded &= checksheetUploaded;
             }
 
             // The minimum-percentage alert appears once after the loop, however many items fell
             // short, and it marks the run as not fully uploaded.
-            if (errorDisplayed)
+            if (minimumPercentageNotMet)
             {
                 await DisplayAlert(Resources.UploadChecksheetTitle, Resources.UploadChecksheetAtLeastOneMinimumPercentageNotMet, Resources.UploadChecksheetOk);
                 allUploaded = false;
