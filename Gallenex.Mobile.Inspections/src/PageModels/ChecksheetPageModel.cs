@@ -359,7 +359,7 @@ namespace Gallenex.Mobile.Inspections.PageModels {
 
 			// Unlike the other checks, in split-screen mode this one sets no error message; it
 			// only selects the reading.
-			var fluidSampleNotFullyEntered = Checksheet.Readings?.Where(r => r.CurrentState?.IncludeFluidSampleInformation == true && r.IndicatorToRead?.SupportsFluidSample == true && !Checksheet.CreatedLocally && !FluidSamplePageModel.ValidateSavedBardCodes(out _, out _, CurrentSettings, r));
+			var fluidSampleNotFullyEntered = Checksheet.Readings?.Where(r => r.CurrentState?.IncludeFluidSampleInformation == true && r.IndicatorToRead?.SupportsFluidSample == true && !Checksheet.CreatedLocally && !FluidSamplePageModel.ValidateSavedBarCodes(out _, out _, CurrentSettings, r));
 			var fluidSampleNotFullyEnteredList = fluidSampleNotFullyEntered?.ToList();
 			if (fluidSampleNotFullyEnteredList?.Any() ?? false) {
 				Checksheet.SelectedReading = fluidSampleNotFullyEnteredList.First();

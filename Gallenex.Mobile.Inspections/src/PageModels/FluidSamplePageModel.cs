@@ -266,7 +266,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
         {
             // The alert reports only the first invalid code, checked in asset, bottle, syringe
             // order; nothing is saved and the page stays open.
-            if (!ValidateSavedBardCodes(
+            if (!ValidateSavedBarCodes(
                 out string message,
                 out SampleType invalidType,
                 CurrentSettings,
@@ -395,7 +395,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
         /// Returns false at the first invalid code, giving that code as the message and its type;
         /// on success the message is empty and the type stays Asset. reading must be non-null.
         /// </summary>
-        public static bool ValidateSavedBardCodes(out string invalidMessage,out SampleType invalidType,
+        public static bool ValidateSavedBarCodes(out string invalidMessage,out SampleType invalidType,
            Settings settings, IndicatorReading reading)
         {
             bool res = true;

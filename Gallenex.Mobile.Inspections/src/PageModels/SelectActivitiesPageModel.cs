@@ -336,7 +336,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
         {
             if (x.CurrentState?.IncludeFluidSampleInformation == true && x.IndicatorToRead?.SupportsFluidSample == true)
             {
-                return !FluidSamplePageModel.ValidateSavedBardCodes(out _, out _, CurrentSettings, x);
+                return !FluidSamplePageModel.ValidateSavedBarCodes(out _, out _, CurrentSettings, x);
             }
             return false;
         }
