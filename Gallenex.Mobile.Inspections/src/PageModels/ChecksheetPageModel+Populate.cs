@@ -142,7 +142,7 @@ namespace Gallenex.Mobile.Inspections.PageModels {
 		/// </summary>
 		private void Cleanup() {
 			if (Checksheet != null) {
-				((Persistent) Checksheet).PropertyChanged -= OnChecksheetPropertyChanged;
+				Checksheet.PropertyChanged -= OnChecksheetPropertyChanged;
 			}
 
 			Readings?.ForEach(rm => rm.Dispose());

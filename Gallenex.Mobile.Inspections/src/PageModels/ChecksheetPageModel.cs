@@ -124,7 +124,7 @@ namespace Gallenex.Mobile.Inspections.PageModels {
                     // Subscribed here and removed in Cleanup; the handler keeps SelectedItem in
                     // step with Checksheet.SelectedReading.
                     if (Checksheet != null) {
-                        ((Persistent) Checksheet).PropertyChanged += OnChecksheetPropertyChanged;
+                        Checksheet.PropertyChanged += OnChecksheetPropertyChanged;
                     }
 
                     await SetWorkRequestsToChecksheetWorkRequests();
@@ -463,7 +463,7 @@ namespace Gallenex.Mobile.Inspections.PageModels {
 					Trace.TrackEvent<ChecksheetPageModel>("Navigating  to indicator from link");
 					await AssignChecksheet();
 					if (Checksheet != null) {
-						((Persistent) Checksheet).PropertyChanged += OnChecksheetPropertyChanged;
+						Checksheet.PropertyChanged += OnChecksheetPropertyChanged;
 						DataCollectionSet.PercentComplete = Checksheet?.CalculatePercentComplete();
 					}
 

@@ -740,9 +740,9 @@ namespace Gallenex.Mobile.Inspections.PageModels
                     // At most one reading should carry IsSelected. Every reading is cleared first,
                     // so the one chosen below is the only one marked.
                     foreach (IndicatorReadingPageModel reading in
-                        this.ReadingList.Where(r => (r.Item as IAllReadingTypes).IsSelected))
+                        this.ReadingList.Where(r => r.Item.IsSelected))
                     {
-                        (reading.Item as IAllReadingTypes).IsSelected = false;
+                        reading.Item.IsSelected = false;
                     }
 
                     // This is always true, because the outer check caps position at Count - 1.
@@ -750,7 +750,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
                     {
                         this.SelectedItem = this.ReadingList[position];
 
-                        (this.SelectedReading as IAllReadingTypes).IsSelected = true;
+                        this.SelectedReading.IsSelected = true;
                         // This is written while UpdatingSelectedReading is still true, so the
                         // change does not trigger another UpdateSelectedItemAndPosition.
                         this.Checksheet.SelectedReading = this.SelectedReading;

@@ -320,9 +320,9 @@ namespace Gallenex.Mobile.Inspections.PageModels
 					return;
 				}
 
-				// The null-forgiving null check compares against null, so LimitExceeded and Notes
-				// changes are dropped when there is no reading but are still notified.
-				if (Item != null!)
+				// LimitExceeded and Notes changes are dropped when there is no reading but are still
+				// notified.
+				if (Item != null)
 				{
 					Item.LimitExceeded = value;
 				}
@@ -409,7 +409,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
 					return;
 				}
 
-				if (Item != null!)
+				if (Item != null)
 				{
 					Item.Notes = value;
 				}
@@ -623,7 +623,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
 			MeasurementPointViewPhotoClickedCommand = AddCommand(MeasurementPointViewPhotoAsync, nameof(MeasurementPointViewPhotoClickedCommand), null);
 			MeasurementPointPickPhotoClickedCommand = AddCommand(MeasurementPointPickPhotoAsync, nameof(MeasurementPointPickPhotoClickedCommand), null);
 
-			if (Item != null!)
+			if (Item != null)
 			{
 				Item.PropertyChanged += OnItemPropertyChanged;
 				// Item.Photos must be non-null here, or construction throws.
@@ -672,13 +672,13 @@ namespace Gallenex.Mobile.Inspections.PageModels
 			await Media.TakePhoto(Permissions, CoreMethods, this, Platform, Trace, File);
 			// The whole check sheet is saved after the photo call returns, so the new photo
 			// reaches the local cache.
-			await SQL.SaveCheckSheetAsync(ServerFlags.SupportsChecksheetDownload, ServerFlags.AutoAssignChecksheetLoggedinUser, CurrentCheckSheet, Settings?.CurrentEmployee, ImageManager, UserSettings?.MaximumPhotoSize!, File, Trace);
+			await SQL.SaveCheckSheetAsync(ServerFlags.SupportsChecksheetDownload, ServerFlags.AutoAssignChecksheetLoggedinUser, CurrentCheckSheet, Settings?.CurrentEmployee, ImageManager, UserSettings?.MaximumPhotoSize, File, Trace);
 		}
 
 		public async Task MeasurementPointPickPhotoAsync()
 		{
 			await Media.PickPhoto(Permissions, CoreMethods, this, Platform, Trace, File);
-			await SQL.SaveCheckSheetAsync(ServerFlags.SupportsChecksheetDownload, ServerFlags.AutoAssignChecksheetLoggedinUser, CurrentCheckSheet, Settings?.CurrentEmployee, ImageManager, UserSettings?.MaximumPhotoSize!, File, Trace);
+			await SQL.SaveCheckSheetAsync(ServerFlags.SupportsChecksheetDownload, ServerFlags.AutoAssignChecksheetLoggedinUser, CurrentCheckSheet, Settings?.CurrentEmployee, ImageManager, UserSettings?.MaximumPhotoSize, File, Trace);
 		}
 
 		public async Task PushNotesPageModel()
@@ -712,7 +712,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
 			if (Item.IsNew)
 			{
 				var uploadTransaction = (await SQL.GetPersistentTable<UploadTransaction>(x => x.ClassName == "MeasurementPointReading" && x.UniversalIDOfTheInstance == idStr)).FirstOrDefault();
-				if (uploadTransaction != null!)
+				if (uploadTransaction != null)
 				{
 					await SQL.Remove<UploadTransaction>(uploadTransaction.UniversalID);
 				}
@@ -732,7 +732,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
 			if (Parent.Item.IndicatorToRead.MeasurementPoints != null)
 			{
 				var indMP = Parent.Item.IndicatorToRead.MeasurementPoints.FirstOrDefault(x => x.MeasurementPointName == ReadingName);
-				if (indMP != null!)
+				if (indMP != null)
 				{
 					// Sibling ReliableSequence values above the removed one shift down by one,
 					// e.g. removing 2 from 1,2,3,4 gives 1,2,3, so layout keys stay contiguous.
@@ -770,7 +770,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
 
 			// Remove the removed MeasurementPoint from the cache
 			await SQL.DeleteItemAndTransactionsAsync(Item, Parent.CurrentCheckSheet.UniversalID, Settings?.CurrentEmployee);
-			await SQL.SaveCheckSheetAsync(ServerFlags.SupportsChecksheetDownload, ServerFlags.AutoAssignChecksheetLoggedinUser, Parent.CurrentCheckSheet, Settings?.CurrentEmployee, ImageManager, UserSettings?.MaximumPhotoSize!, File, Trace);
+			await SQL.SaveCheckSheetAsync(ServerFlags.SupportsChecksheetDownload, ServerFlags.AutoAssignChecksheetLoggedinUser, Parent.CurrentCheckSheet, Settings?.CurrentEmployee, ImageManager, UserSettings?.MaximumPhotoSize, File, Trace);
 		}
 
 		public void OnItemPropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -801,7 +801,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
 
 		public override void ReverseInitialize(MeasurementPointReading returnedData)
 		{
-			if (returnedData != null!)
+			if (returnedData != null)
 			{
 				Item = returnedData;
 			}
@@ -831,7 +831,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
 		private void Cleanup()
 		{
 			Trace.TrackEvent<MeasurementPointReadingPageModel>("Disposing");
-			if (Item != null!)
+			if (Item != null)
 			{
 				Item.PropertyChanged -= OnItemPropertyChanged;
 				if (Item.Photos != null)

@@ -337,7 +337,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
                 await SQL.DeleteItemAndTransactionsAsync(Item, Checksheet.UniversalID,
                     CurrentSettings?.CurrentEmployee);
             else
-                await SQL.DeleteItemAndTransactionsAsync((RequestForWork) (object) Item, Checksheet.UniversalID,
+                await SQL.DeleteItemAndTransactionsAsync((RequestForWork) Item, Checksheet.UniversalID,
                     CurrentSettings?.CurrentEmployee);
 
             await PopPageModel(false, true);
