@@ -66,7 +66,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
 			{
 				// Only reached when initData is non-null, so the throw fires only when initData
 				// carries no Reading.
-				this.Item = initData?.Reading ?? throw new ArgumentNullException(nameof(initData)); ;
+				this.Item = initData?.Reading ?? throw new ArgumentNullException(nameof(initData));
 				this.IsSelected = true;
 			}
 

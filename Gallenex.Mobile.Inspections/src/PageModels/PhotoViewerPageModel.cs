@@ -30,7 +30,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
             set
             {
                 if (Nullable.Equals(position, value))
-                    return; ;
+                    return;
                 position = value;
                 OnPropertyChanged();
                 // Checked whenever the position changes, because the file can disappear while the
