@@ -325,7 +325,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
         /// On Android the pull-to-refresh spinner replaces the activity indicator when that feature
         /// is on.
         /// </summary>
-        public bool ActivityIndicatorVisible => Device.RuntimePlatform != "Android" || !EnablePullToRefresh;
+        public bool ActivityIndicatorVisible => Device.RuntimePlatform != Device.Android || !EnablePullToRefresh;
 
         public bool EnablePullToRefresh => UserSettings?.EnablePullToRefresh == true;
 
