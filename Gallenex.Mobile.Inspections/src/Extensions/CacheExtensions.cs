@@ -708,9 +708,7 @@ namespace Gallenex.Mobile.Inspections.Extensions
 				if (utMetaData != null)
 				{
 					var serializer = new DataContractSerializer(toPost?.GetType());
-					var ut = CreateUploadTransaction(toPost, groupId, currentEmployee, currentComputer, serializer, utMetaData);
-
-					transactions.Add(ut);
+					transactions.Add(CreateUploadTransaction(toPost, groupId, currentEmployee, currentComputer, serializer, utMetaData));
 
 					// We need to make sure nothing adds in another
 					toPost.IsNew = false;

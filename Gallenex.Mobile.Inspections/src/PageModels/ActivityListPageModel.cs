@@ -1381,8 +1381,7 @@ select d.UniversalID
 
                 foreach (DataCollectionSet dcs in downloadAssets)
                 {
-                    var t = GetDataAndAssignTaskFields(startedAt, attemptFetchAfter, dcs);
-                    tasks.Add(t);
+                    tasks.Add(GetDataAndAssignTaskFields(startedAt, attemptFetchAfter, dcs));
 
                     // At most four downloads run at once. When the fourth is started, the loop
                     // waits for any one to finish before starting another. With 10 items, at most

@@ -953,7 +953,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
                 // hides the list/chart toggle through PreviousReadingChangeModeVisible.
                 if (PreviousReadingChartEntries?.Any() == true && LineChart == null)
                 {
-                    var newChart = new LineChart()
+                    LineChart = new LineChart()
                     {
                         Entries = PreviousReadingChartEntries,
                         LabelOrientation = Orientation.Horizontal,
@@ -962,8 +962,6 @@ namespace Gallenex.Mobile.Inspections.PageModels
                         LabelTextSize = 20,
                         LineMode = LineMode.Straight
                     };
-
-                    LineChart = newChart;
                 }
 
                 // The list shows newest first; readings with no collection time sort after all

@@ -53,8 +53,7 @@ namespace Gallenex.Mobile.Inspections.PageModels {
 
 			var documentPageModelsList = new List<ChecksheetDocumentPageModel>();
 			foreach (ChecksheetDocument document in documentList) {
-				ChecksheetDocumentPageModel r = new ChecksheetDocumentPageModel(document, UserSettings);
-				documentPageModelsList.Add(r);
+				documentPageModelsList.Add(new ChecksheetDocumentPageModel(document, UserSettings));
 			}
 			
 			ChecksheetDocuments = null;

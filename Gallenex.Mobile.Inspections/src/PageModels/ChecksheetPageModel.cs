@@ -785,8 +785,7 @@ namespace Gallenex.Mobile.Inspections.PageModels {
 					startedTasks.Remove(completedTask);
 				}
 
-				Task innerTask = taskToExecute(mobile);
-				startedTasks.Add(innerTask);
+				startedTasks.Add(taskToExecute(mobile));
 			}
 
 			await startedTasks.WhenAll();
@@ -859,8 +858,7 @@ namespace Gallenex.Mobile.Inspections.PageModels {
 	    /// </summary>
 	    public IEnumerable<IndicatorReadingPageModel> FilterIndicators(IEnumerable<IndicatorReadingPageModel> readings) {
 	        if (CurrentReadStatus != ReadStatus.All) {
-	            IEnumerable<IndicatorReadingPageModel> filtered = readings.Where(x => x?.Item.ReadingEntered == (CurrentReadStatus == ReadStatus.Read)).ToList();
-	            return filtered;
+	            return readings.Where(x => x?.Item.ReadingEntered == (CurrentReadStatus == ReadStatus.Read)).ToList();
 	        }
 	        return readings;
 	    }

@@ -683,8 +683,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
 
 		public async Task PushNotesPageModel()
 		{
-			var notes = new NotesInformation(this);
-			await this.PushPageModel<NotesPageModel, NotesInformation>(notes);
+			await this.PushPageModel<NotesPageModel, NotesInformation>(new NotesInformation(this));
 		}
 
 		private async Task EditMeasurementPointAsync()

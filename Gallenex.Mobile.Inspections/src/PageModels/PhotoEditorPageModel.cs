@@ -396,8 +396,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
             // Saves the image including the temporary layer as JPEG at quality 95, replacing the
             // original bytes on the model.
             using var encoded = this.Editor.PhotoWithTemp.Encode(SKEncodedImageFormat.Jpeg, 95);
-            var data = encoded.ToArray();
-            this.OriginalImage.Photo = data;
+            this.OriginalImage.Photo = encoded.ToArray();
             // Returns the changed image to the caller, while cancel returns false instead.
             await this.PopPageModel(this.OriginalImage);
         }

@@ -208,8 +208,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
             // another photo in this list.
             var takenNames = PhotosList.Select(p => p.Item.PhotoName);
 
-            var toPush = new PhotoViewerInformation(photo, takenNames);
-            await this.PushPageModel<PhotoViewerPageModel, PhotoViewerInformation>(toPush);
+            await this.PushPageModel<PhotoViewerPageModel, PhotoViewerInformation>(new PhotoViewerInformation(photo, takenNames));
         }
     }
 }

@@ -185,8 +185,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
             // keeps the new file from colliding with it.
             File.Delete(ImagePageModel.Item.FileName);
             string name = ImagePageModel.Item.PhotoPrefix + " " + Guid.NewGuid().ToString();
-            var newPath = File.GetNewFile(name, ImagePageModel.Item.Photo);
-            ImagePageModel.Item.FileName = newPath;
+            ImagePageModel.Item.FileName = File.GetNewFile(name, ImagePageModel.Item.Photo);
         }
 
         public async Task EditPhoto()
@@ -263,8 +262,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
             if (IsPhotoModified)
             {
                 File.Delete(ImagePageModel.Item.FileName);
-                var path = File.GetNewFile(OriginalFileName, OriginalPhoto);
-                ImagePageModel.Item.FileName = path;
+                ImagePageModel.Item.FileName = File.GetNewFile(OriginalFileName, OriginalPhoto);
                 ImagePageModel.Item.Photo = OriginalPhoto;
                 await SQL.InsertOrReplace(ImagePageModel.Item);
                 await PopPageModel(ImagePageModel, false, true);
