@@ -404,7 +404,7 @@ namespace Gallenex.Mobile.Inspections.PageModels {
 	        }
             // Throttled to at most once every 15 minutes; a checksheet never uploaded in the
             // background uses DateTime.MinValue, so it is always due.
-            if ((DateTime.UtcNow - (Checksheet.LastBackgroundUpload ?? DateTime.MinValue)).TotalMinutes > 15) {
+            if ((DateTime.UtcNow - (Checksheet.LastBackgroundUpload ?? DateTime.MinValue)).TotalMinutes > MinCheckUploadTime) {
                 await WrapInIsBusy(async () => {
 	                // Always sent as a partial upload, so no completeness rules are applied.
 	                await this.PostChecksheetAsync(Checksheet.CollectedForDataCollectionSet, Checksheet, CurrentMobileComputer, CurrentSettings?.InspectionPhotoMaxSize, Trace, true);

@@ -706,7 +706,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
             // Uploads are throttled to one every 15 minutes per checksheet. A null
             // LastBackgroundUpload counts as MinValue, so the first upload always runs. For
             // example, a last upload at 10:00 blocks further uploads until after 10:15.
-            if ((DateTime.UtcNow - (this.Checksheet.LastBackgroundUpload ?? DateTime.MinValue)).TotalMinutes > 15)
+            if ((DateTime.UtcNow - (this.Checksheet.LastBackgroundUpload ?? DateTime.MinValue)).TotalMinutes > MinCheckUploadTime)
             {
                 await this.WrapInIsBusy(async () =>
                 {
