@@ -56,16 +56,16 @@ namespace Gallenex.Mobile.Inspections.PageModels
 
         public IFile File { get; }
 
-        private bool rotated;
-        public bool Rotated
+        private bool photoReturned;
+        public bool PhotoReturned
         {
-            get => rotated;
+            get => photoReturned;
             set
             {
-                if (rotated == value)
+                if (photoReturned == value)
                     return;
 
-                rotated = value;
+                photoReturned = value;
                 OnPropertyChanged();
             }
         }
@@ -132,10 +132,10 @@ namespace Gallenex.Mobile.Inspections.PageModels
         public override async Task ViewIsAppearingAsync()
         {
             await base.ViewIsAppearingAsync();
-            // Rotated is set by ReverseInitialize whenever a photo comes back without being
+            // PhotoReturned is set by ReverseInitialize whenever a photo comes back without being
             // deleted, so this branch swaps the old entry for the returned one after a view,
             // rotate, rename or edit.
-            if (Rotated)
+            if (PhotoReturned)
             {
                 PhotosList?.Remove(SelectedPhoto);
                 PhotosList?.Add(ReturnedPhoto);
@@ -153,7 +153,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
                 // The selection is found again by UniversalID because ReturnedPhoto may be a
                 // different instance from the one that was removed.
                 SelectedPhoto = PhotosList.FirstOrDefault(x => x.Item.UniversalID == ReturnedPhoto.Item.UniversalID);
-                Rotated = false;
+                PhotoReturned = false;
             }
 
             // Cleared on every appearance so that a later DeleteFromDatabase or swap does not act
@@ -180,7 +180,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
                 Nito.AsyncEx.AsyncContext.Run(() => DeleteFromDatabase());
             }
             else
-                Rotated = true;
+                PhotoReturned = true;
 
             // When the last photo is removed the list has nothing to show, so the page closes
             // itself.

@@ -131,9 +131,9 @@ namespace Gallenex.Mobile.Inspections.Services
                     var indDetFromCache = entries.FirstOrDefault(x => x.Key.Contains(settings.CurrentEmployee.UniversalID.ToString()));
                     if (indDetFromCache != null)
                     {
-                        var maps = DeserializeObject<IndicatorDetailLayout>(indDetFromCache.Value);
-                        maps.EmployeeID = settings.CurrentEmployee.UniversalID;
-                        await SQL.InsertOrReplaceWithChildren(maps);
+                        var layout = DeserializeObject<IndicatorDetailLayout>(indDetFromCache.Value);
+                        layout.EmployeeID = settings.CurrentEmployee.UniversalID;
+                        await SQL.InsertOrReplaceWithChildren(layout);
                     }
                 }
 
