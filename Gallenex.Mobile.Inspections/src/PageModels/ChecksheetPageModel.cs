@@ -124,7 +124,7 @@ namespace Gallenex.Mobile.Inspections.PageModels {
                     // Subscribed here and removed in Cleanup; the handler keeps SelectedItem in
                     // step with Checksheet.SelectedReading.
                     if (Checksheet != null) {
-                        ((Persistent) Checksheet).PropertyChanged += OnChecksheetPropertyChanged;
+                        Checksheet.PropertyChanged += OnChecksheetPropertyChanged;
                     }
 
                     await SetWorkRequestsToChecksheetWorkRequests();
@@ -359,7 +359,7 @@ namespace Gallenex.Mobile.Inspections.PageModels {
 
 			// Unlike the other checks, in split-screen mode this one sets no error message; it
 			// only selects the reading.
-			var fluidSampleNotFullyEntered = Checksheet.Readings?.Where(r => r.CurrentState?.IncludeFluidSampleInformation == true && r.IndicatorToRead?.SupportsFluidSample == true && !Checksheet.CreatedLocally && !FluidSamplePageModel.ValidateSavedBardCodes(out _, out _, CurrentSettings, r));
+			var fluidSampleNotFullyEntered = Checksheet.Readings?.Where(r => r.CurrentState?.IncludeFluidSampleInformation == true && r.IndicatorToRead?.SupportsFluidSample == true && !Checksheet.CreatedLocally && !FluidSamplePageModel.ValidateSavedBarCodes(out _, out _, CurrentSettings, r));
 			var fluidSampleNotFullyEnteredList = fluidSampleNotFullyEntered?.ToList();
 			if (fluidSampleNotFullyEnteredList?.Any() ?? false) {
 				Checksheet.SelectedReading = fluidSampleNotFullyEnteredList.First();
@@ -404,7 +404,7 @@ namespace Gallenex.Mobile.Inspections.PageModels {
 	        }
             // Throttled to at most once every 15 minutes; a checksheet never uploaded in the
             // background uses DateTime.MinValue, so it is always due.
-            if ((DateTime.UtcNow - (Checksheet.LastBackgroundUpload ?? DateTime.MinValue)).TotalMinutes > 15) {
+            if ((DateTime.UtcNow - (Checksheet.LastBackgroundUpload ?? DateTime.MinValue)).TotalMinutes > MinCheckUploadTime) {
                 await WrapInIsBusy(async () => {
 	                // Always sent as a partial upload, so no completeness rules are applied.
 	                await this.PostChecksheetAsync(Checksheet.CollectedForDataCollectionSet, Checksheet, CurrentMobileComputer, CurrentSettings?.InspectionPhotoMaxSize, Trace, true);
@@ -463,14 +463,14 @@ namespace Gallenex.Mobile.Inspections.PageModels {
 					Trace.TrackEvent<ChecksheetPageModel>("Navigating  to indicator from link");
 					await AssignChecksheet();
 					if (Checksheet != null) {
-						((Persistent) Checksheet).PropertyChanged += OnChecksheetPropertyChanged;
+						Checksheet.PropertyChanged += OnChecksheetPropertyChanged;
 						DataCollectionSet.PercentComplete = Checksheet?.CalculatePercentComplete();
 					}
 
 					// The link's indicator ID is matched by UniversalID; if nothing matches, the
 					// previous selection is kept.
-					Guid GuidToMatch = Platform.GetLinkGuid("indicator");
-					IndicatorReading indicatorReading = Checksheet?.Readings.FirstOrDefault(x => x.IndicatorToRead.UniversalID == GuidToMatch);
+					Guid guidToMatch = Platform.GetLinkGuid("indicator");
+					IndicatorReading indicatorReading = Checksheet?.Readings.FirstOrDefault(x => x.IndicatorToRead.UniversalID == guidToMatch);
 					if (indicatorReading != null) {
 						Checksheet.SelectedReading = indicatorReading;
 					}
@@ -565,11 +565,11 @@ namespace Gallenex.Mobile.Inspections.PageModels {
 		        // consecutively regardless of stored ones.
 		        int counter = 0;
 		        foreach (MeasurementPointReading mpr in ir.MeasurementPointReadings) {
-			        MeasurementPoint mediaPoint = await SQL.Find<MeasurementPoint>(mpr.MeasurementPointId ?? mpr.MeasurementPoint?.UniversalID);
+			        MeasurementPoint measurementPoint = await SQL.Find<MeasurementPoint>(mpr.MeasurementPointId ?? mpr.MeasurementPoint?.UniversalID);
 		            mpr.UOMIdentifier = ir.UOMIdentifier ?? ir?.IndicatorToRead?.UOMIdentifier;
-		            if (mediaPoint != null) {
-			            mpr.MeasurementPointName = mediaPoint.MeasurementPointName;
-			            mpr.Mandatory = mediaPoint.Mandatory;
+		            if (measurementPoint != null) {
+			            mpr.MeasurementPointName = measurementPoint.MeasurementPointName;
+			            mpr.Mandatory = measurementPoint.Mandatory;
 		            } else if (string.IsNullOrEmpty(mpr.MeasurementPointName) && ir.IndicatorToRead.MeasurementPointsExpected?.CompareTo(0) > 0) {
 		                mpr.MeasurementPointName = IndicatorReading.GenerateMeasurementPointName(createMeasurementPointName, counter, ir.MeasurementPointReadings);
 		                mpr.Generated = true;
@@ -720,22 +720,22 @@ namespace Gallenex.Mobile.Inspections.PageModels {
 			}
 			if (serverFlags.SupportsFluidSamples) {
 				taskList.Add(async (computer) => {
-					IList<FluidSampleInfo> siteSampleInfo = await repository.GetList<FluidSampleInfo>(computer);
-					await sql.InsertOrReplaceAllWithReferencesOne(siteSampleInfo);
+					IList<FluidSampleInfo> fluidSampleInfos = await repository.GetList<FluidSampleInfo>(computer);
+					await sql.InsertOrReplaceAllWithReferencesOne(fluidSampleInfos);
 				});
 				taskList.Add(async (computer) => {
 					IList<FluidSampleBottleLabel> fluidSampleBottleLabels = await repository.GetList<FluidSampleBottleLabel>(computer);
 					await sql.InsertOrReplaceAllWithReferencesOne(fluidSampleBottleLabels);
 				});
 				taskList.Add(async (computer) => {
-					IList<FluidSampleSyringeLabel> fluidSampleBottleLabels = await repository.GetList<FluidSampleSyringeLabel>(computer);
-					await sql.InsertOrReplaceAllWithReferencesOne(fluidSampleBottleLabels);
+					IList<FluidSampleSyringeLabel> fluidSampleSyringeLabels = await repository.GetList<FluidSampleSyringeLabel>(computer);
+					await sql.InsertOrReplaceAllWithReferencesOne(fluidSampleSyringeLabels);
 				});
 			}
 			if (serverFlags.SupportsMultipleMeasurementPoints) {
 				taskList.Add(async (computer) => {
-					IList<MeasurementPoint> mediaPoints = await repository.GetList<MeasurementPoint>(computer);
-					await sql.InsertOrReplaceAllWithReferencesOne(mediaPoints);
+					IList<MeasurementPoint> measurementPoints = await repository.GetList<MeasurementPoint>(computer);
+					await sql.InsertOrReplaceAllWithReferencesOne(measurementPoints);
 				});
 				taskList.Add(async (computer) => {
 					IList<MeasurementPointReading> measurementPointReadings = await repository.GetList<MeasurementPointReading>(computer);
@@ -785,8 +785,7 @@ namespace Gallenex.Mobile.Inspections.PageModels {
 					startedTasks.Remove(completedTask);
 				}
 
-				Task innerTask = taskToExecute(mobile);
-				startedTasks.Add(innerTask);
+				startedTasks.Add(taskToExecute(mobile));
 			}
 
 			await startedTasks.WhenAll();
@@ -813,8 +812,8 @@ namespace Gallenex.Mobile.Inspections.PageModels {
 					        });
 					        // Redirects are disabled on this client, so a redirecting URL throws
 					        // and takes the failure path.
-					        byte[] cop = await client.GetByteArrayAsync(doc.DocumentRemotePath);
-					        System.IO.File.WriteAllBytes(doc.DocumentLocalPath, cop);
+					        byte[] content = await client.GetByteArrayAsync(doc.DocumentRemotePath);
+					        System.IO.File.WriteAllBytes(doc.DocumentLocalPath, content);
 				        } catch (Exception e) {
 					        doc.DocumentLocalPath = null;
 					        trace.TrackException(e);
@@ -859,8 +858,7 @@ namespace Gallenex.Mobile.Inspections.PageModels {
 	    /// </summary>
 	    public IEnumerable<IndicatorReadingPageModel> FilterIndicators(IEnumerable<IndicatorReadingPageModel> readings) {
 	        if (CurrentReadStatus != ReadStatus.All) {
-	            IEnumerable<IndicatorReadingPageModel> filtered = readings.Where(x => x?.Item.ReadingEntered == (CurrentReadStatus == ReadStatus.Read)).ToList();
-	            return filtered;
+	            return readings.Where(x => x?.Item.ReadingEntered == (CurrentReadStatus == ReadStatus.Read)).ToList();
 	        }
 	        return readings;
 	    }

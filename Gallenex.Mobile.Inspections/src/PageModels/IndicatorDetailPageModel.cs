@@ -389,13 +389,13 @@ namespace Gallenex.Mobile.Inspections.PageModels
 
         protected async Task EditNFCAsync()
         {
-            NfcWritePageModelData nfcWritePageModel = new NfcWritePageModelData
+            NfcWritePageModelData nfcWriteData = new NfcWritePageModelData
             {
                 Payload = this.Checksheet?.SelectedReading?.IndicatorToRead?.ParentAsset?.BarCode?.BarCodeString,
                 PostProcessFxn = this.OnNFCWrite
             };
 
-            await this.PushPageModel<NfcWritePageModel, NfcWritePageModelData>(nfcWritePageModel, false, true);
+            await this.PushPageModel<NfcWritePageModel, NfcWritePageModelData>(nfcWriteData, false, true);
         }
 
         protected async Task PushPhotoList()
@@ -706,7 +706,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
             // Uploads are throttled to one every 15 minutes per checksheet. A null
             // LastBackgroundUpload counts as MinValue, so the first upload always runs. For
             // example, a last upload at 10:00 blocks further uploads until after 10:15.
-            if ((DateTime.UtcNow - (this.Checksheet.LastBackgroundUpload ?? DateTime.MinValue)).TotalMinutes > 15)
+            if ((DateTime.UtcNow - (this.Checksheet.LastBackgroundUpload ?? DateTime.MinValue)).TotalMinutes > MinCheckUploadTime)
             {
                 await this.WrapInIsBusy(async () =>
                 {
@@ -740,9 +740,9 @@ namespace Gallenex.Mobile.Inspections.PageModels
                     // At most one reading should carry IsSelected. Every reading is cleared first,
                     // so the one chosen below is the only one marked.
                     foreach (IndicatorReadingPageModel reading in
-                        this.ReadingList.Where(r => (r.Item as IAllReadingTypes).IsSelected))
+                        this.ReadingList.Where(r => r.Item.IsSelected))
                     {
-                        (reading.Item as IAllReadingTypes).IsSelected = false;
+                        reading.Item.IsSelected = false;
                     }
 
                     // This is always true, because the outer check caps position at Count - 1.
@@ -750,7 +750,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
                     {
                         this.SelectedItem = this.ReadingList[position];
 
-                        (this.SelectedReading as IAllReadingTypes).IsSelected = true;
+                        this.SelectedReading.IsSelected = true;
                         // This is written while UpdatingSelectedReading is still true, so the
                         // change does not trigger another UpdateSelectedItemAndPosition.
                         this.Checksheet.SelectedReading = this.SelectedReading;
@@ -948,9 +948,9 @@ namespace Gallenex.Mobile.Inspections.PageModels
                 });
 
             // Pushed pages receive the data wrapped together with this page model as their caller.
-            var data2 = new BasePageModelData<TI>(data, this);
+            var pageData = new BasePageModelData<TI>(data, this);
 
-            return ((IBarcodeListener)this).CoreMethods.PushPageModel<T>(data2, modal, animate);
+            return ((IBarcodeListener)this).CoreMethods.PushPageModel<T>(pageData, modal, animate);
         }
 
         /// <summary>

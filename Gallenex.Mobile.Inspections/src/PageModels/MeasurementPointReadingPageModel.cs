@@ -320,9 +320,9 @@ namespace Gallenex.Mobile.Inspections.PageModels
 					return;
 				}
 
-				// The null-forgiving null check compares against null, so LimitExceeded and Notes
-				// changes are dropped when there is no reading but are still notified.
-				if (Item != null!)
+				// LimitExceeded and Notes changes are dropped when there is no reading but are still
+				// notified.
+				if (Item != null)
 				{
 					Item.LimitExceeded = value;
 				}
@@ -409,7 +409,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
 					return;
 				}
 
-				if (Item != null!)
+				if (Item != null)
 				{
 					Item.Notes = value;
 				}
@@ -452,23 +452,23 @@ namespace Gallenex.Mobile.Inspections.PageModels
 
 		public int? Sequence => Item.Sequence;
 
-		int? mrs;
+		int? _reliableSequence;
 		/// <summary>
 		/// Position of this point in the parent's list of points; it is renumbered when a sibling
 		/// is removed and is used to key the expanded or collapsed layout.
 		/// </summary>
 		public int? ReliableSequence
 		{
-			get => mrs;
+			get => _reliableSequence;
 		    // ReSharper disable once PropertyChangedEventWithoutPropertySpecifiedAnywhere
 			set
 			{
-				if (Nullable.Equals(mrs, value))
+				if (Nullable.Equals(_reliableSequence, value))
 				{
 					return;
 				}
 
-				mrs = value;
+				_reliableSequence = value;
 				OnPropertyChanged(nameof(Expanded));
 				OnPropertyChanged(nameof(ReliableSequence));
 			}
@@ -623,7 +623,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
 			MeasurementPointViewPhotoClickedCommand = AddCommand(MeasurementPointViewPhotoAsync, nameof(MeasurementPointViewPhotoClickedCommand), null);
 			MeasurementPointPickPhotoClickedCommand = AddCommand(MeasurementPointPickPhotoAsync, nameof(MeasurementPointPickPhotoClickedCommand), null);
 
-			if (Item != null!)
+			if (Item != null)
 			{
 				Item.PropertyChanged += OnItemPropertyChanged;
 				// Item.Photos must be non-null here, or construction throws.
@@ -672,31 +672,30 @@ namespace Gallenex.Mobile.Inspections.PageModels
 			await Media.TakePhoto(Permissions, CoreMethods, this, Platform, Trace, File);
 			// The whole check sheet is saved after the photo call returns, so the new photo
 			// reaches the local cache.
-			await SQL.SaveCheckSheetAsync(ServerFlags.SupportsChecksheetDownload, ServerFlags.AutoAssignChecksheetLoggedinUser, CurrentCheckSheet, Settings?.CurrentEmployee, ImageManager, UserSettings?.MaximumPhotoSize!, File, Trace);
+			await SQL.SaveCheckSheetAsync(ServerFlags.SupportsChecksheetDownload, ServerFlags.AutoAssignChecksheetLoggedinUser, CurrentCheckSheet, Settings?.CurrentEmployee, ImageManager, UserSettings?.MaximumPhotoSize, File, Trace);
 		}
 
 		public async Task MeasurementPointPickPhotoAsync()
 		{
 			await Media.PickPhoto(Permissions, CoreMethods, this, Platform, Trace, File);
-			await SQL.SaveCheckSheetAsync(ServerFlags.SupportsChecksheetDownload, ServerFlags.AutoAssignChecksheetLoggedinUser, CurrentCheckSheet, Settings?.CurrentEmployee, ImageManager, UserSettings?.MaximumPhotoSize!, File, Trace);
+			await SQL.SaveCheckSheetAsync(ServerFlags.SupportsChecksheetDownload, ServerFlags.AutoAssignChecksheetLoggedinUser, CurrentCheckSheet, Settings?.CurrentEmployee, ImageManager, UserSettings?.MaximumPhotoSize, File, Trace);
 		}
 
 		public async Task PushNotesPageModel()
 		{
-			var notes = new NotesInformation(this);
-			await this.PushPageModel<NotesPageModel, NotesInformation>(notes);
+			await this.PushPageModel<NotesPageModel, NotesInformation>(new NotesInformation(this));
 		}
 
 		private async Task EditMeasurementPointAsync()
 		{
 			// Existing names are passed on, presumably so the text input can reject a duplicate
 			// name.
-			var List = Parent.CurrentCheckSheet.SelectedReading.MeasurementPointReadings.Select(x => x.MeasurementPointName);
+			var takenNames = Parent.CurrentCheckSheet.SelectedReading.MeasurementPointReadings.Select(x => x.MeasurementPointName);
 			var information = TextInputInformation.EditNameInformation(Item.MeasurementPointName, async name =>
 				{
 					await Task.Run(() => Item.MeasurementPointName = name);
 				},
-			List);
+			takenNames);
 
 			await PushPopupPageModel<TextInputPageModel, TextInputInformation>(information);
 		}
@@ -712,7 +711,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
 			if (Item.IsNew)
 			{
 				var uploadTransaction = (await SQL.GetPersistentTable<UploadTransaction>(x => x.ClassName == "MeasurementPointReading" && x.UniversalIDOfTheInstance == idStr)).FirstOrDefault();
-				if (uploadTransaction != null!)
+				if (uploadTransaction != null)
 				{
 					await SQL.Remove<UploadTransaction>(uploadTransaction.UniversalID);
 				}
@@ -732,14 +731,14 @@ namespace Gallenex.Mobile.Inspections.PageModels
 			if (Parent.Item.IndicatorToRead.MeasurementPoints != null)
 			{
 				var indMP = Parent.Item.IndicatorToRead.MeasurementPoints.FirstOrDefault(x => x.MeasurementPointName == ReadingName);
-				if (indMP != null!)
+				if (indMP != null)
 				{
 					// Sibling ReliableSequence values above the removed one shift down by one,
 					// e.g. removing 2 from 1,2,3,4 gives 1,2,3, so layout keys stay contiguous.
-					var removeduuid = Parent.MeasurementPointReadings.FirstOrDefault(x => x.UniversalID == UniversalID).ReliableSequence;
+					var removedSequence = Parent.MeasurementPointReadings.FirstOrDefault(x => x.UniversalID == UniversalID).ReliableSequence;
 					for (var i = 0; i < Parent.MeasurementPointReadings.Count; i++)
 					{
-						if (Parent.MeasurementPointReadings[i].ReliableSequence > removeduuid)
+						if (Parent.MeasurementPointReadings[i].ReliableSequence > removedSequence)
 						{
 							var mpr = Parent.MeasurementPointReadings[i];
 							mpr.ReliableSequence = mpr.ReliableSequence - 1;
@@ -770,7 +769,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
 
 			// Remove the removed MeasurementPoint from the cache
 			await SQL.DeleteItemAndTransactionsAsync(Item, Parent.CurrentCheckSheet.UniversalID, Settings?.CurrentEmployee);
-			await SQL.SaveCheckSheetAsync(ServerFlags.SupportsChecksheetDownload, ServerFlags.AutoAssignChecksheetLoggedinUser, Parent.CurrentCheckSheet, Settings?.CurrentEmployee, ImageManager, UserSettings?.MaximumPhotoSize!, File, Trace);
+			await SQL.SaveCheckSheetAsync(ServerFlags.SupportsChecksheetDownload, ServerFlags.AutoAssignChecksheetLoggedinUser, Parent.CurrentCheckSheet, Settings?.CurrentEmployee, ImageManager, UserSettings?.MaximumPhotoSize, File, Trace);
 		}
 
 		public void OnItemPropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -801,7 +800,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
 
 		public override void ReverseInitialize(MeasurementPointReading returnedData)
 		{
-			if (returnedData != null!)
+			if (returnedData != null)
 			{
 				Item = returnedData;
 			}
@@ -831,7 +830,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
 		private void Cleanup()
 		{
 			Trace.TrackEvent<MeasurementPointReadingPageModel>("Disposing");
-			if (Item != null!)
+			if (Item != null)
 			{
 				Item.PropertyChanged -= OnItemPropertyChanged;
 				if (Item.Photos != null)

@@ -30,7 +30,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
             set
             {
                 if (Nullable.Equals(position, value))
-                    return; ;
+                    return;
                 position = value;
                 OnPropertyChanged();
                 // Checked whenever the position changes, because the file can disappear while the
@@ -158,10 +158,10 @@ namespace Gallenex.Mobile.Inspections.PageModels
             if (ImagePageModel.Item.IsNew)
             {
                 var idStr = ImagePageModel.Item.UniversalID.ToString();
-                var uploadedPhoto = await SQL.GetPersistentTable<UploadTransaction>(x => x.ClassName == "InspectionPhoto" && x.UniversalIDOfTheInstance == idStr, true);
-                var uploadedPhotosReal = (uploadedPhoto).FirstOrDefault();
-                if (uploadedPhotosReal != null)
-                    await SQL.Remove<UploadTransaction>(uploadedPhotosReal.UniversalID);
+                var photoTransactions = await SQL.GetPersistentTable<UploadTransaction>(x => x.ClassName == "InspectionPhoto" && x.UniversalIDOfTheInstance == idStr, true);
+                var photoTransaction = (photoTransactions).FirstOrDefault();
+                if (photoTransaction != null)
+                    await SQL.Remove<UploadTransaction>(photoTransaction.UniversalID);
             }
 
 
@@ -185,8 +185,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
             // keeps the new file from colliding with it.
             File.Delete(ImagePageModel.Item.FileName);
             string name = ImagePageModel.Item.PhotoPrefix + " " + Guid.NewGuid().ToString();
-            var newPath = File.GetNewFile(name, ImagePageModel.Item.Photo);
-            ImagePageModel.Item.FileName = newPath;
+            ImagePageModel.Item.FileName = File.GetNewFile(name, ImagePageModel.Item.Photo);
         }
 
         public async Task EditPhoto()
@@ -263,8 +262,7 @@ namespace Gallenex.Mobile.Inspections.PageModels
             if (IsPhotoModified)
             {
                 File.Delete(ImagePageModel.Item.FileName);
-                var path = File.GetNewFile(OriginalFileName, OriginalPhoto);
-                ImagePageModel.Item.FileName = path;
+                ImagePageModel.Item.FileName = File.GetNewFile(OriginalFileName, OriginalPhoto);
                 ImagePageModel.Item.Photo = OriginalPhoto;
                 await SQL.InsertOrReplace(ImagePageModel.Item);
                 await PopPageModel(ImagePageModel, false, true);
