@@ -17,12 +17,12 @@ namespace Gallenex.Mobile.Inspections.Pages
         private void Picker_SelectedIndexChanged(object sender, EventArgs e)
         {
             // Does nothing unless the page is bound to an AddIndicatorReadingPageModel.
-            if(BindingContext is AddIndicatorReadingPageModel addIndicatorReadingPage)
+            if(BindingContext is AddIndicatorReadingPageModel pageModel)
             {
                 // The reading form gets its own page model here; an explicit BindingContext stops
                 // it inheriting the page's.
-                _readingCommon.BindingContext = addIndicatorReadingPage.IndicatorReadingPM;
-                _readingCommon.IsVisible = addIndicatorReadingPage.ViewIndicatorReading;
+                _readingCommon.BindingContext = pageModel.IndicatorReadingPM;
+                _readingCommon.IsVisible = pageModel.ViewIndicatorReading;
             }
         }
     }
