@@ -35,8 +35,7 @@ namespace Gallenex.Mobile.Inspections.Pages
             catch (NullReferenceException ex)
             {
                 // Only null references are caught; other exceptions still propagate.
-                var logger = FreshIOC.Container.Resolve<IEventTrace>();
-                logger?.TrackException(ex);
+                FreshIOC.Container.Resolve<IEventTrace>()?.TrackException(ex);
             }
         }
     }

@@ -175,9 +175,8 @@ namespace Gallenex.Mobile.Inspections.Pages
         private void OnClicked(object sender, PinClickedEventArgs e) 
         {
             var bindingContext = BindingContext as ChecksheetPageModel;
-            var reading = e.Reading;
             
-            bindingContext.ItemClickedCommand.Execute(reading);
+            bindingContext.ItemClickedCommand.Execute(e.Reading);
         }
 
         private class  PinClickedEventArgs : EventArgs
