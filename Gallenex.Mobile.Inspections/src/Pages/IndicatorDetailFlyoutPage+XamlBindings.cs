@@ -160,11 +160,11 @@ namespace Gallenex.Mobile.Inspections.Pages
         public object _confinedSpaceNode => ((IndicatorReadingInstructionPageModel)this.BindingContext).Item.IndicatorToRead;
 
         /// <summary>
-        /// The tuple's second element is named IndicatorSpecialEquipment, but like the other
-        /// bindings it holds whether the path was resolved, not an equipment value.
+        /// Like the other bindings, the second element, SpecialEquipmentSet, holds whether the
+        /// path was resolved, not an equipment value.
         /// </summary>
-        public (bool? SpecialEquipment, bool IndicatorSpecialEquipment) _indicatorSpecialEquipment =>
-            (((IndicatorReadingInstructionPageModel)this.BindingContext)?.Item?.IndicatorToRead?.SpecialEquipment ?? default((bool? SpecialEquipment, bool IndicatorSpecialEquipment)).SpecialEquipment,
+        public (bool? SpecialEquipment, bool SpecialEquipmentSet) _indicatorSpecialEquipment =>
+            (((IndicatorReadingInstructionPageModel)this.BindingContext)?.Item?.IndicatorToRead?.SpecialEquipment ?? default((bool? SpecialEquipment, bool SpecialEquipmentSet)).SpecialEquipment,
                 (IndicatorReadingInstructionPageModel)this.BindingContext != null && ((IndicatorReadingInstructionPageModel)this.BindingContext)?.Item != null && ((IndicatorReadingInstructionPageModel)this.BindingContext)?.Item?.IndicatorToRead != null);
 
         public void SetIndicatorSpecialEquipment(bool? value)
@@ -178,11 +178,11 @@ namespace Gallenex.Mobile.Inspections.Pages
         public object _indicatorSpecialEquipmentNode => ((IndicatorReadingInstructionPageModel)this.BindingContext).Item.IndicatorToRead;
 
         /// <summary>
-        /// The second element, RemovalOfComponentsRequired, is the path-resolved flag; whether
+        /// The second element, RemovalOfComponentsSet, is the path-resolved flag; whether
         /// removal is required comes from the first element.
         /// </summary>
-        public (bool? RemovalOfComponents, bool RemovalOfComponentsRequired) _removalOfComponentsRequired =>
-            (((IndicatorReadingInstructionPageModel)this.BindingContext)?.Item?.IndicatorToRead?.RemovalOfComponents ?? default((bool? RemovalOfComponents, bool RemovalOfComponentsRequired)).RemovalOfComponents,
+        public (bool? RemovalOfComponents, bool RemovalOfComponentsSet) _removalOfComponentsRequired =>
+            (((IndicatorReadingInstructionPageModel)this.BindingContext)?.Item?.IndicatorToRead?.RemovalOfComponents ?? default((bool? RemovalOfComponents, bool RemovalOfComponentsSet)).RemovalOfComponents,
                 (IndicatorReadingInstructionPageModel)this.BindingContext != null && ((IndicatorReadingInstructionPageModel)this.BindingContext)?.Item != null && ((IndicatorReadingInstructionPageModel)this.BindingContext)?.Item?.IndicatorToRead != null);
 
         public void SetRemovalOfComponentsRequired(bool? value)
@@ -199,8 +199,8 @@ namespace Gallenex.Mobile.Inspections.Pages
         /// The second element is the path-resolved flag, and the first element carries the
         /// requirement value.
         /// </summary>
-        public (bool? RemovalOfCoveringLayer, bool RemovalOfCoveringLayerRequired) _removalOfCoveringLayerRequired =>
-            (((IndicatorReadingInstructionPageModel)this.BindingContext)?.Item?.IndicatorToRead?.RemovalOfCoveringLayer ?? default((bool? RemovalOfCoveringLayer, bool RemovalOfCoveringLayerRequired)).RemovalOfCoveringLayer,
+        public (bool? RemovalOfCoveringLayer, bool RemovalOfCoveringLayerSet) _removalOfCoveringLayerRequired =>
+            (((IndicatorReadingInstructionPageModel)this.BindingContext)?.Item?.IndicatorToRead?.RemovalOfCoveringLayer ?? default((bool? RemovalOfCoveringLayer, bool RemovalOfCoveringLayerSet)).RemovalOfCoveringLayer,
                 (IndicatorReadingInstructionPageModel)this.BindingContext != null && ((IndicatorReadingInstructionPageModel)this.BindingContext)?.Item != null && ((IndicatorReadingInstructionPageModel)this.BindingContext)?.Item?.IndicatorToRead != null);
 
         public void SetRemovalOfCoveringLayerRequired(bool? value)
@@ -217,8 +217,8 @@ namespace Gallenex.Mobile.Inspections.Pages
         /// The second element is the path-resolved flag, and the first element carries the
         /// requirement value.
         /// </summary>
-        public (bool? RemovalOfCoating, bool RemovalOfCoatingRequired) _removalOfCoatingRequired =>
-            (((IndicatorReadingInstructionPageModel)this.BindingContext)?.Item?.IndicatorToRead?.RemovalOfCoating ?? default((bool? RemovalOfCoating, bool RemovalOfCoatingRequired)).RemovalOfCoating,
+        public (bool? RemovalOfCoating, bool RemovalOfCoatingSet) _removalOfCoatingRequired =>
+            (((IndicatorReadingInstructionPageModel)this.BindingContext)?.Item?.IndicatorToRead?.RemovalOfCoating ?? default((bool? RemovalOfCoating, bool RemovalOfCoatingSet)).RemovalOfCoating,
                 (IndicatorReadingInstructionPageModel)this.BindingContext != null && ((IndicatorReadingInstructionPageModel)this.BindingContext)?.Item != null && ((IndicatorReadingInstructionPageModel)this.BindingContext)?.Item?.IndicatorToRead != null);
 
         public void SetRemovalOfCoatingRequired(bool? value)
@@ -232,11 +232,11 @@ namespace Gallenex.Mobile.Inspections.Pages
         public object _removalOfCoatingRequiredNode => ((IndicatorReadingInstructionPageModel)this.BindingContext).Item.IndicatorToRead;
 
         /// <summary>
-        /// The second element, IndicatorSpecialCleaning, is the path-resolved flag and not a
+        /// The second element, SpecialCleaningSet, is the path-resolved flag and not a
         /// cleaning value.
         /// </summary>
-        public (bool? SpecialCleaning, bool IndicatorSpecialCleaning) _indicatorSpecialCleaning =>
-            (((IndicatorReadingInstructionPageModel)this.BindingContext)?.Item?.IndicatorToRead?.SpecialCleaning ?? default((bool? SpecialCleaning, bool IndicatorSpecialCleaning)).SpecialCleaning,
+        public (bool? SpecialCleaning, bool SpecialCleaningSet) _indicatorSpecialCleaning =>
+            (((IndicatorReadingInstructionPageModel)this.BindingContext)?.Item?.IndicatorToRead?.SpecialCleaning ?? default((bool? SpecialCleaning, bool SpecialCleaningSet)).SpecialCleaning,
                 (IndicatorReadingInstructionPageModel)this.BindingContext != null && ((IndicatorReadingInstructionPageModel)this.BindingContext)?.Item != null && ((IndicatorReadingInstructionPageModel)this.BindingContext)?.Item?.IndicatorToRead != null);
 
         public void SetIndicatorSpecialCleaning(bool? value)
@@ -254,8 +254,8 @@ namespace Gallenex.Mobile.Inspections.Pages
         /// resolves one link earlier than the safety bindings. It can report IsSet true while
         /// IndicatorToRead is still null.
         /// </summary>
-        public (bool? AssetUnavailable, bool AssetUnavailableToAddReading) _assetUnavailableToAddReading =>
-            (((IndicatorReadingInstructionPageModel)this.BindingContext)?.Item?.AssetUnavailable ?? default((bool? AssetUnavailable, bool AssetUnavailableToAddReading)).AssetUnavailable,
+        public (bool? AssetUnavailable, bool AssetUnavailableSet) _assetUnavailableToAddReading =>
+            (((IndicatorReadingInstructionPageModel)this.BindingContext)?.Item?.AssetUnavailable ?? default((bool? AssetUnavailable, bool AssetUnavailableSet)).AssetUnavailable,
                 (IndicatorReadingInstructionPageModel)this.BindingContext != null && ((IndicatorReadingInstructionPageModel)this.BindingContext)?.Item != null);
 
         /// <summary>
