@@ -47,10 +47,10 @@ namespace Gallenex.Mobile.Inspections.Pages
             {
                 // Pinch scale is relative to the gesture start, so multiply the Scale captured at
                 // began, e.g. 1.2 * 1.5 = 1.8.
-                var tempScale=PivotPinchScale* scale;
+                var newPinchScale=PivotPinchScale* scale;
                 // Clamps so pinching never shrinks the instructions below normal size.
-                tempScale= Math.Max(1, tempScale);
-                _webView.Scale = tempScale;
+                newPinchScale= Math.Max(1, newPinchScale);
+                _webView.Scale = newPinchScale;
             }
         }
         #endregion
