@@ -175,6 +175,7 @@ namespace Gallenex.Mobile.Tests
             page = app.Do("tap OK");
             Assert.Contains("carousel 6/6", page);
             Assert.Contains("[Reading] = 1300", page);
+            Assert.Contains("Read the hour meter on the motor terminal box.", app.Do("tap Instructions"));
         }
 
         [Fact]

@@ -732,10 +732,11 @@ namespace Gallenex.Mobile.Inspections.PageModels
                 if (position >= 0 &&
                     position <= (this.ReadingList.Count - 1))
                 {
-                    // The guard flag is raised before SelectedReading is cleared, so that change
-                    // does not reach OnChecksheetPropertyChanged and start a reselect of its own.
-                    this.UpdatingSelectedReading = true;
+                    // SelectedReading is cleared before the guard flag is raised, so that change
+                    // still reaches OnChecksheetPropertyChanged. The reselect it starts finds no
+                    // IsSelected item and a null SelectedReading.
                     this.Checksheet.SelectedReading = null;
+                    this.UpdatingSelectedReading = true;
 
                     // At most one reading should carry IsSelected. Every reading is cleared first,
                     // so the one chosen below is the only one marked.
